@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace OldSchoolRain.Survivors.Adventurer
+{
+    /// <summary>
+    /// Lets a skill expose the weapon it belongs to.
+    /// </summary>
+    public interface IAdventurerWeaponSkill
+    {
+        AdventurerWeaponDef weapon { get; }
+    }
+}
+
+namespace OldSchoolRain.Survivors.Adventurer.Components
+{
+    public enum BarrageElement
+    {
+        Ice,
+        Blood,
+        Shadow,
+        Smoke
+    }
+}

@@ -1,0 +1,33 @@
+using RoR2;
+using UnityEngine;
+
+namespace OldSchoolRain.Survivors.Adventurer.Components
+{
+    // Plays the prayer-off sound once a prayer the body was holding is gone.
+    public class AdventurerPrayerSound : MonoBehaviour
+    {
+        private CharacterBody characterBody;
+        /// <summary>
+        /// Prayer seen last frame; the sound plays on the frame it turns into none.
+        /// </summary>
+        private BuffDef activePrayer;
+
+        private void Awake()
+        {
+            characterBody = GetComponent<CharacterBody>();
+        }
+
+        private void Update()
+        {
+            BuffDef prayer = AdventurerBuffs.GetActivePrayer(characterBody);
+
+            if (!prayer && activePrayer)
+            {
+                // Switching directly from one prayer to another does not play it.
+                Util.PlaySound("OsrsPrayerOff", gameObject);
+            }
+
+            activePrayer = prayer;
+        }
+    }
+}

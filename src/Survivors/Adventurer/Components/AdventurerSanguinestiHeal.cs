@@ -1,0 +1,42 @@
+using RoR2;
+using UnityEngine;
+
+namespace OldSchoolRain.Survivors.Adventurer.Components
+{
+    //chance to heal a share of the damage dealt, capped at a share of max health
+    public class AdventurerSanguinestiHeal : MonoBehaviour
+    {
+        public static void Hook()
+        {
+            RoR2.GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
+        }
+
+        private static void OnServerDamageDealt(RoR2.DamageReport report)
+        {
+            RoR2.DamageInfo damageInfo = report.damageInfo;
+            // Only hits whose inflictor carries this component count.
+            if (damageInfo == null || !damageInfo.inflictor
+                || !damageInfo.inflictor.GetComponent<AdventurerSanguinestiHeal>())
+                return;
+            RoR2.CharacterBody attackerBody = report.attackerBody;
+            if (!attackerBody || !attackerBody.healthComponent || !attackerBody.healthComponent.alive
+                || report.damageDealt <= 0f)
+                return;
+            // About a one-in-six chance, luck-adjusted.
+            if (!RoR2.Util.CheckRoll(16.67f, report.attackerMaster))
+                return;
+            RoR2.HealthComponent attackerHealth = attackerBody.healthComponent;
+            // Half the damage dealt, capped at 10% of max health: 300 dealt with 1000 max heals
+            // min(150, 100) = 100.
+            float healAmount = Mathf.Min(report.damageDealt * 0.5f, attackerHealth.fullHealth * 0.1f);
+            attackerHealth.Heal(healAmount, default(RoR2.ProcChainMask), true);
+            if (AdventurerAssets.sanguinestiHealEffect)
+            {
+                RoR2.EffectData effectData = new RoR2.EffectData();
+                effectData.origin = attackerBody.footPosition;
+                effectData.scale = 1f;
+                RoR2.EffectManager.SpawnEffect(AdventurerAssets.sanguinestiHealEffect, effectData, true);
+            }
+        }
+    }
+}
