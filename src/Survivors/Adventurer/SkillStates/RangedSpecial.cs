@@ -26,7 +26,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 			for (int shot = 0; shot < shotCount; shot++)
 			{
 				// Sounds alternate per shot; shots beyond the list wrap around.
-				AdventurerWeapons.AddCue(cues, ShotAnimTime(shot), fireSounds[shot % fireSounds.Length]);
+				AdventurerWeapons.AddCue(cues, ShotAnimTime(shot), fireSounds[shot % fireSounds.Length], null, 0f);
 			}
 			return AdventurerWeapons.Sorted(cues);
 		}
