@@ -10,7 +10,7 @@ namespace OldSchoolRain.Modules
         #region genericskills
         public static void ClearGenericSkills(GameObject targetPrefab)
         {
-            foreach (GenericSkill obj in targetPrefab.GetComponentsInChildren<GenericSkill>())
+            foreach (GenericSkill obj in targetPrefab.GetComponents<GenericSkill>())
             {
                 UnityEngine.Object.DestroyImmediate(obj);
             }

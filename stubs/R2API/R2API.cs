@@ -12,9 +12,8 @@ namespace R2API
         /// A copy of the prefab that is itself a prefab: parked outside the scene, named as asked.
         public static GameObject InstantiateClone(GameObject g, string nameToSet, bool registerNetwork = true)
         {
-            GameObject clone = UnityEngine.Object.Instantiate(g, Engine.Park(new GameObject("PrefabAPI_Holder")).transform);
+            GameObject clone = UnityEngine.Object.Instantiate(g, Engine.Holder);
             clone.name = nameToSet;
-            Engine.Park(clone);
             return clone;
         }
     }
