@@ -174,11 +174,12 @@ namespace RoR2
         {
             var message = new DamageDealtMessage();
             message.Deserialize(netMsg.reader);
-            GlobalEventManager.ClientDamageNotified(message);
-            if (!message.victim || !DamageNumberManager.instance) return;
-            CharacterBody victimBody = message.victim.GetComponent<CharacterBody>();
+            // The number first, then the client's damage event.
+            CharacterBody victimBody = message.victim ? message.victim.GetComponent<CharacterBody>() : null;
             Vector3 at = victimBody ? victimBody.corePosition : message.position;
-            DamageNumberManager.instance.SpawnDamageNumber(message.damage, at, message.crit, TeamComponent.GetObjectTeam(message.attacker), message.damageColorIndex);
+            if (message.victim && DamageNumberManager.instance)
+                DamageNumberManager.instance.SpawnDamageNumber(message.damage, at, message.crit, TeamComponent.GetObjectTeam(message.attacker), message.damageColorIndex);
+            GlobalEventManager.ClientDamageNotified(message);
         }
 
         public float Heal(float amount, ProcChainMask procChainMask, bool nonRegen = true)

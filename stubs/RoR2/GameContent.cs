@@ -193,7 +193,7 @@ namespace RoR2
         {
             ItemDisplayRuleSet rules = ScriptableObject.CreateInstance<ItemDisplayRuleSet>();
             rules.name = "idrsCommando";
-            string[] bones = { "Chest", "CalfL", "Head" };
+            string[] bones = { "Chest", "CalfR", "Head" };
             rules.keyAssetRuleGroups = items.Select((item, i) => new ItemDisplayRuleSet.KeyAssetRuleGroup
             {
                 keyAsset = ItemDefs()[i],

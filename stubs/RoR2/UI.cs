@@ -22,18 +22,26 @@ namespace RoR2.UI
         readonly Dictionary<BuffIndex, BuffIcon> buffIcons = new Dictionary<BuffIndex, BuffIcon>();
 
         /// The local user's HUD following a body: canvas, main container, four skill icons, a UI camera.
+        /// The canvas stands 100 m before the UI camera, scaled so that one canvas unit is one screen pixel.
         public static HUD Create(GameObject target)
         {
-            var root = new GameObject("HUD");
+            var root = new GameObject("HUD", typeof(RectTransform));
             root.AddComponent<Canvas>();
             var rig = new GameObject("CameraRig").AddComponent<CameraRigController>();
             rig.sceneCam = rig.gameObject.AddComponent<Camera>();
+            rig.target = target;
             var uiCamera = new GameObject("UICamera").AddComponent<UICamera>();
-            uiCamera.camera = uiCamera.gameObject.AddComponent<Camera>();
+            Camera camera = uiCamera.camera = uiCamera.gameObject.AddComponent<Camera>();
             uiCamera.cameraRigController = rig;
-            root.GetComponent<Canvas>().worldCamera = uiCamera.camera;
+            root.GetComponent<Canvas>().worldCamera = camera;
+            var canvas = (RectTransform)root.transform;
+            canvas.position = camera.transform.position + camera.transform.forward * 100f;
+            canvas.localScale = Vector3.one * (200f * Mathf.Tan(camera.fieldOfView * Mathf.Deg2Rad / 2f) / camera.pixelHeight);
+            canvas.sizeDelta = new Vector2(camera.pixelWidth, camera.pixelHeight);
             var main = new GameObject("MainContainer", typeof(RectTransform));
             main.transform.SetParent(root.transform, false);
+            ((RectTransform)main.transform).anchorMin = Vector2.zero;
+            ((RectTransform)main.transform).anchorMax = Vector2.one;
             var icons = new SkillIcon[4];
             for (int i = 0; i < icons.Length; i++)
             {
@@ -139,13 +147,22 @@ namespace RoR2.UI
 
 namespace RoR2
 {
+    /// The scene camera: 8 m behind and 3 m above the followed body, looking along its aim.
     public class CameraRigController : MonoBehaviour
     {
         public Camera sceneCam;
+        public GameObject target;
         static readonly List<CameraRigController> instances = new List<CameraRigController>();
         public static IReadOnlyList<CameraRigController> readOnlyInstancesList => instances;
         void Awake() => instances.Add(this);
         void OnDestroy() => instances.Remove(this);
+        void LateUpdate()
+        {
+            InputBankTest input = target ? target.GetComponent<InputBankTest>() : null;
+            if (!target || !sceneCam) return;
+            Vector3 aim = input ? input.aimDirection : target.transform.forward;
+            sceneCam.transform.SetPositionAndRotation(target.transform.position - aim.normalized * 8f + Vector3.up * 3f, Quaternion.LookRotation(aim));
+        }
     }
 
     /// The camera that draws the HUD; before each frame it raises its pre-cull event.
@@ -216,16 +233,31 @@ namespace RoR2
 
 namespace RoR2.SurvivorMannequins
 {
-    /// One lobby mannequin: shows the survivor's display prefab for a network user.
+    /// One lobby mannequin: shows the survivor's display prefab for a network user, in the skin of the user's loadout.
     public class SurvivorMannequinSlotController : MonoBehaviour
     {
         public NetworkUser networkUser;
         public GameObject mannequinInstance { get; private set; }
+        SurvivorDef shown;
 
         public void Show(SurvivorDef survivor)
         {
             if (mannequinInstance) Destroy(mannequinInstance);
+            shown = survivor;
             if (survivor && survivor.displayPrefab) mannequinInstance = Instantiate(survivor.displayPrefab, transform);
+            ApplySkin(networkUser);
+        }
+
+        void OnEnable() => NetworkUser.onLoadoutChangedGlobal += ApplySkin;
+        void OnDisable() => NetworkUser.onLoadoutChangedGlobal -= ApplySkin;
+
+        void ApplySkin(NetworkUser user)
+        {
+            ModelSkinController skins = mannequinInstance ? mannequinInstance.GetComponentInChildren<ModelSkinController>() : null;
+            if (!skins || !user || user != networkUser) return;
+            var loadout = new Loadout();
+            user.networkLoadout.CopyLoadout(loadout);
+            skins.ApplySkin((int)loadout.bodyLoadoutManager.GetSkinIndex(BodyCatalog.FindBodyIndex(shown.bodyPrefab)));
         }
     }
 }

@@ -140,7 +140,7 @@ namespace UnityEngine
         // No bones move here, so the baked mesh is the bind pose, in the renderer's unscaled space unless useScale.
         public void BakeMesh(Mesh mesh, bool useScale = false)
         {
-            var s = useScale ? Vector3.one : transform.lossyScale;
+            var s = useScale ? transform.lossyScale : Vector3.one;
             mesh.Clear();
             if (!sharedMesh) return;
             mesh.vertices = Array.ConvertAll(sharedMesh.vertices, v => Vector3.Scale(v, s));

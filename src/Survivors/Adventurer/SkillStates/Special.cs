@@ -43,6 +43,14 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
         public override void OnFixedUpdate(GenericSkill skillSlot, float deltaTime)
         {
+            Rescale(skillSlot);
+            base.OnFixedUpdate(skillSlot, deltaTime);
+        }
+
+        // Also run by Energy: a read in the tick the cooldowns changed, before this slot's own
+        // update, must not set the old stopwatch against the new interval.
+        static void Rescale(GenericSkill skillSlot)
+        {
             InstanceData instance = skillSlot.skillInstanceData as InstanceData;
             float interval = skillSlot.finalRechargeInterval;
             if (instance != null && interval > 0f)
@@ -55,7 +63,6 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 }
                 instance.lastInterval = interval;
             }
-            base.OnFixedUpdate(skillSlot, deltaTime);
         }
 
         public override bool IsReady(GenericSkill skillSlot)
@@ -77,6 +84,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         public static float Energy(GenericSkill skillSlot)
         {
             if (!skillSlot) return 0f;
+            Rescale(skillSlot);
             // Each stock is one full bar of 100 energy, plus the current recharge fraction: 1
             // stock at half recharge gives 150.
             float energy = skillSlot.stock;
