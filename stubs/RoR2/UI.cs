@@ -1,7 +1,8 @@
 // Stand-in for the game's screen and messages: the HUD (its Awake goes through the On. hook chain; it
-// keeps skill icons on the followed body's skills and a buff icon per buff), the UI camera event, chat
-// with its subject-format messages, the teleport-out controller and the lobby mannequin slot. No pixels
-// are drawn: the stand-in holds what the HUD would show. Written from the mod's calls.
+// keeps skill icons on the followed body's skills and a buff icon per buff), the UI camera event, the
+// scene camera behind the followed body, chat with its subject-format messages, the teleport-out
+// controller and the lobby mannequin slot. No pixels are drawn: the stand-in holds what the HUD would
+// show. Written from the mod's calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

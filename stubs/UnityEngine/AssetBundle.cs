@@ -5,8 +5,8 @@
 //   node PATH [pos x y z] [rot x y z] [scale x y z] [layer n] [active 0|1]
 //                                   a child GameObject at PATH ('/'-separated below the root, the
 //                                   parent must exist; '.' is the root itself); rot is Euler degrees
-//   comp PATH TYPE                  adds a component, by full type name from any loaded assembly
-//                                   ('UnityEngine.' may be left out), to the object at PATH
+//   comp PATH TYPE                  adds a component, by full type name from any loaded assembly, this
+//                                   engine's own first ('UnityEngine.' may be left out), to the object at PATH
 //   set FIELD VALUE                 sets a field of the last component; FIELD may reach into nested
 //                                   fields with dots (main.startSize)
 //
@@ -117,7 +117,7 @@ namespace UnityEngine
 
         static Type FindType(string name)
         {
-            var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
+            var types = AppDomain.CurrentDomain.GetAssemblies().Prepend(typeof(AssetBundle).Assembly).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
             return types.FirstOrDefault(t => t.FullName == name || t.FullName == "UnityEngine." + name)
                 ?? types.FirstOrDefault(t => t.Name == name) ?? throw new FormatException("unknown type " + name);
         }
