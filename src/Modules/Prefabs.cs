@@ -134,11 +134,13 @@ namespace OldSchoolRain.Modules
                 capsule.height = bodyCollider ? bodyCollider.height : 1.8f;
             }
             hurtboxTransform.gameObject.layer = LayerIndex.entityPrecise.intVal;
-            HurtBox mainHurtbox = hurtboxTransform.GetComponent<HurtBox>() ?? hurtboxTransform.gameObject.AddComponent<HurtBox>();
+            HurtBox mainHurtbox = hurtboxTransform.GetComponent<HurtBox>();
+            if (!mainHurtbox) mainHurtbox = hurtboxTransform.gameObject.AddComponent<HurtBox>();
             mainHurtbox.healthComponent = healthComponent;
             mainHurtbox.isBullseye = true;
 
-            HurtBoxGroup hurtBoxGroup = model.GetComponent<HurtBoxGroup>() ?? model.AddComponent<HurtBoxGroup>();
+            HurtBoxGroup hurtBoxGroup = model.GetComponent<HurtBoxGroup>();
+            if (!hurtBoxGroup) hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
             mainHurtbox.hurtBoxGroup = hurtBoxGroup;
             mainHurtbox.indexInGroup = 0;
             hurtBoxGroup.hurtBoxes = new[] { mainHurtbox };
@@ -152,7 +154,8 @@ namespace OldSchoolRain.Modules
             GameObject display = LoadCharacterModel(assetBundle, displayModelName);
             if (!display) return null;
             display = PrefabAPI.InstantiateClone(display, prefab.name.Replace("Body", "Display"), false);
-            CharacterModel characterModel = display.GetComponent<CharacterModel>() ?? display.AddComponent<CharacterModel>();
+            CharacterModel characterModel = display.GetComponent<CharacterModel>();
+            if (!characterModel) characterModel = display.AddComponent<CharacterModel>();
             SetupCustomRendererInfos(characterModel, customInfos);
             return display;
         }
@@ -177,7 +180,8 @@ namespace OldSchoolRain.Modules
             var hitBoxes = new List<HitBox>();
             foreach (Transform hitBoxTransform in hitBoxTransforms)
             {
-                HitBox hitBox = hitBoxTransform.GetComponent<HitBox>() ?? hitBoxTransform.gameObject.AddComponent<HitBox>();
+                HitBox hitBox = hitBoxTransform.GetComponent<HitBox>();
+                if (!hitBox) hitBox = hitBoxTransform.gameObject.AddComponent<HitBox>();
                 hitBoxTransform.gameObject.layer = LayerIndex.projectile.intVal;
                 hitBoxes.Add(hitBox);
             }

@@ -55,22 +55,16 @@ namespace OldSchoolRain.Modules
         #endregion
 
         #region skillfamilies
-        public static void AddSkillToFamily(SkillFamily skillFamily, SkillDef skillDef, UnlockableDef unlockableDef = null)
-        {
-            Array.Resize(ref skillFamily.variants, skillFamily.variants.Length + 1);
-            skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant
-            {
-                skillDef = skillDef,
-                unlockableDef = unlockableDef,
-                viewableNode = new ViewablesCatalog.Node(skillDef.skillNameToken, false, null)
-            };
-        }
-
         public static void AddSkillsToFamily(SkillFamily skillFamily, params SkillDef[] skillDefs)
         {
             foreach (SkillDef skillDef in skillDefs)
             {
-                AddSkillToFamily(skillFamily, skillDef);
+                Array.Resize(ref skillFamily.variants, skillFamily.variants.Length + 1);
+                skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant
+                {
+                    skillDef = skillDef,
+                    viewableNode = new ViewablesCatalog.Node(skillDef.skillNameToken, false, null)
+                };
             }
         }
 

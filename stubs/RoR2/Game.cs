@@ -214,12 +214,13 @@ namespace RoR2
             return body;
         }
 
-        /// An AI master from the catalog, its body spawned here on the given team.
-        public CharacterMaster SpawnMaster(string masterName, Vector3 position, TeamIndex team)
+        /// An AI master from the catalog, its body spawned here on the given team (with the loadout, if given).
+        public CharacterMaster SpawnMaster(string masterName, Vector3 position, TeamIndex team, Loadout loadout = null)
         {
             GameObject master = Instantiate(MasterCatalog.FindMasterPrefab(masterName));
             CharacterMaster component = master.GetComponent<CharacterMaster>();
             component.teamIndex = team;
+            if (loadout != null) loadout.Copy(component.loadout);
             component.SpawnBody(position, Quaternion.identity);
             return component;
         }
@@ -291,7 +292,8 @@ namespace RoR2.CharacterAI
             selectedSkilldriver = GetComponents<AISkillDriver>().FirstOrDefault(d => d.enabled && Accepts(d, body, enemy, distance));
             AISkillDriver driver = selectedSkilldriver;
             Vector3 toEnemy = enemy ? enemy.corePosition - body.corePosition : Vector3.zero;
-            if (toEnemy != Vector3.zero && driver && driver.aimType != AISkillDriver.AimType.None) input.aimDirection = toEnemy;
+            if (toEnemy != Vector3.zero && driver && driver.aimType != AISkillDriver.AimType.None) // turns at most aimVectorMaxSpeed degrees a second
+                input.aimDirection = aimVectorMaxSpeed <= 0f ? toEnemy : Quaternion.RotateTowards(Quaternion.LookRotation(input.aimDirection), Quaternion.LookRotation(toEnemy), aimVectorMaxSpeed * Time.fixedDeltaTime) * Vector3.forward;
             Vector3 flat = new Vector3(toEnemy.x, 0f, toEnemy.z).normalized;
             input.moveVector = !driver || !enemy ? Vector3.zero : driver.movementType == AISkillDriver.MovementType.ChaseMoveTarget && distance > 3f ? flat
                 : driver.movementType == AISkillDriver.MovementType.StrafeMovetarget ? Vector3.Cross(Vector3.up, flat) : Vector3.zero;

@@ -139,7 +139,7 @@ namespace UnityEngine
                     if (radius > 0) yield return new RaycastHit { collider = c, normal = -dir };
                     continue;
                 }
-                if (Min(F, max, out float far) > 0) continue;
+                if (Min(F, max, out float far) > 1e-4f) continue; // the search ends at a face, a hair outside
                 float lo = 0, hi = far;
                 for (int i = 0; i < 60; i++) { float m = (lo + hi) / 2; if (F(m) > 0) lo = m; else hi = m; }
                 var before = origin + dir * (hi - 1e-4f);

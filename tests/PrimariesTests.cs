@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using EntityStates;
+using OldSchoolRain.Modules.BaseStates;
+using OldSchoolRain.Survivors.Adventurer;
+using OldSchoolRain.Survivors.Adventurer.Components;
+using OldSchoolRain.Survivors.Adventurer.SkillStates;
+using RoR2;
+using RoR2.Skills;
+using UnityEngine;
+using Xunit;
+using SV = OldSchoolRain.Survivors.Adventurer.AdventurerStaticValues;
+
+namespace OldSchoolRain.Tests
+{
+    public class PrimariesTests
+    {
+        static readonly string[] weaponRows = { "MeleeWeapon", "RangedWeapon", "MagicWeapon" };
+
+        /// The player's Adventurer with the weapon chosen in its style's row, switched to that style with
+        /// Switch Style; crit is zeroed so every hit is plain.
+        static CharacterBody Adventurer(Run run, int style = 0, string weapon = null, Loadout loadout = null)
+        {
+            loadout ??= new Loadout();
+            if (weapon != null) loadout.Choose(weaponRows[style], weapon);
+            CharacterBody body = run.Player(Vector3.zero, loadout);
+            body.baseCrit = 0f;
+            body.RecalculateStats();
+            for (int i = 0; i < style; i++) SwitchStyle();
+            return body;
+        }
+
+        static void SwitchStyle()
+        {
+            Game.Hold(0.04f, KeyCode.LeftShift);
+            Game.Seconds(0.3f);
+        }
+
+        static AdventurerWeaponDef Primary(CharacterBody body) => ((IAdventurerWeaponSkill)body.skillLocator.primary.skillDef).weapon;
+
+        /// What the stand-in game's armour makes of a hit.
+        static float Armour(float armor) => armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
+
+        /// What the game reports while it is alive: the damage dealt, and the states the body enters, each with its time.
+        sealed class Recorder : IDisposable
+        {
+            public readonly List<(float time, DamageReport report, string inflictor)> hits = new List<(float, DamageReport, string)>();
+            public readonly List<(float time, string machine, EntityState state)> states = new List<(float, string, EntityState)>();
+            readonly GameObject body;
+
+            public Recorder(CharacterBody body)
+            {
+                this.body = body.gameObject;
+                GlobalEventManager.onServerDamageDealt += Hit;
+                StateLog.onStateEntered += OnEntered;
+            }
+
+            void Hit(DamageReport report) => hits.Add((Time.time, report, report.damageInfo.inflictor ? report.damageInfo.inflictor.name : null));
+            void OnEntered(EntityStateMachine machine, EntityState state) { if (machine.gameObject == body) states.Add((Time.time, machine.customName, state)); }
+            public IEnumerable<DamageReport> reports => hits.Select(h => h.report);
+            public IEnumerable<T> Entered<T>() => states.Select(s => s.state).OfType<T>();
+            public float TimeOf(EntityState state) => states.First(s => s.state == state).time;
+
+            public void Dispose()
+            {
+                GlobalEventManager.onServerDamageDealt -= Hit;
+                StateLog.onStateEntered -= OnEntered;
+            }
+        }
+
+        static void StepUntil(Func<bool> done, float seconds = 5f)
+        {
+            for (int i = 0; i < seconds / Time.fixedDeltaTime && !done(); i++) Engine.Step();
+        }
+
+        static void AssertHit(DamageReport hit, AdventurerWeaponDef weapon, CharacterBody attacker, float armor)
+            => Assert.Equal(weapon.damageCoefficient * attacker.damage * Armour(armor), hit.damageDealt, 2);
+
+        // ---- melee row ----
+
+        [Fact]
+        public void HoldingPrimaryInMeleeSwingsTheScimitarsTwoStepComboForItsCoefficient()
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            Assert.Same(AdventurerWeapons.dragonScimitar, Primary(player));
+            using var seen = new Recorder(player);
+            Game.Hold(4f, KeyCode.Mouse0);
+
+            Assert.Equal(new[] { 0, 1 }, seen.Entered<SlashCombo>().Select(s => s.swingIndex));
+            Assert.Equal(2, seen.hits.Count);
+            Assert.All(seen.reports, h => AssertHit(h, AdventurerWeapons.dragonScimitar, player, lemurian.armor));
+            Assert.Equal(2, AkSoundEngine.posted.Count(p => p.name == AdventurerWeapons.dragonScimitar.attackSound));
+            Assert.Equal(2, EffectManager.spawned.Count(e => e.name == AdventurerAssets.swordSwingEffect.name));
+        }
+
+        [Theory]
+        [InlineData("AdventurerSlash", 4f, false)]
+        [InlineData("AdventurerWhip", 4f, true)]
+        [InlineData("AdventurerWhip", -1.5f, false)]
+        public void TheWhipsOwnHitboxReachesTwiceTheSwordAndNotBehind(string weapon, float enemyZ, bool hits)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, 0, weapon);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, enemyZ));
+            using var seen = new Recorder(player);
+            Game.Hold(2f, KeyCode.Mouse0);
+
+            Assert.Single(seen.Entered<PrimaryMeleeAttack>());
+            Assert.Equal(hits ? 1 : 0, seen.hits.Count);
+            if (hits) AssertHit(seen.hits[0].report, AdventurerWeapons.abyssalWhip, player, lemurian.armor);
+        }
+
+        [Theory]
+        [InlineData("AdventurerMaul", true)]
+        [InlineData("AdventurerColossalBlade", false)]
+        public void TheHeavyWeaponsSwingForTheirCoefficientAndTheMaulStuns(string weapon, bool stuns)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, 0, weapon);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            using var seen = new Recorder(player);
+            Input.held.Add(KeyCode.Mouse0);
+            StepUntil(() => seen.hits.Count > 0);
+            Input.held.Clear();
+
+            DamageReport hit = Assert.Single(seen.reports);
+            AssertHit(hit, Primary(player), player, lemurian.armor);
+            Assert.Equal(stuns, lemurian.GetComponent<SetStateOnHurt>().isStunned);
+            Assert.Equal(stuns, !(EntityStateMachine.FindByCustomName(lemurian.gameObject, "Body").state is GenericCharacterMain));
+        }
+
+        // ---- ranged and magic rows ----
+
+        [Theory]
+        [InlineData(1, "AdventurerArrow")]
+        [InlineData(1, "AdventurerToxicBlowpipe")]
+        [InlineData(1, "AdventurerArmadylCrossbow")]
+        [InlineData(1, "AdventurerChinchompa")]
+        [InlineData(2, "AdventurerFireBolt")]
+        [InlineData(2, "AdventurerEarthSurge")]
+        [InlineData(2, "AdventurerWaterSurge")]
+        [InlineData(2, "AdventurerWindSurge")]
+        [InlineData(2, "AdventurerSanguinestiStaff")]
+        [InlineData(2, "AdventurerTumekensShadow")]
+        public void EachProjectileWeaponsProjectileReachesTheEnemyForItsCoefficient(int style, string weapon)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, style, weapon);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
+            Assert.Equal(weapon, player.skillLocator.primary.skillDef.skillName);
+            AdventurerWeaponDef def = Primary(player);
+            float armor = lemurian.armor;
+            using var seen = new Recorder(player);
+            Game.Hold(0.1f, KeyCode.Mouse0);
+            Game.Seconds(3f);
+
+            DamageReport hit = seen.hits.First(h => h.inflictor == def.projectile.name + "(Clone)").report;
+            AssertHit(hit, def, player, armor);
+            Assert.Equal(DamageSource.Primary, hit.damageInfo.damageType.damageSource);
+        }
+
+        [Fact]
+        public void UnderRigourTheChinchompaThrowsTheBlackOne()
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, 1, "AdventurerChinchompa");
+            run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
+            Game.Hold(0.04f, KeyCode.R);
+            Assert.True(player.HasBuff(AdventurerBuffs.rigourBuff));
+            using var seen = new Recorder(player);
+            Game.Hold(0.1f, KeyCode.Mouse0);
+            Game.Seconds(2f);
+
+            var (_, hit, inflictor) = seen.hits.First(h => h.inflictor != null);
+            Assert.Equal(AdventurerAssets.blackChinchompaProjectile.name + "(Clone)", inflictor);
+            Assert.Equal(AdventurerWeapons.chinchompa.damageCoefficient * player.damage * (hit.damageInfo.crit ? 2f : 1f), hit.damageDealt, 2);
+        }
+
+        // ---- loadout rows and Switch Style ----
+
+        [Theory]
+        [InlineData(null, "AdventurerSlash")]
+        [InlineData("AdventurerWhip", "AdventurerWhip")]
+        public void TheMeleeWeaponRowPicksThePrimary(string chosen, string primary)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, 0, chosen);
+            GenericSkill slot = player.skillLocator.primary;
+            Assert.Equal(primary, slot.skillDef.skillName);
+            Assert.NotSame(slot.baseSkill, slot.skillDef);  // an override on top of the primary's own skill
+            using var seen = new Recorder(player);
+            Game.Hold(0.1f, KeyCode.Mouse0);
+            Assert.IsType(slot.skillDef.activationState.stateType, seen.states.Single(s => s.machine == "Weapon").state);
+        }
+
+        [Fact]
+        public void SwitchStyleCyclesTheStylesWithOneBuffAndTheRowsWeapons()
+        {
+            Run run = Game.Begin();
+            var loadout = new Loadout().Choose("MeleeWeapon", "AdventurerWhip").Choose("RangedWeapon", "AdventurerToxicBlowpipe").Choose("MagicWeapon", "AdventurerTumekensShadow");
+            CharacterBody player = Adventurer(run, 0, null, loadout);
+            BuffDef[] styleBuffs = { AdventurerBuffs.meleeStyleBuff, AdventurerBuffs.rangedStyleBuff, AdventurerBuffs.magicStyleBuff };
+            AdventurerWeaponDef[] weapons = { AdventurerWeapons.abyssalWhip, AdventurerWeapons.toxicBlowpipe, AdventurerWeapons.tumekensShadow };
+            string[] sounds = { "OsrsEquipSword", "OsrsEquipRanged", "OsrsEquipStaff" };
+
+            for (int i = 0; i < 4; i++)
+            {
+                int style = i % 3, next = (i + 1) % 3;
+                Assert.Equal((CombatStyle)style, player.GetComponent<AdventurerStyleController>().style);
+                Assert.Equal(new[] { styleBuffs[style] }, styleBuffs.Where(player.HasBuff));
+                Assert.Equal(1, player.GetBuffCount(styleBuffs[style]));
+                Assert.Same(weapons[style].skillDef, player.skillLocator.primary.skillDef);
+                Assert.Same(weapons[next].switchIcon, player.skillLocator.utility.icon);
+                Assert.Equal("icon_switch_to_" + new[] { "toxic_blowpipe", "tumekens_shadow", "abyssal_whip" }[style], player.skillLocator.utility.icon.name);
+                AkSoundEngine.posted.Clear();
+                SwitchStyle();
+                Assert.True(Game.Posted(sounds[next]));
+            }
+        }
+
+        // ---- the stat hook ----
+
+        [Theory]
+        [InlineData(0, SV.meleeArmorBonus, 1f + SV.meleeMoveSpeedBonus, 1f)]
+        [InlineData(1, 0f, 1f + SV.rangedMoveSpeedBonus, 1f)]
+        [InlineData(2, 0f, 1f, SV.magicCooldownMultiplier)]
+        public void EachStylesBuffChangesTheBodysStats(int style, float armor, float moveSpeed, float cooldowns)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, style);
+            Assert.Equal(player.baseArmor + armor, player.armor, 3);
+            Assert.Equal(player.baseMoveSpeed * moveSpeed, player.moveSpeed, 3);
+            Assert.All(player.skillLocator.allSkills, s => Assert.Equal(cooldowns, s.cooldownScale, 3));
+        }
+
+        [Fact]
+        public void AnEarthSurgeHitTakesArmourOffSoTheNextHitsHarder()
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run, 2, "AdventurerEarthSurge");
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
+            using var seen = new Recorder(player);
+            Game.Hold(0.1f, KeyCode.Mouse0);
+            Game.Seconds(1.5f);
+            AssertHit(Assert.Single(seen.reports), AdventurerWeapons.earthSurge, player, 0f);
+            Assert.Equal(-SV.earthSurgeArmorReduction, lemurian.armor, 3);
+
+            Game.Hold(3.1f, KeyCode.Mouse0);
+            Game.Seconds(1f);
+            Assert.Equal(2, seen.hits.Count);
+            AssertHit(seen.hits[1].report, AdventurerWeapons.earthSurge, player, -SV.earthSurgeArmorReduction);
+        }
+
+        [Theory]
+        [InlineData(false, SV.shadowBarrageDamageReduction)]
+        [InlineData(true, SV.scepterBarrageMultiplier * SV.shadowBarrageDamageReduction)]
+        public void TheShadowBarrageDebuffsCutTheVictimsDamageAndSpeed(bool scepter, float damageCut)
+        {
+            Run run = Game.Begin();
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
+            Engine.Step();
+            float damage = lemurian.damage, moveSpeed = lemurian.moveSpeed;
+            lemurian.AddTimedBuff(scepter ? AdventurerBuffs.shadowBarrageScepterDebuff : AdventurerBuffs.shadowBarrageDebuff, SV.shadowBarrageDebuffDuration);
+            Engine.Step();
+            Assert.Equal(damage * (1f - damageCut), lemurian.damage, 3);
+            Assert.Equal(moveSpeed / (1f + SV.shadowBarrageSlow), lemurian.moveSpeed, 3);
+        }
+
+        [Fact]
+        public void TheExampleShowsAScimitarSwingAndASwitchToRangedFromTypedKeys()
+        {
+            Game.Load();
+            float damage = AdventurerWeapons.dragonScimitar.damageCoefficient * BodyCatalog.FindBodyPrefab(Game.Adventurer).GetComponent<CharacterBody>().baseDamage;
+            // The README's input: wait 10 steps, hold primary 130, utility 1, wait 20.
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "example", "bin", output.Parent.Name, output.Name, "Example.dll"));
+            using Process example = Process.Start(start);
+            example.StandardInput.Write(new string('\n', 10) + string.Concat(Enumerable.Repeat("1\n", 130)) + "3\n" + new string('\n', 20));
+            example.StandardInput.Close();
+            string printed = example.StandardOutput.ReadToEnd();
+            Assert.True(example.WaitForExit(60000));
+
+            string[] steps = { "state Weapon: SlashCombo", "sound " + AdventurerWeapons.dragonScimitar.attackSound, $"damage {damage:0.#} to LemurianBody",
+                "state Aux: SwitchStyle", "sound OsrsEquipRanged", "buff + " + AdventurerBuffs.rangedStyleBuff.name, "buff - " + AdventurerBuffs.meleeStyleBuff.name };
+            int[] at = steps.Select(step => printed.IndexOf(step, StringComparison.Ordinal)).ToArray();
+            Assert.True(at.All(i => i >= 0) && at.SequenceEqual(at.OrderBy(i => i)), printed);
+        }
+
+        // ---- the rules the primaries rest on ----
+
+        [Fact]
+        public void AStunThatCutsASwingShortDoesNotLetTheNextOneStartBeforeItsTime()
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            using var seen = new Recorder(player);
+            Input.held.Add(KeyCode.Mouse0);
+            Engine.Step(5);
+            player.healthComponent.TakeDamage(new DamageInfo { damage = 1f, attacker = lemurian.gameObject, damageType = DamageType.Stun1s });
+            Game.Seconds(3f);
+            Input.held.Clear();
+
+            SlashCombo[] swings = seen.Entered<SlashCombo>().ToArray();
+            Assert.Equal(2, swings.Length);
+            float first = seen.TimeOf(swings[0]), second = seen.TimeOf(swings[1]);
+            // Up again long before the second swing: the swing's own time held it back.
+            Assert.Contains(seen.states, s => s.machine == "Body" && s.state is GenericCharacterMain && s.time < second - 1f);
+            Assert.InRange(second - first, swings[0].duration - Time.fixedDeltaTime, swings[0].duration + 2f * Time.fixedDeltaTime);
+        }
+
+        [Theory]
+        [InlineData(0.5f, 1)]
+        [InlineData(2f, 0)]
+        public void TheComboStepResetsOnlyAfterTheGraceTime(float graceFraction, int secondStep)
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run);
+            float grace = ((SteppedSkillDef)player.skillLocator.primary.skillDef).stepGraceDuration;
+            EntityStateMachine weapon = EntityStateMachine.FindByCustomName(player.gameObject, "Weapon");
+            using var seen = new Recorder(player);
+            Game.Hold(0.04f, KeyCode.Mouse0);
+            StepUntil(weapon.IsInMainState);
+            Game.Seconds(graceFraction * grace);
+            Game.Hold(0.04f, KeyCode.Mouse0);
+            Assert.Equal(new[] { 0, secondStep }, seen.Entered<SlashCombo>().Select(s => s.swingIndex));
+        }
+
+        [Fact]
+        public void ASpecialTappedBeforeTheHitWaitsForTheHitWindowToClose()
+        {
+            Run run = Game.Begin();
+            CharacterBody player = Adventurer(run);
+            run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            using var seen = new Recorder(player);
+            Input.held.Add(KeyCode.Mouse0);
+            Engine.Step(3);
+            Input.held.Add(KeyCode.Mouse1);
+            Engine.Step();
+            Input.held.Remove(KeyCode.Mouse1);
+            Game.Seconds(2f);
+            Input.held.Clear();
+
+            SlashCombo swing = seen.Entered<SlashCombo>().First();
+            float special = seen.TimeOf(seen.Entered<SpecialAttack>().Single());
+            Assert.True(seen.hits[0].time < special);
+            Assert.InRange(special - seen.TimeOf(swing), 0f, swing.duration);
+        }
+    }
+}

@@ -1,0 +1,371 @@
+// Issue 7 [specs]: the Special Attack energy bar, the twelve specs, the style prayers and the scepter's
+// Quick Prayers, each driven through the plug-in, a spawned Adventurer and enemies.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using OldSchoolRain.Survivors.Adventurer.SkillStates;
+using RoR2;
+using UnityEngine;
+using Xunit;
+
+namespace OldSchoolRain.Tests
+{
+    public class SpecsTests : IDisposable
+    {
+        readonly List<(CharacterBody victim, float dealt, DamageInfo info, float time)> hits = new List<(CharacterBody, float, DamageInfo, float)>();
+        readonly List<(string state, float time)> states = new List<(string, float)>();
+        readonly Action<DamageReport> onDamage;
+        readonly Action<EntityStateMachine, EntityStates.EntityState> onState;
+
+        public SpecsTests()
+        {
+            onDamage = r => hits.Add((r.victimBody, r.damageDealt, r.damageInfo, Time.fixedTime));
+            onState = (m, s) => states.Add((s.GetType().Name, Time.fixedTime));
+            GlobalEventManager.onServerDamageDealt += onDamage;
+            StateLog.onStateEntered += onState;
+        }
+
+        public void Dispose()
+        {
+            GlobalEventManager.onServerDamageDealt -= onDamage;
+            StateLog.onStateEntered -= onState;
+        }
+
+        /// The player's Adventurer with the given spec rows (row, spec skill), switched on to the style
+        /// (0 melee, 1 ranged, 2 magic), with no chance to crit unless asked.
+        static CharacterBody Adventurer(Run run, int style, params string[] rowsAndSpecs)
+        {
+            Loadout loadout = new Loadout();
+            for (int i = 0; i < rowsAndSpecs.Length; i += 2) loadout.Choose(rowsAndSpecs[i], rowsAndSpecs[i + 1]);
+            CharacterBody body = run.Player(default, loadout);
+            body.baseCrit = 0f;
+            body.RecalculateStats();
+            for (int i = 0; i < style; i++) Game.Hold(0.3f, KeyCode.LeftShift);
+            return body;
+        }
+
+        static float Energy(CharacterBody body) => SpecialAttackSkillDef.Energy(body.skillLocator.secondary);
+        static void Press(KeyCode key) { Input.held.Add(key); Engine.Step(); Input.held.Remove(key); Engine.Step(); }
+        float[] DealtTo(CharacterBody victim) => hits.Where(h => h.victim == victim).Select(h => h.dealt).ToArray();
+        int Entered(string state) => states.Count(s => s.state == state);
+        static bool Has(CharacterBody body, string buff) => body.HasBuff(BuffCatalog.buffDefs.First(b => b.name == buff));
+
+        static void GiveScepter(CharacterBody body)
+        {
+            body.inventory.GiveItem(ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("ITEM_ANCIENT_SCEPTER")));
+            Engine.Step();
+        }
+
+        static DamageInfo Hit(GameObject attacker, float damage, DamageType type = DamageType.Generic) =>
+            new DamageInfo { attacker = attacker, inflictor = attacker, damage = damage, damageType = type, position = Vector3.up };
+
+        // ---- the energy bar ----
+
+        [Fact]
+        public void ASpecSpendsItsCostAndTheBarRefillsIn24Seconds()
+        {
+            CharacterBody body = Adventurer(Game.Begin(), 0);
+            Press(KeyCode.Mouse1);
+            float energy = Energy(body);
+            Assert.InRange(energy, 50f, 50.2f);
+            Assert.Equal(1, Entered("MeleeSpecial"));
+            Game.Seconds((100f - energy) / 100f * 24f - 0.1f);
+            Assert.InRange(Energy(body), 99f, 99.9f);
+            Game.Seconds(0.2f);
+            Assert.Equal(100f, Energy(body));
+        }
+
+        [Fact]
+        public void ASpecIsNotReadyBelowItsCost()
+        {
+            // Heavy Ballista costs 65: after one, the held key fires the next when 35 has grown to 65.
+            Adventurer(Game.Begin(), 1, "RangedSpec", "AdventurerSpecHeavyBallista");
+            Game.Hold(10f, KeyCode.Mouse1);
+            float[] casts = states.Where(s => s.state == "BallistaSpecial").Select(s => s.time).ToArray();
+            Assert.Equal(2, casts.Length);
+            Assert.InRange(casts[1] - casts[0], 30f / 100f * 24f - 0.05f, 30f / 100f * 24f + 0.05f);
+        }
+
+        [Fact]
+        public void AChangeOfCooldownsInTheTickOfAPressNeitherFeedsNorDrainsTheBar()
+        {
+            // At 52 energy in ranged, holding the key while switching to magic (cooldowns x0.85) must not
+            // fire the 55-energy Volatile Nightmare Staff, and the bar keeps its level across the change.
+            CharacterBody body = Adventurer(Game.Begin(), 1, "RangedSpec", "AdventurerSpecHeavyBallista", "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
+            Press(KeyCode.Mouse1);
+            Game.Seconds((52f - Energy(body)) / 100f * 24f);
+            float before = Energy(body);
+            Input.held.Add(KeyCode.Mouse1);
+            Input.held.Add(KeyCode.LeftShift);
+            Engine.Step(3);
+            Input.held.Clear();
+            Assert.Equal(0, Entered("VolatileNightmareStaffSpecial"));
+            Assert.InRange(Energy(body), before, before + 0.5f);
+        }
+
+        // ---- melee specs ----
+
+        [Fact]
+        public void DragonClawsHitFourTimesFor16Times()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 0);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2.5f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(3f);
+            Assert.Equal(new[] { 8f, 4f, 2f, 2f }.Select(c => c * body.damage), DealtTo(lemurian));
+        }
+
+        [Fact]
+        public void ArmadylGodswordAddsItsCritBonus()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 0, "MeleeSpec", "AdventurerSpecArmadylGodsword");
+            body.baseCrit = 100f;
+            body.RecalculateStats();
+            CharacterBody golem = run.SpawnBody("GolemBody", new Vector3(0f, 0f, 2.5f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(4f);
+            // 16x, +50% at full crit chance, then doubled by the crit.
+            Assert.Equal(new[] { 16f * 1.5f * 2f * body.damage }, DealtTo(golem));
+            Assert.True(hits.Single().info.crit);
+        }
+
+        [Fact]
+        public void DragonDaggerStabsTwiceForAQuarterBar()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 0, "MeleeSpec", "AdventurerSpecDragonDagger");
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2.5f));
+            Press(KeyCode.Mouse1);
+            Assert.InRange(Energy(body), 75f, 75.2f);
+            Game.Seconds(3f);
+            Assert.Equal(new[] { 4f * body.damage, 4f * body.damage }, DealtTo(lemurian));
+        }
+
+        // ---- ranged specs ----
+
+        [Fact]
+        public void VenatorBowShootsTwoArrows()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 1);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(4f);
+            Assert.Equal(new[] { 3f * body.damage, 3f * body.damage }, DealtTo(lemurian));
+        }
+
+        [Fact]
+        public void DarkBowOrbsLandAfterTheirFlightThroughArmour()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 1, "RangedSpec", "AdventurerSpecDarkBow");
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
+            lemurian.baseArmor = 100f;
+            lemurian.RecalculateStats();
+            Press(KeyCode.Mouse1);
+            Game.Seconds(6f);
+            float[] shots = AkSoundEngine.posted.Where(p => p.name == "OsrsDarkBowFire" || p.name == "OsrsDarkBowHead").Select(p => p.time).ToArray();
+            var landed = hits.Where(h => h.victim == lemurian).ToArray();
+            Assert.Equal(2, shots.Length);
+            // 4.75x each, armour (which would halve it) ignored.
+            Assert.Equal(new[] { 4.75f * body.damage, 4.75f * body.damage }, landed.Select(h => h.dealt));
+            for (int i = 0; i < 2; i++) Assert.InRange(landed[i].time - shots[i], 0.5f, 3.7f);
+        }
+
+        [Fact]
+        public void HeavyBallistaPiercesALineOnceEachAndStopsAtAWall()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 1, "RangedSpec", "AdventurerSpecHeavyBallista");
+            CharacterBody first = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 4f));
+            CharacterBody second = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 7f));
+            run.AddWall(new Vector3(0f, 2f, 9.5f), new Vector3(10f, 4f, 1f));
+            CharacterBody behind = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 11.5f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(6f);
+            Assert.Equal(new[] { 11.2f * body.damage }, DealtTo(first));
+            Assert.Equal(new[] { 11.2f * body.damage }, DealtTo(second));
+            Assert.Empty(DealtTo(behind));
+        }
+
+        // ---- magic specs ----
+
+        [Theory]
+        [InlineData("AdventurerSpecIceBarrage", "AdventurerIceBurst")]
+        [InlineData("AdventurerSpecBloodBarrage", "AdventurerBloodBarrageArea")]
+        [InlineData("AdventurerSpecShadowBarrage", "AdventurerShadowBarrageArea")]
+        [InlineData("AdventurerSpecSmokeBarrage", "AdventurerSmokeBarrageArea")]
+        public void ABarrageFallsOnTheAimPointAndBlasts10Metres(string spec, string areaEffect)
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 2, "MagicSpec", spec);
+            CharacterBody aimed = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 15f));
+            CharacterBody beside = run.SpawnBody("LemurianBody", new Vector3(7f, 0f, 15f));
+            CharacterBody outside = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 28f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(4f);
+            Assert.Equal(4f * body.damage, DealtTo(aimed).First());
+            Assert.Equal(4f * body.damage, DealtTo(beside).First());
+            Assert.Empty(DealtTo(outside));
+            EffectData blast = EffectManager.spawned.Single(e => e.name == areaEffect).data;
+            Assert.Equal(10f, blast.scale);
+            Assert.InRange(Vector3.Distance(blast.origin, new Vector3(0f, 1f, 15f)), 0f, 1.5f);
+        }
+
+        [Fact]
+        public void VolatileNightmareStaffGrowsWithLevel()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
+            run.LevelUp(body, 9);
+            CharacterBody golem = run.SpawnBody("GolemBody", new Vector3(0f, 0f, 10f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(4f);
+            // 12.5x at level 1, 25x at level 30, in a straight line between.
+            Assert.Equal(12.5f * (1f + 9f / 29f) * body.damage, DealtTo(golem).Single(), 3);
+        }
+
+        [Fact]
+        public void VolatileNightmareStaffFiresABulletWhenNothingIsAimedAt()
+        {
+            // The queen's centre stands 19 degrees above the aim, outside the 10 degree search: the
+            // miss goes out as a bullet along the aim, which meets her legs.
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
+            CharacterBody queen = run.SpawnBody("BeetleQueen2Body", new Vector3(0f, 0f, 6f));
+            Press(KeyCode.Mouse1);
+            Game.Seconds(4f);
+            var hit = hits.Single(h => h.victim == queen);
+            Assert.Equal(12.5f * body.damage, hit.dealt);
+            Assert.InRange(hit.info.position.y, 1f, 2f);
+        }
+
+        [Fact]
+        public void ToxicStaffOfTheDeadHalvesTheHitsTakenFor8Seconds()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecToxicStaffOfTheDead");
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
+            Press(KeyCode.Mouse1);
+            Engine.Step(2);
+            Assert.Equal(0f, Energy(body), 0);
+            body.healthComponent.TakeDamage(Hit(lemurian.gameObject, 40f));
+            Game.Seconds(8f);
+            body.healthComponent.TakeDamage(Hit(lemurian.gameObject, 40f));
+            float[] taken = DealtTo(body);
+            Assert.Equal(2, taken.Length);
+            Assert.Equal(taken[1] / 2f, taken[0]);
+        }
+
+        // ---- the style prayer ----
+
+        [Theory]
+        [InlineData(0, "AdventurerPrayerPiety", "OsrsPiety")]
+        [InlineData(1, "AdventurerPrayerRigour", "OsrsRigour")]
+        [InlineData(2, "AdventurerPrayerAugury", "OsrsAugury")]
+        public void StylePrayerTakesTheStylesPrayerFor6Seconds(int style, string prayer, string sound)
+        {
+            CharacterBody body = Adventurer(Game.Begin(), style);
+            float damage = body.damage, armor = body.armor, crit = body.crit, cooldowns = body.skillLocator.primary.cooldownScale;
+            Press(KeyCode.R);
+            Engine.Step();
+            Assert.True(Has(body, prayer));
+            Assert.True(Game.Posted(sound));
+            Assert.Equal(damage * 1.25f, body.damage, 4);
+            Assert.Equal(armor + (style == 0 ? 50f : 0f), body.armor);
+            Assert.Equal(crit + (style == 1 ? 25f : 0f), body.crit);
+            Assert.Equal(cooldowns * (style == 2 ? 0.7f : 1f), body.skillLocator.primary.cooldownScale, 4);
+            Game.Seconds(5.8f);
+            Assert.True(Has(body, prayer));
+            Assert.False(Game.Posted("OsrsPrayerOff"));
+            Game.Seconds(0.2f);
+            Assert.False(Has(body, prayer));
+            Assert.True(Game.Posted("OsrsPrayerOff"));
+            Assert.Equal(damage, body.damage);
+        }
+
+        [Fact]
+        public void StylePrayerRechargesIn12Seconds()
+        {
+            Adventurer(Game.Begin(), 0);
+            Press(KeyCode.R);
+            Game.Seconds(11.9f);
+            Press(KeyCode.R);
+            Assert.Equal(1, Entered("StylePrayer"));
+            Game.Seconds(0.1f);
+            Press(KeyCode.R);
+            Assert.Equal(2, Entered("StylePrayer"));
+        }
+
+        // ---- the scepter ----
+
+        [Fact]
+        public void WithTheScepterHeldTheSpecialRunsQuickPrayers()
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 0);
+            CharacterBody near = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            CharacterBody far = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 30f));
+            GiveScepter(body);
+            Assert.Equal("AdventurerQuickPrayers", body.skillLocator.special.skillDef.skillName);
+            Press(KeyCode.R);
+            Assert.Equal(1, Entered("QuickPrayers"));
+            Assert.True(Has(body, "AdventurerQuickPrayerProtectFromMelee") && Has(body, "AdventurerQuickPrayerRedemption"));
+            // Protect from Melee cuts the close hit by 60%, not the far one.
+            body.healthComponent.TakeDamage(Hit(near.gameObject, 20f));
+            body.healthComponent.TakeDamage(Hit(far.gameObject, 20f));
+            float[] taken = DealtTo(body);
+            Assert.Equal(taken[1] * 0.4f, taken[0], 3);
+            // Redemption: a hit leaving under 10% heals a quarter of full health, once.
+            var healed = new List<float>();
+            Action<HealthComponent, float> onHeal = (h, amount) => { if (h == body.healthComponent) healed.Add(amount); };
+            HealLog.onHealed += onHeal;
+            body.healthComponent.TakeDamage(Hit(far.gameObject, body.healthComponent.health - 0.05f * body.healthComponent.fullHealth, DamageType.BypassArmor));
+            HealLog.onHealed -= onHeal;
+            Assert.Equal(new[] { 0.25f * body.healthComponent.fullHealth }, healed);
+            Assert.False(Has(body, "AdventurerQuickPrayerRedemption"));
+        }
+
+        [Theory]
+        [InlineData("AdventurerSpecIceBarrage")]
+        [InlineData("AdventurerSpecShadowBarrage")]
+        public void WithTheScepterHeldBarragesDoubleTheirEffect(string spec)
+        {
+            Run run = Game.Begin();
+            CharacterBody body = Adventurer(run, 2, "MagicSpec", spec);
+            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
+            GiveScepter(body);
+            Press(KeyCode.Mouse1);
+            Game.Seconds(2.5f);
+            Assert.Single(DealtTo(lemurian));
+            if (spec == "AdventurerSpecIceBarrage")
+                Assert.InRange(lemurian.GetComponent<SetStateOnHurt>().frozenTimer, 3f, 4f);   // 2 s without
+            else
+                Assert.Equal(12f * 0.6f, lemurian.damage, 4);                                  // -20% without
+        }
+
+        [Fact]
+        public void WithoutTheScepterModTheSpecialStaysTheStylePrayer()
+        {
+            Game.Load();
+            Assert.Contains(Game.log, l => l.Contains("Ancient Scepter: R vira AdventurerQuickPrayers"));
+            string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
+            string dll = Path.Combine(root, "example", Path.GetRelativePath(Path.Combine(root, "tests"), AppContext.BaseDirectory), "Example.dll");
+            var start = new ProcessStartInfo("dotnet", File.Exists(dll) ? $"\"{dll}\"" : $"run --project \"{Path.Combine(root, "example")}\"")
+            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            using Process example = Process.Start(start);
+            example.StandardInput.Write(string.Concat(Enumerable.Repeat("\n", 20)) + "4\n4\n" + string.Concat(Enumerable.Repeat("\n", 10)));
+            example.StandardInput.Close();
+            string output = example.StandardOutput.ReadToEnd();
+            example.WaitForExit();
+            Assert.Contains("Awake: Adventurer pronto", output);
+            Assert.Contains("state Aux: StylePrayer", output);
+            Assert.DoesNotContain("Ancient Scepter", output);
+            Assert.DoesNotContain("QuickPrayers", output);
+        }
+    }
+}
