@@ -134,7 +134,7 @@ namespace EntityStates
     {
         public GameObject projectilePrefab;
         public string attackSoundString;
-        public float baseDuration, baseDelayBeforeFiringProjectile, damageCoefficient, force, recoilAmplitude, bloom, projectilePitchBonus;
+        public float baseDuration, baseDelayBeforeFiringProjectile, damageCoefficient, force, recoilAmplitude, bloom;
         protected float stopwatch, duration, delayBeforeFiringProjectile;
         protected bool firedProjectile;
 

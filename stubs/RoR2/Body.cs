@@ -13,13 +13,11 @@ namespace RoR2
 
     public class CharacterBody : MonoBehaviour
     {
-        [Flags] public enum BodyFlags { None = 0, IgnoreFallDamage = 1, Mechanical = 2, ImmuneToExecutes = 4 }
 
         public string baseNameToken, subtitleNameToken;
         public Color bodyColor = Color.white;
         public Texture portraitIcon;
         public GameObject preferredPodPrefab, defaultCrosshairPrefab;
-        public BodyFlags bodyFlags;
         public HullClassification hullClassification;
         public bool isChampion, isPlayerControlled;
         public float baseMaxHealth = 100f, baseRegen = 1f, baseMaxShield, baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 15f,
@@ -41,7 +39,6 @@ namespace RoR2
         public int maxJumpCount { get; private set; }
         public float radius { get; private set; } = 0.5f;
         public bool isBoss => master && master.isBoss;
-        public bool isSprinting { get; set; }
         public bool hasEffectiveAuthority => true;
         public float aimTimer { get; private set; }
         public CharacterMaster master { get; set; }
@@ -57,8 +54,6 @@ namespace RoR2
         public Vector3 footPosition => transform.position;
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition + Vector3.up * 0.5f;
         public string GetDisplayName() => Language.GetString(baseNameToken);
-        public string GetUserName() => master && master.playerCharacterMasterController && master.playerCharacterMasterController.networkUser
-            ? master.playerCharacterMasterController.networkUser.userName : GetDisplayName();
 
         int[] buffs = new int[0];
         readonly List<TimedBuff> timedBuffs = new List<TimedBuff>();
@@ -106,8 +101,6 @@ namespace RoR2
             if (statsDirty) RecalculateStats();
             if (healthComponent && healthComponent.alive && regen != 0f) healthComponent.Heal(regen * Time.fixedDeltaTime, default, false);
         }
-
-        public void MarkAllStatsDirty() => statsDirty = true;
 
         public void RecalculateStats()
         {
@@ -176,8 +169,6 @@ namespace RoR2
                 if (timedBuffs[i].buffIndex == def.buffIndex) { timedBuffs.RemoveAt(i); RemoveBuff(def); }
         }
 
-        /// Seconds left on the longest timed stack of a buff (0 when none): what the buff bar shows.
-        public float GetTimedBuffRemaining(BuffDef def) => timedBuffs.Where(t => def && t.buffIndex == def.buffIndex).Select(t => t.timer).DefaultIfEmpty(0f).Max();
     }
 
     public class InputBankTest : MonoBehaviour
@@ -186,11 +177,10 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { wasDown = down; down = newState; }
         }
 
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact;
+        public ButtonState skill1, skill2, skill3, skill4, jump;
         public Vector3 moveVector;
         Vector3 _aimDirection = Vector3.forward;
         public Vector3 aimDirection { get => _aimDirection; set => _aimDirection = value.normalized; }
@@ -257,7 +247,6 @@ namespace RoR2
     public class ModelLocator : MonoBehaviour
     {
         public Transform modelTransform, modelBaseTransform;
-        public bool dontDetatchFromParent, noCorpse;
     }
 
     public class TeamComponent : MonoBehaviour
@@ -269,8 +258,6 @@ namespace RoR2
             TeamComponent team = gameObject ? gameObject.GetComponent<TeamComponent>() : null;
             return team ? team.teamIndex : TeamIndex.None;
         }
-
-        public static IEnumerable<TeamComponent> GetTeamMembers(TeamIndex index) => UnityEngine.Object.FindObjectsOfType<TeamComponent>().Where(t => t.teamIndex == index);
     }
 
     public class Inventory : MonoBehaviour
@@ -293,7 +280,7 @@ namespace RoR2
     {
         public HealthComponent healthComponent;
         public HurtBoxGroup hurtBoxGroup;
-        public bool isBullseye, isSniperTarget;
+        public bool isBullseye;
         public int indexInGroup;
         public TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
         public Collider collider => GetComponent<Collider>();
@@ -325,5 +312,4 @@ public class ChildLocator : MonoBehaviour
     public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
     public Transform FindChild(string childName) { int i = FindChildIndex(childName); return i >= 0 ? transformPairs[i].transform : null; }
     public Transform FindChild(int index) => index >= 0 && index < transformPairs.Length ? transformPairs[index].transform : null;
-    public GameObject FindChildGameObject(string childName) { Transform t = FindChild(childName); return t ? t.gameObject : null; }
 }

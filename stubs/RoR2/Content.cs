@@ -100,7 +100,6 @@ namespace RoR2
     public enum BuffIndex { None = -1 }
     public enum ItemIndex { None = -1 }
     public enum SurvivorIndex { None = -1 }
-    public enum MasterIndex { None = -1 }
 
     public class BuffDef : ScriptableObject
     {
@@ -183,7 +182,6 @@ namespace RoR2
     {
         public static List<SkillDef> skillDefs = new List<SkillDef>();
         public static List<SkillFamily> skillFamilies = new List<SkillFamily>();
-        public static SkillDef GetSkillDef(int index) => index >= 0 && index < skillDefs.Count ? skillDefs[index] : null;
     }
 
     public static class BuffCatalog
@@ -241,7 +239,6 @@ namespace RoR2
         static readonly Dictionary<string, Language> languages = new Dictionary<string, Language>();
         public static Language english => Get("en");
         public static Language currentLanguage { get; private set; } = english;
-        public static string currentLanguageName => currentLanguage.name;
         public static event Action onCurrentLanguageChanged;
 
         Language(string name) { this.name = name; }
@@ -256,7 +253,6 @@ namespace RoR2
         public string GetLocalizedStringByToken(string token) => strings.TryGetValue(token, out string s) ? s : english != this ? english.GetLocalizedStringByToken(token) : token;
         public static string GetString(string token) => token == null ? "" : currentLanguage.GetLocalizedStringByToken(token);
         public static string GetString(string token, string language) => Get(language).GetLocalizedStringByToken(token);
-        public static string GetStringFormatted(string token, params object[] args) => string.Format(GetString(token), args);
 
         /// The game's language switch.
         public static void SetCurrentLanguage(string languageName)

@@ -16,7 +16,6 @@ namespace RoR2
     {
         public byte a;
         public bool HasTeam(TeamIndex team) => team >= 0 && (a & (1 << (int)team)) != 0;
-        public void AddTeam(TeamIndex team) { if (team >= 0) a |= (byte)(1 << (int)team); }
         public void RemoveTeam(TeamIndex team) { if (team >= 0) a &= (byte)~(1 << (int)team); }
         public static TeamMask all => new TeamMask { a = 0x1F };
         public static TeamMask GetEnemyTeams(TeamIndex team) { TeamMask mask = all; mask.RemoveTeam(team); mask.RemoveTeam(TeamIndex.Neutral); return mask; }
@@ -59,7 +58,7 @@ namespace RoR2
     public class DamageInfo
     {
         public float damage, procCoefficient = 1f;
-        public bool crit, rejected, canRejectForce = true;
+        public bool crit, rejected;
         public GameObject attacker, inflictor;
         public Vector3 position, force;
         public DamageTypeCombo damageType;
@@ -79,7 +78,6 @@ namespace RoR2
         public readonly GameObject attacker;
         public readonly float damageDealt, combinedHealthBeforeDamage;
         public readonly DotController.DotIndex dotType;
-        public bool isFallDamage => false;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
         {
@@ -208,11 +206,6 @@ namespace RoR2
             CharacterMotor motor = GetComponent<CharacterMotor>();
             if (motor) motor.ApplyForce(force, alwaysApply, disableAirControlUntilCollision);
         }
-
-        public void Suicide(GameObject killerOverride = null)
-        {
-            if (alive) TakeDamage(new DamageInfo { damage = health * 10f, attacker = killerOverride, damageType = DamageType.BypassArmor });
-        }
     }
 
     /// Stand-in plumbing: heals done through HealthComponent.Heal, for the host to read.
@@ -285,7 +278,6 @@ namespace RoR2
     {
         public static bool ShouldDirectHitProceed(HealthComponent victim, TeamIndex attackerTeam)
             => victim && TeamComponent.GetObjectTeam(victim.gameObject) != attackerTeam;
-        public static bool ShouldSplashHitProceed(HealthComponent victim, TeamIndex attackerTeam) => ShouldDirectHitProceed(victim, attackerTeam);
     }
 
     /// Shows damage numbers; the stand-in keeps the ones it was asked to show.
@@ -458,12 +450,6 @@ namespace RoR2
 
         public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage)
             => (1f - 100f / (100f + amplificationPercentage)) * 100f;
-
-        public static CharacterBody HurtBoxColliderToBody(Collider collider)
-        {
-            HurtBox hurtBox = collider ? collider.GetComponent<HurtBox>() : null;
-            return hurtBox && hurtBox.healthComponent ? hurtBox.healthComponent.body : null;
-        }
     }
 }
 

@@ -36,11 +36,9 @@ namespace RoR2
         public uint genericUInt;
         public Color32 color = Color.white;
         public GameObject rootObject;
-        public int modelChildIndex = -1;
         GameObject reference;
 
         public void SetNetworkedObjectReference(GameObject networkedObject) => reference = networkedObject;
-        public GameObject ResolveNetworkedObjectReference() => reference;
         public void SetHurtBoxReference(HurtBox hurtBox) => reference = hurtBox ? hurtBox.gameObject : null;
         public void SetHurtBoxReference(GameObject gameObject) => reference = gameObject;
         public GameObject ResolveHurtBoxReference() => reference;
@@ -87,8 +85,7 @@ namespace RoR2
     {
         public EffectData effectData;
         public string soundName;
-        public bool applyScale, parentToReferencedTransform, positionAtReferencedTransform, disregardZScale;
-        public int effectIndex = -1;
+        public bool applyScale, parentToReferencedTransform, positionAtReferencedTransform;
 
         void Start()
         {

@@ -254,7 +254,7 @@ namespace RoR2.CharacterAI
 
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
-        public bool requireSkillReady, activationRequiresAimConfirmation, activationRequiresTargetLoS, selectionRequiresTargetLoS, noRepeat;
+        public bool requireSkillReady, activationRequiresAimConfirmation, activationRequiresTargetLoS, selectionRequiresTargetLoS;
         public float minUserHealthFraction = float.NegativeInfinity, maxUserHealthFraction = float.PositiveInfinity;
         public float minDistance, maxDistance = float.PositiveInfinity;
         public TargetType moveTargetType;
@@ -274,7 +274,6 @@ namespace RoR2.CharacterAI
         }
 
         public float aimVectorDampTime, aimVectorMaxSpeed;
-        public bool fullVision = true;
         public Target currentEnemy { get; } = new Target();
         public AISkillDriver selectedSkilldriver { get; private set; }
         CharacterMaster master;

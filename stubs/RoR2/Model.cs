@@ -13,7 +13,6 @@ namespace RoR2
 {
     public enum VisibilityLevel { Invisible, Cloaked, Revealed, Visible }
     public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
-    [Flags] public enum LimbFlags { None = 0, Head = 1, RightArm = 2, LeftArm = 4, RightCalf = 8, LeftCalf = 16 }
 
     [Serializable]
     public struct ItemDisplayRule
@@ -23,14 +22,12 @@ namespace RoR2
         public AssetReferenceGameObject followerPrefabAddress;
         public string childName;
         public Vector3 localPos, localAngles, localScale;
-        public LimbFlags limbMask;
     }
 
     [Serializable]
     public struct DisplayRuleGroup
     {
         public ItemDisplayRule[] rules;
-        public bool isEmpty => rules == null || rules.Length == 0;
     }
 
     public class ItemDisplayRuleSet : ScriptableObject
@@ -66,9 +63,8 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public AssetReferenceT<Material> defaultMaterialAddress;
             public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath;
+            public bool ignoreOverlays;
         }
 
         public CharacterBody body;
@@ -114,15 +110,12 @@ namespace RoR2
     public class SkinDef : ScriptableObject
     {
         [Serializable] public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
-        [Serializable] public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
 
         public string nameToken;
         public Sprite icon;
         public GameObject rootObject;
-        public SkinDef[] baseSkins = new SkinDef[0];
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
-        public MeshReplacement[] meshReplacements = new MeshReplacement[0];
         public UnlockableDef unlockableDef;
 
         /// Applies the skin's renderer infos and activations to a model, by the renderers' paths under the root.

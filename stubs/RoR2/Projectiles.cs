@@ -82,7 +82,6 @@ namespace RoR2.Projectile
         public string startSound;
         public LoopSoundDef flightSoundLoop;
         public float procCoefficient = 1f;
-        public bool allowPrediction = true;
         public GameObject owner { get; set; }
         public ProcChainMask procChainMask;
         public TeamFilter teamFilter => GetComponent<TeamFilter>();
@@ -138,7 +137,7 @@ namespace RoR2.Projectile
     public class ProjectileSimple : MonoBehaviour
     {
         public float desiredForwardSpeed, lifetime = 5f;
-        public bool updateAfterFiring, enableVelocityOverLifetime;
+        public bool updateAfterFiring;
         float stopwatch;
 
         void FixedUpdate()
@@ -186,7 +185,7 @@ namespace RoR2.Projectile
     public class ProjectileImpactExplosion : MonoBehaviour
     {
         public GameObject impactEffect, explosionEffect;
-        public float blastRadius, blastDamageCoefficient = 1f, lifetime;
+        public float blastRadius;
     }
 
     public class ProjectileTargetComponent : MonoBehaviour
@@ -266,7 +265,6 @@ namespace RoR2.Orbs
         public float duration;
         public float age { get; internal set; }
         public float distanceToTarget => target ? Vector3.Distance(origin, target.transform.position) : 0f;
-        public float timeUntilArrival => duration - age;
         public virtual void Begin() { }
         public virtual void OnArrival() { }
     }

@@ -239,7 +239,7 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
 
@@ -250,10 +250,7 @@ namespace RoR2
         public GenericSkill GetSkill(SkillSlot slot) => slot == SkillSlot.Primary ? primary : slot == SkillSlot.Secondary ? secondary
             : slot == SkillSlot.Utility ? utility : slot == SkillSlot.Special ? special : null;
 
-        public GenericSkill FindSkill(string skillName) => allSkills.FirstOrDefault(s => s.skillName == skillName);
 
-        public SkillSlot FindSkillSlot(GenericSkill skill) => !skill ? SkillSlot.None : skill == primary ? SkillSlot.Primary
-            : skill == secondary ? SkillSlot.Secondary : skill == utility ? SkillSlot.Utility : skill == special ? SkillSlot.Special : SkillSlot.None;
     }
 
     /// Runs one entity state at a time: a pending next state replaces the current one at the next tick.

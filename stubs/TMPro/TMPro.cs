@@ -17,7 +17,7 @@ namespace TMPro
         public TMP_FontAsset font;
         public Material fontSharedMaterial;
         public TextAlignmentOptions alignment;
-        public float fontSize = 36, fontSizeMin = 18, fontSizeMax = 72;
+        public float fontSizeMin = 18, fontSizeMax = 72;
         public bool enableAutoSizing, enableWordWrapping = true;
         // Fills "{0}" (or "{0:N}", N decimals) with the number.
         public void SetText(string format, float arg0) =>

@@ -183,11 +183,6 @@ namespace UnityEngine
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
     }
 
-    public static class Application
-    {
-        public static bool isPlaying => true;
-    }
-
     // Object.Instantiate: clones a hierarchy, copying what Unity would serialize and pointing
     // references into the source hierarchy at their clones.
     static class Clones

@@ -10,11 +10,6 @@ namespace UnityEngine.Networking
         public static bool active { get; internal set; } = true;
     }
 
-    public static class NetworkClient
-    {
-        public static bool active { get; internal set; } = true;
-    }
-
     public class NetworkMessage
     {
         public NetworkReader reader;

@@ -253,10 +253,5 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 v) => worldToLocalMatrix.MultiplyPoint3x4(v);
         public Vector3 TransformDirection(Vector3 v) => rotation * v;
         public Vector3 InverseTransformDirection(Vector3 v) => Quaternion.Inverse(rotation) * v;
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp = default)
-        {
-            var d = worldPosition - position;
-            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp == Vector3.zero ? Vector3.up : worldUp);
-        }
     }
 }

@@ -111,7 +111,6 @@ namespace UnityEngine
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = (Material[])value.Clone(); }
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public void SetPropertyBlock(MaterialPropertyBlock b) => block = b.Copy();
-        public void GetPropertyBlock(MaterialPropertyBlock into) => into.values = block.Copy().values;
         // World box around the local bounds.
         public Bounds bounds
         {
@@ -204,7 +203,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture t) => props.values[Id(name)] = t;
         public Texture GetTexture(string name) => props.values.TryGetValue(Id(name), out var t) ? t as Texture : null;
         public void EnableKeyword(string k) => keywords.Add(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Texture : Object

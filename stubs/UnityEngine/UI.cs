@@ -53,9 +53,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        float fill = 1;
         public Sprite sprite;
-        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
     public class LayoutElement : MonoBehaviour
