@@ -1,7 +1,6 @@
 // [build]: the example's start, and the OSRS readers (sprites, model file, poser, spotanims) over the placeholder data.
 using System;
 using System.Buffers.Binary;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using OldSchoolRain.Modules.Osrs;
@@ -19,20 +18,7 @@ namespace OldSchoolRain.Tests
         [Fact]
         public void TheExampleStartsThePlugInAndPrintsAwakesSteps()
         {
-            // tests/bin/<configuration>/<framework>/ -> example/bin/<configuration>/<framework>/Example.dll
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string dll = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "example", "bin", output.Parent.Name, output.Name, "Example.dll");
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(dll);
-            using Process example = Process.Start(start);
-            example.StandardInput.Close();
-            string printed = example.StandardOutput.ReadToEnd();
-            Assert.True(example.WaitForExit(60000));
-            Assert.Equal(0, example.ExitCode);
-            int[] at = new[] { "Awake: config em", "Awake: Adventurer pronto", "Awake: pacote de conteudo registrado", "run: OSRSAdventurerBody and LemurianBody" }
-                .Select(step => printed.IndexOf(step, StringComparison.Ordinal)).ToArray();
-            Assert.True(at.All(i => i >= 0), printed);
-            Assert.Equal(at.OrderBy(i => i), at);
+            Game.InOrder(Game.RunExample(""), "Awake: config em", "Awake: Adventurer pronto", "Awake: pacote de conteudo registrado", "run: OSRSAdventurerBody and LemurianBody");
         }
 
         [Fact]

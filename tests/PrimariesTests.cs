@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using EntityStates;
 using OldSchoolRain.Modules.BaseStates;
@@ -277,19 +275,9 @@ namespace OldSchoolRain.Tests
             Game.Load();
             float damage = AdventurerWeapons.dragonScimitar.damageCoefficient * BodyCatalog.FindBodyPrefab(Game.Adventurer).GetComponent<CharacterBody>().baseDamage;
             // The README's input: wait 10 steps, hold primary 130, utility 1, wait 20.
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "example", "bin", output.Parent.Name, output.Name, "Example.dll"));
-            using Process example = Process.Start(start);
-            example.StandardInput.Write(new string('\n', 10) + string.Concat(Enumerable.Repeat("1\n", 130)) + "3\n" + new string('\n', 20));
-            example.StandardInput.Close();
-            string printed = example.StandardOutput.ReadToEnd();
-            Assert.True(example.WaitForExit(60000));
-
-            string[] steps = { "state Weapon: SlashCombo", "sound " + AdventurerWeapons.dragonScimitar.attackSound, $"damage {damage:0.#} to LemurianBody",
-                "state Aux: SwitchStyle", "sound OsrsEquipRanged", "buff + " + AdventurerBuffs.rangedStyleBuff.name, "buff - " + AdventurerBuffs.meleeStyleBuff.name };
-            int[] at = steps.Select(step => printed.IndexOf(step, StringComparison.Ordinal)).ToArray();
-            Assert.True(at.All(i => i >= 0) && at.SequenceEqual(at.OrderBy(i => i)), printed);
+            string printed = Game.RunExample(new string('\n', 10) + string.Concat(Enumerable.Repeat("1\n", 130)) + "3\n" + new string('\n', 20));
+            Game.InOrder(printed, "state Weapon: SlashCombo", "sound " + AdventurerWeapons.dragonScimitar.attackSound, $"damage {damage:0.#} to LemurianBody",
+                "state Aux: SwitchStyle", "sound OsrsEquipRanged", "buff + " + AdventurerBuffs.rangedStyleBuff.name, "buff - " + AdventurerBuffs.meleeStyleBuff.name);
         }
 
         // ---- the rules the primaries rest on ----

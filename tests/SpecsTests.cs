@@ -2,8 +2,6 @@
 // Quick Prayers, each driven through the plug-in, a spawned Adventurer and enemies.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using OldSchoolRain.Survivors.Adventurer.SkillStates;
 using RoR2;
@@ -353,15 +351,7 @@ namespace OldSchoolRain.Tests
         {
             Game.Load();
             Assert.Contains(Game.log, l => l.Contains("Ancient Scepter: R vira AdventurerQuickPrayers"));
-            string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
-            string dll = Path.Combine(root, "example", Path.GetRelativePath(Path.Combine(root, "tests"), AppContext.BaseDirectory), "Example.dll");
-            var start = new ProcessStartInfo("dotnet", File.Exists(dll) ? $"\"{dll}\"" : $"run --project \"{Path.Combine(root, "example")}\"")
-            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            using Process example = Process.Start(start);
-            example.StandardInput.Write(string.Concat(Enumerable.Repeat("\n", 20)) + "4\n4\n" + string.Concat(Enumerable.Repeat("\n", 10)));
-            example.StandardInput.Close();
-            string output = example.StandardOutput.ReadToEnd();
-            example.WaitForExit();
+            string output = Game.RunExample(string.Concat(Enumerable.Repeat("\n", 20)) + "4\n4\n" + string.Concat(Enumerable.Repeat("\n", 10)));
             Assert.Contains("Awake: Adventurer pronto", output);
             Assert.Contains("state Aux: StylePrayer", output);
             Assert.DoesNotContain("Ancient Scepter", output);

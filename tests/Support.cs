@@ -2,6 +2,7 @@
 // scepter and options-menu mods installed); each test then starts its own run and steps time.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
@@ -64,6 +65,30 @@ namespace OldSchoolRain.Tests
         }
 
         public static bool Posted(string sound) => AkSoundEngine.posted.Any(p => p.name == sound);
+
+        /// Runs the built example program with the given standard input and arguments; returns what it printed.
+        public static string RunExample(string input, params string[] args)
+        {
+            // tests/bin/<configuration>/<framework>/ -> example/bin/<configuration>/<framework>/Example.dll
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "example", "bin", output.Parent.Name, output.Name, "Example.dll"));
+            foreach (string arg in args) start.ArgumentList.Add(arg);
+            using Process example = Process.Start(start);
+            example.StandardInput.Write(input);
+            example.StandardInput.Close();
+            string printed = example.StandardOutput.ReadToEnd();
+            Assert.True(example.WaitForExit(60000));
+            Assert.Equal(0, example.ExitCode);
+            return printed;
+        }
+
+        /// Each step appears in the printed text, in this order.
+        public static void InOrder(string printed, params string[] steps)
+        {
+            int[] at = steps.Select(step => printed.IndexOf(step, StringComparison.Ordinal)).ToArray();
+            Assert.True(at.All(i => i >= 0) && at.SequenceEqual(at.OrderBy(i => i)), printed);
+        }
 
         /// A loadout choosing a variant in one of the Adventurer's rows (by the row's skill name).
         public static Loadout Choose(this Loadout loadout, string row, string skillName)
