@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
-using BepInEx.Logging;
 using OldSchoolRain;
 using OldSchoolRain.Survivors.Adventurer;
 using RoR2;
