@@ -196,9 +196,9 @@ namespace RoR2
         {
             CharacterMotor motor = GetComponent<CharacterMotor>();
             if (!motor) return;
-            Vector3 change = forceInfo.massIsOne ? forceInfo.force : forceInfo.force / Mathf.Max(1f, motor.mass);
             if (forceInfo.resetVelocity) motor.velocity = Vector3.zero;
-            motor.ApplyForce(change * Mathf.Max(1f, motor.mass));
+            // A mass-independent force is the velocity change itself.
+            motor.ApplyForce(forceInfo.massIsOne ? forceInfo.force * Mathf.Max(1f, motor.mass) : forceInfo.force);
         }
 
         public void TakeDamageForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)

@@ -23,7 +23,7 @@ namespace RoR2
     internal static class GameResources
     {
         static readonly Dictionary<string, UnityEngine.Object> cache = new Dictionary<string, UnityEngine.Object>();
-        static readonly string[] vanillaBuffs = { "ArmorBoost", "Blight", "CloakSpeed", "FullCrit", "HiddenInvincibility", "Immune", "MedkitHeal", "NoCooldowns", "Pulverized", "Warbanner", "Weak" };
+        internal static readonly string[] vanillaBuffs = { "ArmorBoost", "Blight", "CloakSpeed", "FullCrit", "HiddenInvincibility", "Immune", "MedkitHeal", "NoCooldowns", "Pulverized", "Warbanner", "Weak" };
         internal static readonly string[] enemyBodies = { "LemurianBody", "GolemBody", "BeetleQueen2Body" };
 
         /// The engine asks here for what it loads by address.
@@ -268,7 +268,7 @@ namespace RoR2
         {
             ContentPack pack = args.output;
             pack.bodyPrefabs.Add(new[] { "CommandoBody" }.Concat(GameResources.enemyBodies).Select(b => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + b)).ToArray());
-            pack.buffDefs.Add(new[] { "ArmorBoost", "Blight", "CloakSpeed", "FullCrit", "HiddenInvincibility", "Immune", "MedkitHeal", "NoCooldowns", "Pulverized", "Warbanner", "Weak" }
+            pack.buffDefs.Add(GameResources.vanillaBuffs
                 .Select(b => LegacyResourcesAPI.Load<BuffDef>("BuffDefs/" + b)).ToArray());
             pack.itemDefs.Add(GameResources.ItemDefs());
             pack.projectilePrefabs.Add(new[] { "SyringeProjectile", "MageFireboltBasic", "MageIceBombProjectile" }.Select(p => LegacyResourcesAPI.Load<GameObject>("Prefabs/Projectiles/" + p)).ToArray());
