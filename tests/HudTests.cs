@@ -20,10 +20,6 @@ using Xunit;
 
 namespace OldSchoolRain.Tests
 {
-    /// A stand-in for the LookingGlass mod: only its guid matters to the Adventurer.
-    [BepInPlugin("droppod.lookingglass", "LookingGlass", "1.0.0")]
-    public class LookingGlassStandIn : BaseUnityPlugin { }
-
     public class HudTests
     {
         static HUD Hud() => UnityEngine.Object.FindObjectsOfType<HUD>().Single();
@@ -293,7 +289,7 @@ namespace OldSchoolRain.Tests
                 Assert.True(process.ExitCode == 0 && System.Text.RegularExpressions.Regex.IsMatch(output, @"Passed:\s+1\b"), output);
                 return;
             }
-            Chainloader.Start(Path.Combine(Game.Root, "WithLookingGlass"), typeof(OldSchoolRainPlugin), typeof(LookingGlassStandIn));
+            Chainloader.Start(Path.Combine(Game.Root, "WithLookingGlass"), typeof(OldSchoolRainPlugin), typeof(LookingGlass.LookingGlassPlugin));
             ContentManager.LoadContent();
             Run.Begin().Player();
             Game.Hold(0.1f, KeyCode.R);

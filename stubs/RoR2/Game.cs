@@ -61,7 +61,7 @@ namespace RoR2
         public NetworkUser networkUser;
         public CharacterMaster master => GetComponent<CharacterMaster>();
 
-        public static bool CanSendBodyInput(NetworkUser networkUser, out LocalUser localUser, out object inputPlayer, out object cameraRigController, out bool onlyAllowMovement)
+        public static bool CanSendBodyInput(NetworkUser networkUser, out LocalUser localUser, out Rewired.Player inputPlayer, out object cameraRigController, out bool onlyAllowMovement)
         {
             localUser = networkUser ? networkUser.localUser : null;
             inputPlayer = null;
