@@ -1,12 +1,13 @@
-// [build]: the example's start, and the OSRS readers (sprites, model file, poser, spotanims) over the placeholder data.
+// [build]: the example's start (with a swing and a style switch), and the OSRS readers (sprites, model file, poser, spotanims) over the placeholder data.
 using System;
 using System.Buffers.Binary;
 using System.IO;
 using System.Linq;
 using OldSchoolRain.Modules.Osrs;
+using OldSchoolRain.Survivors.Adventurer;
+using RoR2;
 using UnityEngine;
 using Xunit;
-using Weapon = OldSchoolRain.Survivors.Adventurer.Components.AdventurerOsrsModel.Weapon;
 
 namespace OldSchoolRain.Tests
 {
@@ -16,9 +17,15 @@ namespace OldSchoolRain.Tests
             Path.Combine(new[] { Path.GetDirectoryName(typeof(OldSchoolRainPlugin).Assembly.Location), "OsrsData" }.Concat(parts).ToArray());
 
         [Fact]
-        public void TheExampleStartsThePlugInAndPrintsAwakesSteps()
+        public void TheExampleStartsThePlugInThenShowsAScimitarSwingAndASwitchToRangedFromTypedKeys()
         {
-            Game.InOrder(Game.RunExample(""), "Awake: config em", "Awake: Adventurer pronto", "Awake: pacote de conteudo registrado", "run: OSRSAdventurerBody and LemurianBody");
+            Game.Load();
+            float damage = AdventurerWeapons.dragonScimitar.damageCoefficient * BodyCatalog.FindBodyPrefab(Game.Adventurer).GetComponent<CharacterBody>().baseDamage;
+            // The README's input: wait 10 steps, hold primary 130, utility 1, wait 20.
+            string printed = Game.RunExample(new string('\n', 10) + string.Concat(Enumerable.Repeat("1\n", 130)) + "3\n" + new string('\n', 20));
+            Game.InOrder(printed, "Awake: config em", "Awake: Adventurer pronto", "Awake: pacote de conteudo registrado", "run: OSRSAdventurerBody and LemurianBody",
+                "state Weapon: SlashCombo", "sound " + AdventurerWeapons.dragonScimitar.attackSound, $"damage {damage:0.#} to LemurianBody",
+                "state Aux: SwitchStyle", "sound OsrsEquipRanged", "buff + " + AdventurerBuffs.rangedStyleBuff.name, "buff - " + AdventurerBuffs.meleeStyleBuff.name);
         }
 
         [Fact]
@@ -35,15 +42,9 @@ namespace OldSchoolRain.Tests
         }
 
         [Fact]
-        public void TheModelFileHoldsWhatTheCodeNamesAndASequenceMovesItsPoints()
+        public void ASequenceMovesTheModelsPointsAndResetPutsThemBack()
         {
             OsrsModelData data = OsrsModelData.Load(Data("adventurer.osrs"));
-            foreach (Weapon weapon in Enum.GetValues<Weapon>())
-                Assert.NotNull(data.Loadout("default_" + weapon.ToString().ToLowerInvariant()));
-            foreach (string sequence in new[] { "slash", "whip", "maul", "colossal", "bow", "blowpipe", "crossbow", "chinchompa", "cast_surge", "sanguinesti",
-                "tumekens_cast", "claws_spec", "ags_spec", "dds_spec", "ballista_spec", "cast_barrage", "nightmare_spec", "sotd_spec", "emote_headbang", "teleport" })
-                Assert.NotEmpty(data.Sequence(sequence).frames);
-
             var poser = new OsrsPoser(data, data.Loadout("default_dragonscimitar"));
             float[][] rest = { (float[])poser.X.Clone(), (float[])poser.Y.Clone(), (float[])poser.Z.Clone() };
             OsrsSequence slash = data.Sequence("slash");

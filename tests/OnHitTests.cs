@@ -4,6 +4,7 @@ using System.Linq;
 using BepInEx.Configuration;
 using OldSchoolRain.Survivors.Adventurer;
 using OldSchoolRain.Survivors.Adventurer.Components;
+using OldSchoolRain.Survivors.Adventurer.SkillStates;
 using RiskOfOptions;
 using RoR2;
 using UnityEngine;
@@ -14,52 +15,14 @@ namespace OldSchoolRain.Tests
     /// The on-hit effects of the weapons and specs, each from a hit the Adventurer makes in a run.
     public class OnHitTests
     {
-        /// The server's damage reports, with the time each came, while it is open.
-        sealed class Hits : IDisposable
-        {
-            public readonly List<(float time, DamageReport report)> all = new List<(float, DamageReport)>();
-            public Hits() { GlobalEventManager.onServerDamageDealt += Add; }
-            void Add(DamageReport report) => all.Add((Time.time, report));
-            public void Dispose() => GlobalEventManager.onServerDamageDealt -= Add;
-            public List<DamageReport> On(CharacterBody victim) => all.Where(h => h.report.victimBody == victim).Select(h => h.report).ToList();
-            public float Dealt(CharacterBody victim) => On(victim).Sum(r => r.damageDealt);
-        }
-
-        /// The local Adventurer with a loadout choosing the weapon and spec of a style, switched to that style;
-        /// the rolls (crits, chances) seeded.
-        static CharacterBody Adventurer(Run run, CombatStyle style, string weapon = null, string spec = null, int seed = 0)
-        {
-            UnityEngine.Random.InitState(seed);
-            var loadout = new Loadout();
-            if (weapon != null) loadout.Choose(AdventurerStyleController.weaponRowNames[(int)style], weapon);
-            if (spec != null) loadout.Choose(AdventurerStyleController.specRowNames[(int)style], spec);
-            CharacterBody body = run.Player(Vector3.zero, loadout);
-            for (int i = 0; i < (int)style; i++) { Game.Hold(0.1f, KeyCode.LeftShift); Game.Seconds(0.3f); }
-            Assert.Equal(style, AdventurerStyleController.CurrentStyle(body));
-            return body;
-        }
-
-        /// Holds the key until the condition holds (at most the given seconds), then lets go.
-        static void FireUntil(KeyCode key, Func<bool> done, float seconds = 6f)
-        {
-            Input.held.Add(key);
-            for (int i = 0; i < seconds / Time.fixedDeltaTime && !done(); i++) Engine.Step();
-            Input.held.Remove(key);
-            Assert.True(done(), "the hit never came");
-        }
-
-        static CharacterBody Enemy(Run run, float x, float z, string name = "LemurianBody") => run.SpawnBody(name, new Vector3(x, 0f, z));
-
-        static void GiveScepter(CharacterBody body) => body.inventory.GiveItem(ItemCatalog.FindItemIndex("ITEM_ANCIENT_SCEPTER"));
-
         [Fact]
         public void AFireSurgeHitBurnsTheVictimForTheHitAgainWithinFourSeconds()
         {
             Run run = Game.Begin();
-            Adventurer(run, CombatStyle.Magic, "AdventurerFireBolt");
-            CharacterBody lemurian = Enemy(run, 0f, 10f);
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(lemurian).Any());
+            run.ArmedAdventurer(CombatStyle.Magic, "AdventurerFireBolt");
+            CharacterBody lemurian = run.Enemy(0f, 10f);
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(lemurian).Any());
             float hit = hits.On(lemurian).Single().damageDealt;
             Game.Seconds(4.05f);
             Assert.Equal(hit, hits.On(lemurian).Where(r => r.dotType == DotController.DotIndex.Burn).Sum(r => r.damageDealt), 2);
@@ -71,16 +34,16 @@ namespace OldSchoolRain.Tests
         public void AnEarthSurgeHitTakesTwentyArmourForFourSeconds()
         {
             Run run = Game.Begin();
-            Adventurer(run, CombatStyle.Magic, "AdventurerEarthSurge");
-            CharacterBody golem = Enemy(run, 0f, 10f, "GolemBody");
+            run.ArmedAdventurer(CombatStyle.Magic, "AdventurerEarthSurge");
+            CharacterBody golem = run.Enemy(0f, 10f, "GolemBody");
             float armour = golem.armor;
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count == 1);
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count == 1);
             Engine.Step();
             Assert.True(golem.HasBuff(AdventurerBuffs.earthSurgeDebuff));
             Assert.Equal(armour - 20f, golem.armor);
             // The next surge lands on the lowered armour: 2 - 100/120 of the first.
-            FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count == 2);
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count == 2);
             Assert.Equal(hits.On(golem)[0].damageDealt * (2f - 100f / 120f), hits.On(golem)[1].damageDealt, 2);
             Game.Seconds(3.9f);
             Assert.True(golem.HasBuff(AdventurerBuffs.earthSurgeDebuff));
@@ -93,11 +56,11 @@ namespace OldSchoolRain.Tests
         public void AWindSurgeHitStunsAndKnocksBackTheEnemiesAroundTheVictimButNoChampion()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Magic, "AdventurerWindSurge");
-            CharacterBody victim = Enemy(run, 0f, 10f), near = Enemy(run, 3f, 10f), far = Enemy(run, -7f, 10f);
-            CharacterBody queen = Enemy(run, -4f, 13f, "BeetleQueen2Body");
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Magic, "AdventurerWindSurge");
+            CharacterBody victim = run.Enemy(0f, 10f), near = run.Enemy(3f, 10f), far = run.Enemy(-7f, 10f);
+            CharacterBody queen = run.Enemy(-4f, 13f, "BeetleQueen2Body");
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
             Vector3 flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
             // Away from the Adventurer, the victim at 12 m/s and 10 up, those around it at half.
             foreach ((CharacterBody body, float speed) in new[] { (victim, 12f), (near, 6f) })
@@ -120,10 +83,10 @@ namespace OldSchoolRain.Tests
         public void ASplashHitLowersTheOtherEnemiesWithinFiveMetresByHalfTheHitOnTheNextStep(CombatStyle style, string weapon, string effect)
         {
             Run run = Game.Begin();
-            Adventurer(run, style, weapon);
-            CharacterBody victim = Enemy(run, 0f, 10f), near = Enemy(run, 4f, 10f), far = Enemy(run, -6f, 10f), nearTheNear = Enemy(run, 8f, 10f);
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
+            run.ArmedAdventurer(style, weapon);
+            CharacterBody victim = run.Enemy(0f, 10f), near = run.Enemy(4f, 10f), far = run.Enemy(-6f, 10f), nearTheNear = run.Enemy(8f, 10f);
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
             float hit = hits.Dealt(victim);
             Assert.Equal(0f, hits.Dealt(near));
             Engine.Step();
@@ -141,14 +104,14 @@ namespace OldSchoolRain.Tests
         public void ASanguinestiHitSometimesHealsHalfTheDamageUpToATenthOfHealth()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Magic, "AdventurerSanguinestiStaff", seed: 8);
-            CharacterBody queen = Enemy(run, 0f, 14f, "BeetleQueen2Body");
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Magic, "AdventurerSanguinestiStaff", seed: 8);
+            CharacterBody queen = run.Enemy(0f, 14f, "BeetleQueen2Body");
             player.healthComponent.TakeDamage(new DamageInfo { damage = 100f, attacker = queen.gameObject, position = player.corePosition });
             var heals = new List<float>();
             Action<HealthComponent, float> healed = (target, amount) => { if (target == player.healthComponent) heals.Add(amount); };
             HealLog.onHealed += healed;
-            using var hits = new Hits();
-            try { FireUntil(KeyCode.Mouse0, () => hits.On(queen).Count == 10, 30f); }
+            using var hits = new Recorder();
+            try { Game.FireUntil(KeyCode.Mouse0, () => hits.On(queen).Count == 10, 30f); }
             finally { HealLog.onHealed -= healed; }
             // Some hits heal, not all; 0.5 × 222 is over the cap, 10% of 110.
             Assert.InRange(heals.Count, 1, 5);
@@ -160,19 +123,19 @@ namespace OldSchoolRain.Tests
         public void FiveBlowpipeDartsStackVenomFiveTimesAndEachTickIsOneHitOfTheirSum()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Ranged, "AdventurerToxicBlowpipe");
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, "AdventurerToxicBlowpipe");
             // Attack speed ×3: a dart every 0.4 s, so five fit in the venom's 3 s.
             player.baseAttackSpeed *= 3f;
             player.RecalculateStats();
-            CharacterBody golem = Enemy(run, 0f, 10f, "GolemBody");
-            using var hits = new Hits();
+            CharacterBody golem = run.Enemy(0f, 10f, "GolemBody");
+            using var hits = new Recorder();
             bool Dart(DamageReport r) => !AdventurerVenom.IsVenom(r.damageInfo.damageType);
-            FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count(Dart) == 5);
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count(Dart) == 5);
             Assert.Equal(5, golem.GetBuffCount(AdventurerBuffs.venomDebuff));
             Game.Seconds(3.5f);
             Assert.Equal(0, golem.GetBuffCount(AdventurerBuffs.venomDebuff));
             Assert.Null(golem.GetComponent<AdventurerVenom>());
-            List<(float time, DamageReport report)> ticks = hits.all.Where(h => AdventurerVenom.IsVenom(h.report.damageInfo.damageType)).ToList();
+            var ticks = hits.hits.Where(h => AdventurerVenom.IsVenom(h.report.damageInfo.damageType)).ToList();
             Assert.All(ticks, t => Assert.Equal(DamageColorIndex.Poison, t.report.damageInfo.damageColorIndex));
             Assert.Equal(ticks.Count, ticks.Select(t => t.time).Distinct().Count());
             Assert.Equal(0.3f * hits.On(golem).Where(Dart).Sum(r => r.damageDealt), ticks.Sum(t => t.report.damageDealt), 2);
@@ -188,12 +151,12 @@ namespace OldSchoolRain.Tests
             var loadout = new Loadout().Choose("RangedWeapon", "AdventurerToxicBlowpipe");
             CharacterBody one = run.Player(new Vector3(-1f, 0f, 0f), loadout), two = run.Player(new Vector3(1f, 0f, 0f), loadout);
             Game.Hold(0.1f, KeyCode.LeftShift);
-            CharacterBody golem = Enemy(run, 0f, 10f, "GolemBody");
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count(r => !AdventurerVenom.IsVenom(r.damageInfo.damageType)) == 4, 3f);
+            CharacterBody golem = run.Enemy(0f, 10f, "GolemBody");
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(golem).Count(r => !AdventurerVenom.IsVenom(r.damageInfo.damageType)) == 4, 3f);
             Game.Seconds(0.4f);
             Assert.Equal(4, golem.GetBuffCount(AdventurerBuffs.venomDebuff));
-            var ticks = hits.all.Where(h => AdventurerVenom.IsVenom(h.report.damageInfo.damageType)).GroupBy(h => h.time).Last().Select(h => h.report).ToList();
+            var ticks = hits.hits.Where(h => AdventurerVenom.IsVenom(h.report.damageInfo.damageType)).GroupBy(h => h.time).Last().Select(h => h.report).ToList();
             Assert.Equal(new[] { one, two }, ticks.Select(r => r.attackerBody).OrderBy(b => b.transform.position.x));
             Assert.All(ticks, r => Assert.Equal(2f * 0.3f * 57.6f / 9f, r.damageDealt, 3));
         }
@@ -203,14 +166,14 @@ namespace OldSchoolRain.Tests
         {
             for (int shot = 0; shot < 60; shot++)
             {
-                CharacterBody victim = Enemy(run, 0f, 10f, victimName);
+                CharacterBody victim = run.Enemy(0f, 10f, victimName);
                 Engine.Step();
                 if (health > 0f) victim.healthComponent.health = health;
-                using var hits = new Hits();
-                FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
+                using var hits = new Recorder();
+                Game.FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
                 Game.Seconds(0.1f);
                 if (hits.On(victim).Count > 1 || !victim.healthComponent.alive && EffectManager.spawned.Any(e => e.name == "AdventurerRubyBoltEffect"))
-                    return (victim, hits.all.Where(h => h.report.victimBody == victim).ToList());
+                    return (victim, hits.hits.Where(h => h.report.victimBody == victim).Select(h => (h.time, h.report)).ToList());
                 UnityEngine.Object.Destroy(victim.gameObject);
                 Game.Seconds(3f);
             }
@@ -223,7 +186,7 @@ namespace OldSchoolRain.Tests
         public void ARubyBoltHitsForAFifthOfCurrentHealthAtMostTwelveTimesDamageOnTheNextStep(string victimName)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Ranged, "AdventurerArmadylCrossbow", seed: 1);
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, "AdventurerArmadylCrossbow", seed: 1);
             int logged = Game.log.Count;
             (CharacterBody victim, List<(float time, DamageReport report)> hits) = RubyBolt(run, victimName);
             Assert.Equal(2, hits.Count);
@@ -241,7 +204,7 @@ namespace OldSchoolRain.Tests
         public void ARubyBoltOnAVictimTheBoltKilledShowsItsPredictedNumber()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Ranged, "AdventurerArmadylCrossbow", seed: 1);
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, "AdventurerArmadylCrossbow", seed: 1);
             // The game's damage numbers, as the player gets them with the OSRS hitsplats turned off in the options.
             var hitsplats = (ConfigEntry<bool>)ModSettingsManager.options.Select(o => o.entry).First(e => e.Definition.Key == "Hitsplats");
             hitsplats.Value = false;
@@ -264,10 +227,10 @@ namespace OldSchoolRain.Tests
         public void AColossalBladeSwingGrowsWithTheSizeOfTheVictim(string victimName, float factor)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Melee, "AdventurerColossalBlade");
-            CharacterBody victim = Enemy(run, 0f, 2f, victimName);
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Melee, "AdventurerColossalBlade");
+            CharacterBody victim = run.Enemy(0f, 2f, victimName);
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse0, () => hits.On(victim).Any());
             DamageReport swing = hits.On(victim).Single();
             Assert.Equal(23f * player.damage * factor * (swing.damageInfo.crit ? 2f : 1f), swing.damageDealt, 2);
         }
@@ -276,12 +239,13 @@ namespace OldSchoolRain.Tests
         public void PowerOfDeathHalvesTheDamageTheAdventurerTakesForEightSeconds()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Magic, spec: "AdventurerSpecToxicStaffOfTheDead");
-            CharacterBody lemurian = Enemy(run, 0f, 3f);
-            using var hits = new Hits();
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Magic, spec: "AdventurerSpecToxicStaffOfTheDead");
+            CharacterBody lemurian = run.Enemy(0f, 3f);
+            using var hits = new Recorder();
             void Bite() => player.healthComponent.TakeDamage(new DamageInfo { damage = 20f, attacker = lemurian.gameObject, position = player.corePosition });
             Bite();
-            FireUntil(KeyCode.Mouse1, () => player.HasBuff(AdventurerBuffs.powerOfDeathBuff), 2f);
+            Game.FireUntil(KeyCode.Mouse1, () => player.HasBuff(AdventurerBuffs.powerOfDeathBuff), 2f);
+            Assert.Equal(0f, SpecialAttackSkillDef.Energy(player.skillLocator.secondary), 0);
             Bite();
             Game.Seconds(8.02f);
             Bite();
@@ -292,10 +256,10 @@ namespace OldSchoolRain.Tests
         public void EachVenatorArrowBouncesToTheTwoNearestOtherEnemiesWithinFortyMetresAtTwoThirds()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Ranged, spec: "AdventurerSpecVenatorBow");
-            CharacterBody first = Enemy(run, 0f, 10f), second = Enemy(run, 20f, 10f), third = Enemy(run, 20f, 45f), beyond = Enemy(run, 60f, 45f);
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse1, () => hits.On(first).Any(), 3f);
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, spec: "AdventurerSpecVenatorBow");
+            CharacterBody first = run.Enemy(0f, 10f), second = run.Enemy(20f, 10f), third = run.Enemy(20f, 45f), beyond = run.Enemy(60f, 45f);
+            using var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse1, () => hits.On(first).Any(), 3f);
             float arrow = hits.On(first).Single().damageDealt;
             Assert.Equal(3f * player.damage, arrow, 3);
             // Hop to hop: 20 m to the second, 35 m on to the third, 40+ to the last.
@@ -304,31 +268,20 @@ namespace OldSchoolRain.Tests
             Assert.Equal(0f, hits.Dealt(beyond));
             Assert.Equal(2, EffectManager.spawned.Count(e => e.name == "AdventurerVenatorTracer"));
             Assert.True(Game.Posted("OsrsVenatorBounce1") && Game.Posted("OsrsVenatorBounce2"));
+            // The bow shoots two arrows.
+            Game.Seconds(3f);
+            Assert.Equal(new[] { arrow, arrow }, hits.On(first).Select(r => r.damageDealt));
         }
 
         [Fact]
-        public void AHeavyBallistaBoltPiercesEveryEnemyOnItsLineOnceAndStopsAtAWall()
+        public void ADarkBowShotDamagesItsTargetThroughArmourWhenTheOrbArrives()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Ranged, spec: "AdventurerSpecHeavyBallista");
-            CharacterBody first = Enemy(run, 0f, 8f), second = Enemy(run, 0f, 13f), behind = Enemy(run, 0f, 24f);
-            run.AddWall(new Vector3(0f, 2f, 18f), new Vector3(10f, 4f, 1f));
-            using var hits = new Hits();
-            FireUntil(KeyCode.Mouse1, () => hits.On(first).Any(), 4f);
-            Game.Seconds(1f);
-            Assert.Single(hits.On(first));
-            Assert.Single(hits.On(second));
-            Assert.Equal(hits.Dealt(first), hits.Dealt(second));
-            Assert.Empty(hits.On(behind));
-        }
-
-        [Fact]
-        public void ADarkBowShotDamagesItsTargetWhenTheOrbArrives()
-        {
-            Run run = Game.Begin();
-            Adventurer(run, CombatStyle.Ranged, spec: "AdventurerSpecDarkBow");
-            CharacterBody golem = Enemy(run, 0f, 20f, "GolemBody");
-            using var hits = new Hits();
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, spec: "AdventurerSpecDarkBow");
+            CharacterBody golem = run.Enemy(0f, 20f, "GolemBody");
+            golem.baseArmor = 100f;
+            golem.RecalculateStats();
+            using var hits = new Recorder();
             var tracers = new List<(float time, float flight)>();
             Input.held.Add(KeyCode.Mouse1);
             for (int i = 0; i < 250; i++)
@@ -339,26 +292,27 @@ namespace OldSchoolRain.Tests
                 Input.held.Clear();
             }
             Assert.Equal(2, tracers.Count);
-            List<(float time, DamageReport report)> shots = hits.all.Where(h => h.report.victimBody == golem).ToList();
+            var shots = hits.hits.Where(h => h.report.victimBody == golem).ToList();
             Assert.Equal(2, shots.Count);
             for (int i = 0; i < 2; i++)
             {
                 Assert.Equal(tracers[i].time + tracers[i].flight, shots[i].time, 0.021f);
-                Assert.Equal(DamageType.BypassArmor, shots[i].report.damageInfo.damageType.damageType & DamageType.BypassArmor);
+                // 4.75x each, armour (which would halve it) ignored.
+                Assert.Equal(4.75f * player.damage, shots[i].report.damageDealt, 3);
             }
             Assert.Equal(2, EffectManager.spawned.Count(e => e.name == "AdventurerDarkBowImpact"));
         }
 
         /// Three Lemurians under the Adventurer's aim, and the barrage of the given spec cast on them.
-        static (CharacterBody player, CharacterBody[] enemies, Hits hits) Barrage(string spec, bool scepter, Action<CharacterBody> before = null)
+        static (CharacterBody player, CharacterBody[] enemies, Recorder hits) Barrage(string spec, bool scepter, Action<CharacterBody> before = null)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, CombatStyle.Magic, spec: spec);
-            if (scepter) GiveScepter(player);
-            CharacterBody[] enemies = { Enemy(run, 0f, 15f), Enemy(run, 3f, 17f), Enemy(run, -3f, 13f) };
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Magic, spec: spec);
+            if (scepter) Game.GiveScepter(player);
+            CharacterBody[] enemies = { run.Enemy(0f, 15f), run.Enemy(3f, 17f), run.Enemy(-3f, 13f) };
             before?.Invoke(player);
-            var hits = new Hits();
-            FireUntil(KeyCode.Mouse1, () => enemies.All(e => hits.On(e).Any()), 6f);
+            var hits = new Recorder();
+            Game.FireUntil(KeyCode.Mouse1, () => enemies.All(e => hits.On(e).Any()), 6f);
             return (player, enemies, hits);
         }
 
@@ -367,9 +321,13 @@ namespace OldSchoolRain.Tests
         [InlineData(true)]
         public void AnIceBarrageFreezesItsVictimsTwiceAsLongWithTheScepter(bool scepter)
         {
-            (_, CharacterBody[] enemies, Hits hits) = Barrage("AdventurerSpecIceBarrage", scepter);
+            (_, CharacterBody[] enemies, Recorder hits) = Barrage("AdventurerSpecIceBarrage", scepter);
             using (hits)
-                Assert.All(enemies, e => Assert.Equal(scepter ? 4f : 2f, e.GetComponent<SetStateOnHurt>().frozenTimer, 1));
+                Assert.All(enemies, e =>
+                {
+                    Assert.Equal(scepter ? 4f : 2f, e.GetComponent<SetStateOnHurt>().frozenTimer, 1);
+                    Assert.Single(hits.On(e));
+                });
         }
 
         [Theory]
@@ -383,7 +341,7 @@ namespace OldSchoolRain.Tests
             HealLog.onHealed += healed;
             try
             {
-                (CharacterBody player, CharacterBody[] enemies, Hits hits) = Barrage("AdventurerSpecBloodBarrage", scepter, p =>
+                (CharacterBody player, CharacterBody[] enemies, Recorder hits) = Barrage("AdventurerSpecBloodBarrage", scepter, p =>
                 {
                     owner = p;
                     p.healthComponent.TakeDamage(new DamageInfo { damage = 80f, attacker = p.gameObject, damageType = DamageType.BypassArmor });
@@ -404,7 +362,7 @@ namespace OldSchoolRain.Tests
         [InlineData(true, 0.6f)]
         public void AShadowBarrageWeakensItsVictimsForSixSecondsTwiceAsMuchWithTheScepter(bool scepter, float damageLeft)
         {
-            (_, CharacterBody[] enemies, Hits hits) = Barrage("AdventurerSpecShadowBarrage", scepter);
+            (_, CharacterBody[] enemies, Recorder hits) = Barrage("AdventurerSpecShadowBarrage", scepter);
             using (hits)
             {
                 BuffDef debuff = scepter ? AdventurerBuffs.shadowBarrageScepterDebuff : AdventurerBuffs.shadowBarrageDebuff;
@@ -415,15 +373,17 @@ namespace OldSchoolRain.Tests
                     Assert.Equal(scepter, !enemy.HasBuff(AdventurerBuffs.shadowBarrageDebuff));
                     Assert.Equal(12f * damageLeft, enemy.damage, 3);
                 }
+                float slowed = enemies[0].moveSpeed;
                 Game.Seconds(6f);
                 Assert.All(enemies, e => Assert.Equal(12f, e.damage, 3));
+                Assert.Equal(slowed * (1f + AdventurerStaticValues.shadowBarrageSlow), enemies[0].moveSpeed, 3);
             }
         }
 
         [Fact]
         public void ASmokeBarrageBlightsItsVictimsForHalfTheBlast()
         {
-            (_, CharacterBody[] enemies, Hits hits) = Barrage("AdventurerSpecSmokeBarrage", false);
+            (_, CharacterBody[] enemies, Recorder hits) = Barrage("AdventurerSpecSmokeBarrage", false);
             using (hits)
             {
                 float blast = hits.Dealt(enemies[0]);

@@ -16,58 +16,10 @@ namespace OldSchoolRain.Tests
 {
     public class PrimariesTests
     {
-        static readonly string[] weaponRows = { "MeleeWeapon", "RangedWeapon", "MagicWeapon" };
-
-        /// The player's Adventurer with the weapon chosen in its style's row, switched to that style with
-        /// Switch Style; crit is zeroed so every hit is plain.
-        static CharacterBody Adventurer(Run run, int style = 0, string weapon = null, Loadout loadout = null)
-        {
-            loadout ??= new Loadout();
-            if (weapon != null) loadout.Choose(weaponRows[style], weapon);
-            CharacterBody body = run.Player(Vector3.zero, loadout);
-            body.baseCrit = 0f;
-            body.RecalculateStats();
-            for (int i = 0; i < style; i++) SwitchStyle();
-            return body;
-        }
-
-        static void SwitchStyle()
-        {
-            Game.Hold(0.04f, KeyCode.LeftShift);
-            Game.Seconds(0.3f);
-        }
-
         static AdventurerWeaponDef Primary(CharacterBody body) => ((IAdventurerWeaponSkill)body.skillLocator.primary.skillDef).weapon;
 
         /// What the stand-in game's armour makes of a hit.
-        static float Armour(float armor) => armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
-
-        /// What the game reports while it is alive: the damage dealt, and the states the body enters, each with its time.
-        sealed class Recorder : IDisposable
-        {
-            public readonly List<(float time, DamageReport report, string inflictor)> hits = new List<(float, DamageReport, string)>();
-            public readonly List<(float time, string machine, EntityState state)> states = new List<(float, string, EntityState)>();
-            readonly GameObject body;
-
-            public Recorder(CharacterBody body)
-            {
-                this.body = body.gameObject;
-                GlobalEventManager.onServerDamageDealt += Hit;
-                StateLog.onStateEntered += OnEntered;
-            }
-
-            void Hit(DamageReport report) => hits.Add((Time.time, report, report.damageInfo.inflictor ? report.damageInfo.inflictor.name : null));
-            void OnEntered(EntityStateMachine machine, EntityState state) { if (machine.gameObject == body) states.Add((Time.time, machine.customName, state)); }
-            public IEnumerable<DamageReport> reports => hits.Select(h => h.report);
-            public IEnumerable<T> Entered<T>() => states.Select(s => s.state).OfType<T>();
-            public float TimeOf(EntityState state) => states.First(s => s.state == state).time;
-
-            public void Dispose()
-            {
-                GlobalEventManager.onServerDamageDealt -= Hit;
-                StateLog.onStateEntered -= OnEntered;
-            }
-        }
+        static float Armour(float armor) => 100f / (100f + armor);
 
         static void StepUntil(Func<bool> done, float seconds = 5f)
         {
@@ -83,8 +35,8 @@ namespace OldSchoolRain.Tests
         public void HoldingPrimaryInMeleeSwingsTheScimitarsTwoStepComboForItsCoefficient()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            CharacterBody player = run.ArmedAdventurer();
+            CharacterBody lemurian = run.Enemy(0f, 2f);
             Assert.Same(AdventurerWeapons.dragonScimitar, Primary(player));
             using var seen = new Recorder(player);
             Game.Hold(4f, KeyCode.Mouse0);
@@ -103,8 +55,8 @@ namespace OldSchoolRain.Tests
         public void TheWhipsOwnHitboxReachesTwiceTheSwordAndNotBehind(string weapon, float enemyZ, bool hits)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, 0, weapon);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, enemyZ));
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Melee, weapon);
+            CharacterBody lemurian = run.Enemy(0f, enemyZ);
             using var seen = new Recorder(player);
             Game.Hold(2f, KeyCode.Mouse0);
 
@@ -119,8 +71,8 @@ namespace OldSchoolRain.Tests
         public void TheHeavyWeaponsSwingForTheirCoefficientAndTheMaulStuns(string weapon, bool stuns)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, 0, weapon);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Melee, weapon);
+            CharacterBody lemurian = run.Enemy(0f, 2f);
             using var seen = new Recorder(player);
             Input.held.Add(KeyCode.Mouse0);
             StepUntil(() => seen.hits.Count > 0);
@@ -148,8 +100,8 @@ namespace OldSchoolRain.Tests
         public void EachProjectileWeaponsProjectileReachesTheEnemyForItsCoefficient(int style, string weapon)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, style, weapon);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
+            CharacterBody player = run.ArmedAdventurer((CombatStyle)style, weapon);
+            CharacterBody lemurian = run.Enemy(0f, 20f);
             Assert.Equal(weapon, player.skillLocator.primary.skillDef.skillName);
             AdventurerWeaponDef def = Primary(player);
             float armor = lemurian.armor;
@@ -166,8 +118,8 @@ namespace OldSchoolRain.Tests
         public void UnderRigourTheChinchompaThrowsTheBlackOne()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, 1, "AdventurerChinchompa");
-            run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Ranged, "AdventurerChinchompa");
+            run.Enemy(0f, 20f);
             Game.Hold(0.04f, KeyCode.R);
             Assert.True(player.HasBuff(AdventurerBuffs.rigourBuff));
             using var seen = new Recorder(player);
@@ -187,7 +139,7 @@ namespace OldSchoolRain.Tests
         public void TheMeleeWeaponRowPicksThePrimary(string chosen, string primary)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, 0, chosen);
+            CharacterBody player = run.ArmedAdventurer(CombatStyle.Melee, chosen);
             GenericSkill slot = player.skillLocator.primary;
             Assert.Equal(primary, slot.skillDef.skillName);
             Assert.NotSame(slot.baseSkill, slot.skillDef);  // an override on top of the primary's own skill
@@ -201,7 +153,7 @@ namespace OldSchoolRain.Tests
         {
             Run run = Game.Begin();
             var loadout = new Loadout().Choose("MeleeWeapon", "AdventurerWhip").Choose("RangedWeapon", "AdventurerToxicBlowpipe").Choose("MagicWeapon", "AdventurerTumekensShadow");
-            CharacterBody player = Adventurer(run, 0, null, loadout);
+            CharacterBody player = run.ArmedAdventurer(loadout: loadout);
             BuffDef[] styleBuffs = { AdventurerBuffs.meleeStyleBuff, AdventurerBuffs.rangedStyleBuff, AdventurerBuffs.magicStyleBuff };
             AdventurerWeaponDef[] weapons = { AdventurerWeapons.abyssalWhip, AdventurerWeapons.toxicBlowpipe, AdventurerWeapons.tumekensShadow };
             string[] sounds = { "OsrsEquipSword", "OsrsEquipRanged", "OsrsEquipStaff" };
@@ -216,7 +168,7 @@ namespace OldSchoolRain.Tests
                 Assert.Same(weapons[next].switchIcon, player.skillLocator.utility.icon);
                 Assert.Equal("icon_switch_to_" + new[] { "toxic_blowpipe", "tumekens_shadow", "abyssal_whip" }[style], player.skillLocator.utility.icon.name);
                 AkSoundEngine.posted.Clear();
-                SwitchStyle();
+                Game.SwitchStyle();
                 Assert.True(Game.Posted(sounds[next]));
             }
         }
@@ -230,54 +182,10 @@ namespace OldSchoolRain.Tests
         public void EachStylesBuffChangesTheBodysStats(int style, float armor, float moveSpeed, float cooldowns)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, style);
+            CharacterBody player = run.ArmedAdventurer((CombatStyle)style);
             Assert.Equal(player.baseArmor + armor, player.armor, 3);
             Assert.Equal(player.baseMoveSpeed * moveSpeed, player.moveSpeed, 3);
             Assert.All(player.skillLocator.allSkills, s => Assert.Equal(cooldowns, s.cooldownScale, 3));
-        }
-
-        [Fact]
-        public void AnEarthSurgeHitTakesArmourOffSoTheNextHitsHarder()
-        {
-            Run run = Game.Begin();
-            CharacterBody player = Adventurer(run, 2, "AdventurerEarthSurge");
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
-            using var seen = new Recorder(player);
-            Game.Hold(0.1f, KeyCode.Mouse0);
-            Game.Seconds(1.5f);
-            AssertHit(Assert.Single(seen.reports), AdventurerWeapons.earthSurge, player, 0f);
-            Assert.Equal(-SV.earthSurgeArmorReduction, lemurian.armor, 3);
-
-            Game.Hold(3.1f, KeyCode.Mouse0);
-            Game.Seconds(1f);
-            Assert.Equal(2, seen.hits.Count);
-            AssertHit(seen.hits[1].report, AdventurerWeapons.earthSurge, player, -SV.earthSurgeArmorReduction);
-        }
-
-        [Theory]
-        [InlineData(false, SV.shadowBarrageDamageReduction)]
-        [InlineData(true, SV.scepterBarrageMultiplier * SV.shadowBarrageDamageReduction)]
-        public void TheShadowBarrageDebuffsCutTheVictimsDamageAndSpeed(bool scepter, float damageCut)
-        {
-            Run run = Game.Begin();
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
-            Engine.Step();
-            float damage = lemurian.damage, moveSpeed = lemurian.moveSpeed;
-            lemurian.AddTimedBuff(scepter ? AdventurerBuffs.shadowBarrageScepterDebuff : AdventurerBuffs.shadowBarrageDebuff, SV.shadowBarrageDebuffDuration);
-            Engine.Step();
-            Assert.Equal(damage * (1f - damageCut), lemurian.damage, 3);
-            Assert.Equal(moveSpeed / (1f + SV.shadowBarrageSlow), lemurian.moveSpeed, 3);
-        }
-
-        [Fact]
-        public void TheExampleShowsAScimitarSwingAndASwitchToRangedFromTypedKeys()
-        {
-            Game.Load();
-            float damage = AdventurerWeapons.dragonScimitar.damageCoefficient * BodyCatalog.FindBodyPrefab(Game.Adventurer).GetComponent<CharacterBody>().baseDamage;
-            // The README's input: wait 10 steps, hold primary 130, utility 1, wait 20.
-            string printed = Game.RunExample(new string('\n', 10) + string.Concat(Enumerable.Repeat("1\n", 130)) + "3\n" + new string('\n', 20));
-            Game.InOrder(printed, "state Weapon: SlashCombo", "sound " + AdventurerWeapons.dragonScimitar.attackSound, $"damage {damage:0.#} to LemurianBody",
-                "state Aux: SwitchStyle", "sound OsrsEquipRanged", "buff + " + AdventurerBuffs.rangedStyleBuff.name, "buff - " + AdventurerBuffs.meleeStyleBuff.name);
         }
 
         // ---- the rules the primaries rest on ----
@@ -286,8 +194,8 @@ namespace OldSchoolRain.Tests
         public void AStunThatCutsASwingShortDoesNotLetTheNextOneStartBeforeItsTime()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            CharacterBody player = run.ArmedAdventurer();
+            CharacterBody lemurian = run.Enemy(0f, 2f);
             using var seen = new Recorder(player);
             Input.held.Add(KeyCode.Mouse0);
             Engine.Step(5);
@@ -309,7 +217,7 @@ namespace OldSchoolRain.Tests
         public void TheComboStepResetsOnlyAfterTheGraceTime(float graceFraction, int secondStep)
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run);
+            CharacterBody player = run.ArmedAdventurer();
             float grace = ((SteppedSkillDef)player.skillLocator.primary.skillDef).stepGraceDuration;
             EntityStateMachine weapon = EntityStateMachine.FindByCustomName(player.gameObject, "Weapon");
             using var seen = new Recorder(player);
@@ -324,8 +232,8 @@ namespace OldSchoolRain.Tests
         public void ASpecialTappedBeforeTheHitWaitsForTheHitWindowToClose()
         {
             Run run = Game.Begin();
-            CharacterBody player = Adventurer(run);
-            run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
+            CharacterBody player = run.ArmedAdventurer();
+            run.Enemy(0f, 2f);
             using var seen = new Recorder(player);
             Input.held.Add(KeyCode.Mouse0);
             Engine.Step(3);

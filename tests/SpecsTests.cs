@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OldSchoolRain.Survivors.Adventurer.Components;
 using OldSchoolRain.Survivors.Adventurer.SkillStates;
 using RoR2;
 using UnityEngine;
@@ -12,49 +13,14 @@ namespace OldSchoolRain.Tests
 {
     public class SpecsTests : IDisposable
     {
-        readonly List<(CharacterBody victim, float dealt, DamageInfo info, float time)> hits = new List<(CharacterBody, float, DamageInfo, float)>();
-        readonly List<(string state, float time)> states = new List<(string, float)>();
-        readonly Action<DamageReport> onDamage;
-        readonly Action<EntityStateMachine, EntityStates.EntityState> onState;
+        readonly Recorder seen = new Recorder();
 
-        public SpecsTests()
-        {
-            onDamage = r => hits.Add((r.victimBody, r.damageDealt, r.damageInfo, Time.fixedTime));
-            onState = (m, s) => states.Add((s.GetType().Name, Time.fixedTime));
-            GlobalEventManager.onServerDamageDealt += onDamage;
-            StateLog.onStateEntered += onState;
-        }
-
-        public void Dispose()
-        {
-            GlobalEventManager.onServerDamageDealt -= onDamage;
-            StateLog.onStateEntered -= onState;
-        }
-
-        /// The player's Adventurer with the given spec rows (row, spec skill), switched on to the style
-        /// (0 melee, 1 ranged, 2 magic), with no chance to crit unless asked.
-        static CharacterBody Adventurer(Run run, int style, params string[] rowsAndSpecs)
-        {
-            Loadout loadout = new Loadout();
-            for (int i = 0; i < rowsAndSpecs.Length; i += 2) loadout.Choose(rowsAndSpecs[i], rowsAndSpecs[i + 1]);
-            CharacterBody body = run.Player(default, loadout);
-            body.baseCrit = 0f;
-            body.RecalculateStats();
-            for (int i = 0; i < style; i++) Game.Hold(0.3f, KeyCode.LeftShift);
-            return body;
-        }
+        public void Dispose() => seen.Dispose();
 
         static float Energy(CharacterBody body) => SpecialAttackSkillDef.Energy(body.skillLocator.secondary);
         static void Press(KeyCode key) { Input.held.Add(key); Engine.Step(); Input.held.Remove(key); Engine.Step(); }
-        float[] DealtTo(CharacterBody victim) => hits.Where(h => h.victim == victim).Select(h => h.dealt).ToArray();
-        int Entered(string state) => states.Count(s => s.state == state);
+        float[] DealtTo(CharacterBody victim) => seen.On(victim).Select(r => r.damageDealt).ToArray();
         static bool Has(CharacterBody body, string buff) => body.HasBuff(BuffCatalog.buffDefs.First(b => b.name == buff));
-
-        static void GiveScepter(CharacterBody body)
-        {
-            body.inventory.GiveItem(ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("ITEM_ANCIENT_SCEPTER")));
-            Engine.Step();
-        }
 
         static DamageInfo Hit(GameObject attacker, float damage, DamageType type = DamageType.Generic) =>
             new DamageInfo { attacker = attacker, inflictor = attacker, damage = damage, damageType = type, position = Vector3.up };
@@ -64,11 +30,11 @@ namespace OldSchoolRain.Tests
         [Fact]
         public void ASpecSpendsItsCostAndTheBarRefillsIn24Seconds()
         {
-            CharacterBody body = Adventurer(Game.Begin(), 0);
+            CharacterBody body = Game.Begin().ArmedAdventurer();
             Press(KeyCode.Mouse1);
             float energy = Energy(body);
             Assert.InRange(energy, 50f, 50.2f);
-            Assert.Equal(1, Entered("MeleeSpecial"));
+            Assert.Equal(1, seen.Entered("MeleeSpecial"));
             Game.Seconds((100f - energy) / 100f * 24f - 0.1f);
             Assert.InRange(Energy(body), 99f, 99.9f);
             Game.Seconds(0.2f);
@@ -79,9 +45,9 @@ namespace OldSchoolRain.Tests
         public void ASpecIsNotReadyBelowItsCost()
         {
             // Heavy Ballista costs 65: after one, the held key fires the next when 35 has grown to 65.
-            Adventurer(Game.Begin(), 1, "RangedSpec", "AdventurerSpecHeavyBallista");
+            Game.Begin().ArmedAdventurer(CombatStyle.Ranged, spec: "AdventurerSpecHeavyBallista");
             Game.Hold(10f, KeyCode.Mouse1);
-            float[] casts = states.Where(s => s.state == "BallistaSpecial").Select(s => s.time).ToArray();
+            float[] casts = seen.states.Where(s => s.state is BallistaSpecial).Select(s => s.time).ToArray();
             Assert.Equal(2, casts.Length);
             Assert.InRange(casts[1] - casts[0], 30f / 100f * 24f - 0.05f, 30f / 100f * 24f + 0.05f);
         }
@@ -91,7 +57,7 @@ namespace OldSchoolRain.Tests
         {
             // At 52 energy in ranged, holding the key while switching to magic (cooldowns x0.85) must not
             // fire the 55-energy Volatile Nightmare Staff, and the bar keeps its level across the change.
-            CharacterBody body = Adventurer(Game.Begin(), 1, "RangedSpec", "AdventurerSpecHeavyBallista", "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
+            CharacterBody body = Game.Begin().ArmedAdventurer(CombatStyle.Ranged, spec: "AdventurerSpecHeavyBallista", loadout: new Loadout().Choose("MagicSpec", "AdventurerSpecVolatileNightmareStaff"));
             Press(KeyCode.Mouse1);
             Game.Seconds((52f - Energy(body)) / 100f * 24f);
             float before = Energy(body);
@@ -99,7 +65,7 @@ namespace OldSchoolRain.Tests
             Input.held.Add(KeyCode.LeftShift);
             Engine.Step(3);
             Input.held.Clear();
-            Assert.Equal(0, Entered("VolatileNightmareStaffSpecial"));
+            Assert.Equal(0, seen.Entered("VolatileNightmareStaffSpecial"));
             Assert.InRange(Energy(body), before, before + 0.5f);
         }
 
@@ -109,8 +75,8 @@ namespace OldSchoolRain.Tests
         public void DragonClawsHitFourTimesFor16Times()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 0);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2.5f));
+            CharacterBody body = run.ArmedAdventurer();
+            CharacterBody lemurian = run.Enemy(0f, 2.5f);
             Press(KeyCode.Mouse1);
             Game.Seconds(3f);
             Assert.Equal(new[] { 8f, 4f, 2f, 2f }.Select(c => c * body.damage), DealtTo(lemurian));
@@ -120,23 +86,23 @@ namespace OldSchoolRain.Tests
         public void ArmadylGodswordAddsItsCritBonus()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 0, "MeleeSpec", "AdventurerSpecArmadylGodsword");
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Melee, spec: "AdventurerSpecArmadylGodsword");
             body.baseCrit = 100f;
             body.RecalculateStats();
-            CharacterBody golem = run.SpawnBody("GolemBody", new Vector3(0f, 0f, 2.5f));
+            CharacterBody golem = run.Enemy(0f, 2.5f, "GolemBody");
             Press(KeyCode.Mouse1);
             Game.Seconds(4f);
             // 16x, +50% at full crit chance, then doubled by the crit.
             Assert.Equal(new[] { 16f * 1.5f * 2f * body.damage }, DealtTo(golem));
-            Assert.True(hits.Single().info.crit);
+            Assert.True(seen.reports.Single().damageInfo.crit);
         }
 
         [Fact]
         public void DragonDaggerStabsTwiceForAQuarterBar()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 0, "MeleeSpec", "AdventurerSpecDragonDagger");
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2.5f));
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Melee, spec: "AdventurerSpecDragonDagger");
+            CharacterBody lemurian = run.Enemy(0f, 2.5f);
             Press(KeyCode.Mouse1);
             Assert.InRange(Energy(body), 75f, 75.2f);
             Game.Seconds(3f);
@@ -146,43 +112,14 @@ namespace OldSchoolRain.Tests
         // ---- ranged specs ----
 
         [Fact]
-        public void VenatorBowShootsTwoArrows()
-        {
-            Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 1);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
-            Press(KeyCode.Mouse1);
-            Game.Seconds(4f);
-            Assert.Equal(new[] { 3f * body.damage, 3f * body.damage }, DealtTo(lemurian));
-        }
-
-        [Fact]
-        public void DarkBowOrbsLandAfterTheirFlightThroughArmour()
-        {
-            Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 1, "RangedSpec", "AdventurerSpecDarkBow");
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
-            lemurian.baseArmor = 100f;
-            lemurian.RecalculateStats();
-            Press(KeyCode.Mouse1);
-            Game.Seconds(6f);
-            float[] shots = AkSoundEngine.posted.Where(p => p.name == "OsrsDarkBowFire" || p.name == "OsrsDarkBowHead").Select(p => p.time).ToArray();
-            var landed = hits.Where(h => h.victim == lemurian).ToArray();
-            Assert.Equal(2, shots.Length);
-            // 4.75x each, armour (which would halve it) ignored.
-            Assert.Equal(new[] { 4.75f * body.damage, 4.75f * body.damage }, landed.Select(h => h.dealt));
-            for (int i = 0; i < 2; i++) Assert.InRange(landed[i].time - shots[i], 0.5f, 3.7f);
-        }
-
-        [Fact]
         public void HeavyBallistaPiercesALineOnceEachAndStopsAtAWall()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 1, "RangedSpec", "AdventurerSpecHeavyBallista");
-            CharacterBody first = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 4f));
-            CharacterBody second = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 7f));
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Ranged, spec: "AdventurerSpecHeavyBallista");
+            CharacterBody first = run.Enemy(0f, 4f);
+            CharacterBody second = run.Enemy(0f, 7f);
             run.AddWall(new Vector3(0f, 2f, 9.5f), new Vector3(10f, 4f, 1f));
-            CharacterBody behind = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 11.5f));
+            CharacterBody behind = run.Enemy(0f, 11.5f);
             Press(KeyCode.Mouse1);
             Game.Seconds(6f);
             Assert.Equal(new[] { 11.2f * body.damage }, DealtTo(first));
@@ -200,10 +137,10 @@ namespace OldSchoolRain.Tests
         public void ABarrageFallsOnTheAimPointAndBlasts10Metres(string spec, string areaEffect)
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 2, "MagicSpec", spec);
-            CharacterBody aimed = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 15f));
-            CharacterBody beside = run.SpawnBody("LemurianBody", new Vector3(7f, 0f, 15f));
-            CharacterBody outside = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 28f));
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Magic, spec: spec);
+            CharacterBody aimed = run.Enemy(0f, 15f);
+            CharacterBody beside = run.Enemy(7f, 15f);
+            CharacterBody outside = run.Enemy(0f, 28f);
             Press(KeyCode.Mouse1);
             Game.Seconds(4f);
             Assert.Equal(4f * body.damage, DealtTo(aimed).First());
@@ -218,9 +155,9 @@ namespace OldSchoolRain.Tests
         public void VolatileNightmareStaffGrowsWithLevel()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Magic, spec: "AdventurerSpecVolatileNightmareStaff");
             run.LevelUp(body, 9);
-            CharacterBody golem = run.SpawnBody("GolemBody", new Vector3(0f, 0f, 10f));
+            CharacterBody golem = run.Enemy(0f, 10f, "GolemBody");
             Press(KeyCode.Mouse1);
             Game.Seconds(4f);
             // 12.5x at level 1, 25x at level 30, in a straight line between.
@@ -233,30 +170,13 @@ namespace OldSchoolRain.Tests
             // The queen's centre stands 19 degrees above the aim, outside the 10 degree search: the
             // miss goes out as a bullet along the aim, which meets her legs.
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecVolatileNightmareStaff");
-            CharacterBody queen = run.SpawnBody("BeetleQueen2Body", new Vector3(0f, 0f, 6f));
+            CharacterBody body = run.ArmedAdventurer(CombatStyle.Magic, spec: "AdventurerSpecVolatileNightmareStaff");
+            CharacterBody queen = run.Enemy(0f, 6f, "BeetleQueen2Body");
             Press(KeyCode.Mouse1);
             Game.Seconds(4f);
-            var hit = hits.Single(h => h.victim == queen);
-            Assert.Equal(12.5f * body.damage, hit.dealt);
-            Assert.InRange(hit.info.position.y, 1f, 2f);
-        }
-
-        [Fact]
-        public void ToxicStaffOfTheDeadHalvesTheHitsTakenFor8Seconds()
-        {
-            Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 2, "MagicSpec", "AdventurerSpecToxicStaffOfTheDead");
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 20f));
-            Press(KeyCode.Mouse1);
-            Engine.Step(2);
-            Assert.Equal(0f, Energy(body), 0);
-            body.healthComponent.TakeDamage(Hit(lemurian.gameObject, 40f));
-            Game.Seconds(8f);
-            body.healthComponent.TakeDamage(Hit(lemurian.gameObject, 40f));
-            float[] taken = DealtTo(body);
-            Assert.Equal(2, taken.Length);
-            Assert.Equal(taken[1] / 2f, taken[0]);
+            DamageReport hit = seen.On(queen).Single();
+            Assert.Equal(12.5f * body.damage, hit.damageDealt);
+            Assert.InRange(hit.damageInfo.position.y, 1f, 2f);
         }
 
         // ---- the style prayer ----
@@ -267,7 +187,7 @@ namespace OldSchoolRain.Tests
         [InlineData(2, "AdventurerPrayerAugury", "OsrsAugury")]
         public void StylePrayerTakesTheStylesPrayerFor6Seconds(int style, string prayer, string sound)
         {
-            CharacterBody body = Adventurer(Game.Begin(), style);
+            CharacterBody body = Game.Begin().ArmedAdventurer((CombatStyle)style);
             float damage = body.damage, armor = body.armor, crit = body.crit, cooldowns = body.skillLocator.primary.cooldownScale;
             Press(KeyCode.R);
             Engine.Step();
@@ -289,14 +209,14 @@ namespace OldSchoolRain.Tests
         [Fact]
         public void StylePrayerRechargesIn12Seconds()
         {
-            Adventurer(Game.Begin(), 0);
+            Game.Begin().ArmedAdventurer();
             Press(KeyCode.R);
             Game.Seconds(11.9f);
             Press(KeyCode.R);
-            Assert.Equal(1, Entered("StylePrayer"));
+            Assert.Equal(1, seen.Entered("StylePrayer"));
             Game.Seconds(0.1f);
             Press(KeyCode.R);
-            Assert.Equal(2, Entered("StylePrayer"));
+            Assert.Equal(2, seen.Entered("StylePrayer"));
         }
 
         // ---- the scepter ----
@@ -305,13 +225,13 @@ namespace OldSchoolRain.Tests
         public void WithTheScepterHeldTheSpecialRunsQuickPrayers()
         {
             Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 0);
-            CharacterBody near = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 2f));
-            CharacterBody far = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 30f));
-            GiveScepter(body);
+            CharacterBody body = run.ArmedAdventurer();
+            CharacterBody near = run.Enemy(0f, 2f);
+            CharacterBody far = run.Enemy(0f, 30f);
+            Game.GiveScepter(body);
             Assert.Equal("AdventurerQuickPrayers", body.skillLocator.special.skillDef.skillName);
             Press(KeyCode.R);
-            Assert.Equal(1, Entered("QuickPrayers"));
+            Assert.Equal(1, seen.Entered("QuickPrayers"));
             Assert.True(Has(body, "AdventurerQuickPrayerProtectFromMelee") && Has(body, "AdventurerQuickPrayerRedemption"));
             // Protect from Melee cuts the close hit by 60%, not the far one.
             body.healthComponent.TakeDamage(Hit(near.gameObject, 20f));
@@ -326,24 +246,6 @@ namespace OldSchoolRain.Tests
             HealLog.onHealed -= onHeal;
             Assert.Equal(new[] { 0.25f * body.healthComponent.fullHealth }, healed);
             Assert.False(Has(body, "AdventurerQuickPrayerRedemption"));
-        }
-
-        [Theory]
-        [InlineData("AdventurerSpecIceBarrage")]
-        [InlineData("AdventurerSpecShadowBarrage")]
-        public void WithTheScepterHeldBarragesDoubleTheirEffect(string spec)
-        {
-            Run run = Game.Begin();
-            CharacterBody body = Adventurer(run, 2, "MagicSpec", spec);
-            CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 10f));
-            GiveScepter(body);
-            Press(KeyCode.Mouse1);
-            Game.Seconds(2.5f);
-            Assert.Single(DealtTo(lemurian));
-            if (spec == "AdventurerSpecIceBarrage")
-                Assert.InRange(lemurian.GetComponent<SetStateOnHurt>().frozenTimer, 3f, 4f);   // 2 s without
-            else
-                Assert.Equal(12f * 0.6f, lemurian.damage, 4);                                  // -20% without
         }
 
         [Fact]
