@@ -225,7 +225,7 @@ namespace OldSchoolRain.Tests
             CharacterBody player = Begin(out Run run);
             CharacterBody lemurian = run.SpawnBody("LemurianBody", new Vector3(0f, 0f, 4f));
             Hit(player, lemurian, damage);
-            Assert.Equal(new[] { sound }, AkSoundEngine.posted.Select(p => p.name).Where(n => n.StartsWith("OsrsHuman")));
+            Assert.Equal(new[] { sound }, AkSoundEngine.posted.Where(n => n.StartsWith("OsrsHuman")));
         }
 
         [Fact]
@@ -249,9 +249,9 @@ namespace OldSchoolRain.Tests
             Hit(player, lemurian, 5f);
             Game.Seconds(0.1f);
             Hit(player, lemurian, 5f, DamageType.DoT, DamageColorIndex.Burn);
-            Assert.Single(AkSoundEngine.posted, p => p.name == "OsrsHumanHit");
+            Assert.Single(AkSoundEngine.posted, p => p == "OsrsHumanHit");
             Hit(player, lemurian, 5f);
-            Assert.Equal(2, AkSoundEngine.posted.Count(p => p.name == "OsrsHumanHit"));
+            Assert.Equal(2, AkSoundEngine.posted.Count(p => p == "OsrsHumanHit"));
         }
 
         // ---- buff tooltips ----
@@ -333,7 +333,7 @@ namespace OldSchoolRain.Tests
             Run run = Game.Begin();
             CharacterBody player = run.Player();
             int Fireworks() => player.GetComponentsInChildren<AdventurerSpotanim>().Count(s => s.spotanimName == "levelup_fireworks");
-            int Sounds() => AkSoundEngine.posted.Count(p => p.name == "OsrsLevelUpFirework");
+            int Sounds() => AkSoundEngine.posted.Count(p => p == "OsrsLevelUpFirework");
             run.LevelUp(player);
             run.LevelUp(player);
             Assert.Equal((1, 1), (Fireworks(), Sounds()));

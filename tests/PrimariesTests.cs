@@ -44,7 +44,7 @@ namespace OldSchoolRain.Tests
             Assert.Equal(new[] { 0, 1 }, seen.Entered<SlashCombo>().Select(s => s.swingIndex));
             Assert.Equal(2, seen.hits.Count);
             Assert.All(seen.reports, h => AssertHit(h, AdventurerWeapons.dragonScimitar, player, lemurian.armor));
-            Assert.Equal(2, AkSoundEngine.posted.Count(p => p.name == AdventurerWeapons.dragonScimitar.attackSound));
+            Assert.Equal(2, AkSoundEngine.posted.Count(p => p == AdventurerWeapons.dragonScimitar.attackSound));
             Assert.Equal(2, EffectManager.spawned.Count(e => e.name == AdventurerAssets.swordSwingEffect.name));
         }
 

@@ -105,7 +105,7 @@ namespace OldSchoolRain.Tests
             Assert.True(done(), "the hit never came");
         }
 
-        public static bool Posted(string sound) => AkSoundEngine.posted.Any(p => p.name == sound);
+        public static bool Posted(string sound) => AkSoundEngine.posted.Contains(sound);
 
         /// Runs the built example program with the given standard input and arguments; returns what it printed.
         public static string RunExample(string input, params string[] args)

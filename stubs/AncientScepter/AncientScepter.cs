@@ -68,7 +68,6 @@ namespace AncientScepter
         {
             itemDef = ScriptableObject.CreateInstance<ItemDef>();
             itemDef.name = "ITEM_ANCIENT_SCEPTER";
-            itemDef.nameToken = "ITEM_ANCIENT_SCEPTER_NAME";
             args.output.itemDefs.Add(new[] { itemDef });
             yield break;
         }

@@ -19,8 +19,7 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -28,15 +27,12 @@ namespace BepInEx
     {
         [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
         public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; }
     }
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public string Location { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
     }
 
     public static class Paths
@@ -129,7 +125,6 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         T value;
-        public event EventHandler SettingChanged;
 
         internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(file, definition, typeof(T), defaultValue, description) { value = defaultValue; }
@@ -142,7 +137,6 @@ namespace BepInEx.Configuration
                 if (Equals(this.value, value)) return;
                 this.value = value;
                 ConfigFile.Save();
-                SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -190,7 +184,6 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
         readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         readonly Dictionary<(string, string), string> stored = new Dictionary<(string, string), string>();
 
@@ -200,8 +193,6 @@ namespace BepInEx.Configuration
             if (File.Exists(configPath)) Reload();
             if (saveOnInit) Save();
         }
-
-        public IEnumerable<ConfigDefinition> Keys => entries.Select(e => e.Definition);
 
         void Reload()
         {
@@ -237,7 +228,6 @@ namespace BepInEx.Configuration
 
         public void Save()
         {
-            if (!SaveOnConfigSet) return;
             var lines = new List<string>();
             foreach (IGrouping<string, ConfigEntryBase> section in entries.GroupBy(e => e.Definition.Section).OrderBy(g => g.Key))
             {
@@ -278,7 +268,7 @@ namespace BepInEx.Bootstrap
             foreach (Type type in pluginTypes)
             {
                 BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
-                PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata, Location = type.Assembly.Location };
+                PluginInfos[metadata.GUID] = new PluginInfo { Location = type.Assembly.Location };
             }
             var loaded = new HashSet<string>();
             void Load(Type type)
@@ -287,7 +277,7 @@ namespace BepInEx.Bootstrap
                 if (!loaded.Add(guid)) return;
                 foreach (BepInDependency dependency in type.GetCustomAttributes<BepInDependency>())
                     if (byGuid.TryGetValue(dependency.DependencyGUID, out Type first)) Load(first);
-                PluginInfos[guid].Instance = (BaseUnityPlugin)ManagerObject.AddComponent(type);
+                ManagerObject.AddComponent(type);
             }
             foreach (Type type in pluginTypes) Load(type);
         }

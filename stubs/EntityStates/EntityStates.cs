@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill }
 
     [Serializable]
     public struct SerializableEntityStateType
@@ -22,7 +22,7 @@ namespace EntityStates
     public class EntityState
     {
         public EntityStateMachine outer;
-        public float age, fixedAge;
+        public float fixedAge;
         public GameObject gameObject => outer ? outer.gameObject : null;
         public Transform transform => gameObject ? gameObject.transform : null;
         public bool isAuthority => true;
@@ -38,7 +38,7 @@ namespace EntityStates
         public virtual void OnEnter() { }
         public virtual void OnExit() { }
         public virtual void FixedUpdate() { fixedAge += Time.fixedDeltaTime; }
-        public virtual void Update() { age += Time.deltaTime; }
+        public virtual void Update() { }
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
         public virtual void OnSerialize(NetworkWriter writer) { }
         public virtual void OnDeserialize(NetworkReader reader) { }
@@ -46,14 +46,13 @@ namespace EntityStates
         public Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
         // The stand-in has no animator: the mod's animation calls find none and play nothing.
         public Animator GetModelAnimator() => null;
-        public void PlayAnimation(string layerName, string animationStateName) { }
         public void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float transition = 0f) { }
         public void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration) { }
     }
 
     public class BaseState : EntityState
     {
-        public float attackSpeedStat = 1f, damageStat, critStat, moveSpeedStat;
+        public float attackSpeedStat = 1f, damageStat, critStat;
 
         public override void OnEnter()
         {
@@ -63,7 +62,6 @@ namespace EntityStates
                 attackSpeedStat = characterBody.attackSpeed;
                 damageStat = characterBody.damage;
                 critStat = characterBody.crit;
-                moveSpeedStat = characterBody.moveSpeed;
             }
         }
 

@@ -22,8 +22,7 @@ namespace R2API
     {
         public class StatHookEventArgs
         {
-            public float baseHealthAdd, healthMultAdd, baseRegenAdd, regenMultAdd, baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd,
-                baseJumpPowerAdd, jumpPowerMultAdd, baseDamageAdd, damageMultAdd, baseAttackSpeedAdd, attackSpeedMultAdd, critAdd, armorAdd;
+            public float moveSpeedMultAdd, moveSpeedReductionMultAdd, damageMultAdd, critAdd, armorAdd;
             public readonly SkillCooldownArgs allSkills = new SkillCooldownArgs();
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the options-menu mod: a plug-in that keeps the options other mods hand it (one per
-// config entry, with its kind), their mod description and icon. Nothing is drawn.
+// config entry, with its kind). Nothing is drawn.
 using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Configuration;
@@ -18,12 +18,10 @@ namespace RiskOfOptions
     public static class ModSettingsManager
     {
         public static readonly List<Options.BaseOption> options = new List<Options.BaseOption>();
-        public static string description { get; private set; }
-        public static Sprite icon { get; private set; }
 
         public static void AddOption(Options.BaseOption option) => options.Add(option);
-        public static void SetModDescription(string desc) => description = desc;
-        public static void SetModIcon(Sprite iconSprite) => icon = iconSprite;
+        public static void SetModDescription(string desc) { }
+        public static void SetModIcon(Sprite iconSprite) { }
     }
 }
 
@@ -50,7 +48,6 @@ namespace RiskOfOptions.Options
 
     public class StepSliderOption : BaseOption
     {
-        public OptionConfigs.StepSliderConfig config { get; }
-        public StepSliderOption(ConfigEntry<float> configEntry, OptionConfigs.StepSliderConfig config) : base(configEntry) { this.config = config; }
+        public StepSliderOption(ConfigEntry<float> configEntry, OptionConfigs.StepSliderConfig config) : base(configEntry) { }
     }
 }

@@ -96,7 +96,7 @@ namespace RoR2
 
     public class BulletAttack
     {
-        public enum FalloffModel { None, DefaultBullet, Buckshot }
+        public enum FalloffModel { None, DefaultBullet }
 
         public struct BulletHit
         {
@@ -104,7 +104,6 @@ namespace RoR2
             public float distance;
             public Collider collider;
             public HurtBox hitHurtBox;
-            public GameObject entityObject;
         }
 
         public delegate bool HitCallback(BulletAttack bulletAttack, ref BulletHit hitInfo);
@@ -121,7 +120,6 @@ namespace RoR2
         public LayerMask hitMask = LayerIndex.CommonMasks.bullet, stopperMask = LayerIndex.CommonMasks.bullet;
         public HitCallback hitCallback = defaultHitCallback;
         public ProcChainMask procChainMask;
-        public string muzzleName = "";
 
         public static bool DefaultHitCallbackImplementation(BulletAttack bulletAttack, ref BulletHit hitInfo) => defaultHitCallback(bulletAttack, ref hitInfo);
 
@@ -156,7 +154,7 @@ namespace RoR2
                     var info = new BulletHit
                     {
                         direction = direction, point = hit.point, surfaceNormal = hit.normal, distance = hit.distance, collider = hit.collider,
-                        hitHurtBox = hurtBox, entityObject = hurtBox && hurtBox.healthComponent ? hurtBox.healthComponent.gameObject : hit.collider.gameObject
+                        hitHurtBox = hurtBox
                     };
                     hitCallback(this, ref info);
                     if ((stopperMask.value & (1 << hit.collider.gameObject.layer)) != 0) break;
@@ -167,7 +165,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None, Linear }
 
         public struct Result
         {
@@ -178,11 +176,9 @@ namespace RoR2
         public struct HitPoint
         {
             public HurtBox hurtBox;
-            public Vector3 hitPosition, hitNormal;
-            public float distanceSqr;
         }
 
-        public GameObject attacker, inflictor, impactEffect;
+        public GameObject attacker, inflictor;
         public TeamIndex teamIndex;
         public float baseDamage, baseForce, radius, procCoefficient = 1f;
         public Vector3 position, bonusForce;
@@ -213,7 +209,7 @@ namespace RoR2
                     damageType = damageType | DamageType.AOE, damageColorIndex = damageColorIndex, position = at,
                     force = away * baseForce * falloff + bonusForce, procChainMask = procChainMask, inflictedHurtbox = hurtBox
                 });
-                points.Add(new HitPoint { hurtBox = hurtBox, hitPosition = at, hitNormal = -away, distanceSqr = distance * distance });
+                points.Add(new HitPoint { hurtBox = hurtBox });
             }
             return new Result { hitCount = points.Count, hitPoints = points.ToArray() };
         }
@@ -225,11 +221,10 @@ namespace RoR2
         public enum SortMode { None, Distance, Angle, DistanceAndAngle }
 
         public Vector3 searchOrigin, searchDirection;
-        public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, minAngleFilter, maxAngleFilter = 180f;
+        public float maxDistanceFilter = float.PositiveInfinity, maxAngleFilter = 180f;
         public TeamMask teamMaskFilter = TeamMask.all;
         public bool filterByLoS = true, filterByDistinctEntity;
         public SortMode sortMode = SortMode.Distance;
-        public QueryTriggerInteraction queryTriggerInteraction;
         List<HurtBox> candidates = new List<HurtBox>();
 
         public void RefreshCandidates()
@@ -241,7 +236,7 @@ namespace RoR2
                 Vector3 to = hurtBox.transform.position - searchOrigin;
                 float distance = to.magnitude;
                 float angle = searchDirection == Vector3.zero ? 0f : Vector3.Angle(searchDirection, to);
-                if (distance < minDistanceFilter || distance > maxDistanceFilter || angle < minAngleFilter || angle > maxAngleFilter) continue;
+                if (distance > maxDistanceFilter || angle > maxAngleFilter) continue;
                 if (filterByLoS && Physics.Linecast(searchOrigin, hurtBox.transform.position, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) continue;
                 found.Add((hurtBox, distance, angle));
             }
@@ -283,6 +278,5 @@ namespace RoR2
         }
 
         public HurtBox[] GetHurtBoxes() => candidates.ToArray();
-        public void GetHurtBoxes(List<HurtBox> dest) => dest.AddRange(candidates);
     }
 }

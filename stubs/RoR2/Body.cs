@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum HullClassification { Human, Golem, BeetleQueen, Count }
+    public enum HullClassification { Human, Golem, BeetleQueen }
 
     public class CharacterBody : MonoBehaviour
     {
@@ -20,12 +20,11 @@ namespace RoR2
         public GameObject preferredPodPrefab, defaultCrosshairPrefab;
         public HullClassification hullClassification;
         public bool isChampion, isPlayerControlled;
-        public float baseMaxHealth = 100f, baseRegen = 1f, baseMaxShield, baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 15f,
-            baseDamage = 12f, baseAttackSpeed = 1f, baseCrit = 1f, baseArmor, baseJumpCount = 1, sprintingSpeedMultiplier = 1.45f;
-        public float levelMaxHealth, levelRegen, levelMoveSpeed, levelJumpPower, levelDamage, levelAttackSpeed, levelCrit, levelArmor;
+        public float baseMaxHealth = 100f, baseRegen = 1f, baseMaxShield, baseMoveSpeed = 7f, baseJumpPower = 15f,
+            baseDamage = 12f, baseAttackSpeed = 1f, baseCrit = 1f, baseArmor, baseJumpCount = 1;
+        public float levelMaxHealth, levelRegen, levelDamage, levelArmor;
         public bool autoCalculateLevelStats;
-        public Transform coreTransform, aimOriginTransform;
-        public BodyIndex bodyIndex = BodyIndex.None;
+        public Transform coreTransform;
 
         public float level = 1f;
         public float maxHealth { get; private set; }
@@ -36,11 +35,9 @@ namespace RoR2
         public float attackSpeed { get; private set; }
         public float crit { get; private set; }
         public float armor { get; private set; }
-        public int maxJumpCount { get; private set; }
         public float radius { get; private set; } = 0.5f;
         public bool isBoss => master && master.isBoss;
         public bool hasEffectiveAuthority => true;
-        public float aimTimer { get; private set; }
         public CharacterMaster master { get; set; }
         public Inventory inventory => master ? master.inventory : null;
         public HealthComponent healthComponent { get; private set; }
@@ -52,16 +49,13 @@ namespace RoR2
         public HurtBox mainHurtBox { get; private set; }
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position + Vector3.up;
         public Vector3 footPosition => transform.position;
-        public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition + Vector3.up * 0.5f;
+        public Vector3 aimOrigin => corePosition + Vector3.up * 0.5f;
         public string GetDisplayName() => Language.GetString(baseNameToken);
 
         int[] buffs = new int[0];
         readonly List<TimedBuff> timedBuffs = new List<TimedBuff>();
         class TimedBuff { public BuffIndex buffIndex; public float timer; }
         bool statsDirty = true;
-
-        public static event Action<CharacterBody> onBodyStartGlobal;
-        public event Action<GenericSkill> onSkillActivatedServer;
 
         void Awake()
         {
@@ -84,12 +78,10 @@ namespace RoR2
             if (group) mainHurtBox = group.mainHurtBox;
             RecalculateStats();
             if (healthComponent) healthComponent.health = maxHealth;
-            onBodyStartGlobal?.Invoke(this);
         }
 
         void FixedUpdate()
         {
-            aimTimer = Mathf.Max(0f, aimTimer - Time.fixedDeltaTime);
             for (int i = timedBuffs.Count - 1; i >= 0; i--)
             {
                 TimedBuff t = timedBuffs[i];
@@ -108,22 +100,20 @@ namespace RoR2
             float lvl = level - 1f;
             var args = new RecalculateStatsAPI.StatHookEventArgs();
             RecalculateStatsAPI.Raise(this, args);
-            maxHealth = (baseMaxHealth + levelMaxHealth * lvl + args.baseHealthAdd) * (1f + args.healthMultAdd);
-            regen = (baseRegen + levelRegen * lvl + args.baseRegenAdd) * (1f + args.regenMultAdd);
-            moveSpeed = (baseMoveSpeed + levelMoveSpeed * lvl + args.baseMoveSpeedAdd) * (1f + args.moveSpeedMultAdd) / (1f + args.moveSpeedReductionMultAdd);
-            jumpPower = (baseJumpPower + levelJumpPower * lvl + args.baseJumpPowerAdd) * (1f + args.jumpPowerMultAdd);
-            damage = (baseDamage + levelDamage * lvl + args.baseDamageAdd) * (1f + args.damageMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * lvl + args.baseAttackSpeedAdd) * (1f + args.attackSpeedMultAdd);
-            crit = baseCrit + levelCrit * lvl + args.critAdd;
+            maxHealth = baseMaxHealth + levelMaxHealth * lvl;
+            regen = baseRegen + levelRegen * lvl;
+            moveSpeed = baseMoveSpeed * (1f + args.moveSpeedMultAdd) / (1f + args.moveSpeedReductionMultAdd);
+            jumpPower = baseJumpPower;
+            damage = (baseDamage + levelDamage * lvl) * (1f + args.damageMultAdd);
+            attackSpeed = baseAttackSpeed;
+            crit = baseCrit + args.critAdd;
             armor = baseArmor + levelArmor * lvl + args.armorAdd;
-            maxJumpCount = (int)baseJumpCount;
             if (skillLocator)
                 foreach (GenericSkill skill in skillLocator.allSkills) skill.cooldownScale = args.allSkills.cooldownMultiplier;
             if (healthComponent) healthComponent.health = Mathf.Min(healthComponent.health, maxHealth);
         }
 
-        public void SetAimTimer(float duration) => aimTimer = duration;
-        internal void OnSkillActivated(GenericSkill skill) => onSkillActivatedServer?.Invoke(skill);
+        public void SetAimTimer(float duration) { }
 
         // ---- buffs ----
         public int GetBuffCount(BuffIndex index) => (int)index >= 0 && (int)index < buffs.Length ? buffs[(int)index] : 0;
@@ -195,7 +185,7 @@ namespace RoR2
     public class CharacterMotor : MonoBehaviour
     {
         public Vector3 velocity, moveDirection;
-        public float mass = 100f, airControl = 0.25f;
+        public float mass = 100f;
         public bool isGrounded { get; private set; } = true;
         public float walkSpeed { get { CharacterBody b = GetComponent<CharacterBody>(); return b ? b.moveSpeed : 7f; } }
 
@@ -223,11 +213,10 @@ namespace RoR2
 
     public class CharacterDirection : MonoBehaviour
     {
-        public Transform targetTransform;
         public Vector3 forward
         {
-            get => (targetTransform ? targetTransform : transform).forward;
-            set { value.y = 0f; if (value.sqrMagnitude > 1e-6f) (targetTransform ? targetTransform : transform).rotation = Quaternion.LookRotation(value); }
+            get => transform.forward;
+            set { value.y = 0f; if (value.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(value); }
         }
     }
 
@@ -270,10 +259,8 @@ namespace RoR2
         public void GiveItem(ItemIndex index, int count = 1)
         {
             items[index] = GetItemCount(index) + count;
-            onInventoryChanged?.Invoke();
         }
         public void GiveItem(ItemDef def, int count = 1) => GiveItem(def.itemIndex, count);
-        public event Action onInventoryChanged;
     }
 
     public class HurtBox : MonoBehaviour
@@ -283,7 +270,6 @@ namespace RoR2
         public bool isBullseye;
         public int indexInGroup;
         public TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
-        public Collider collider => GetComponent<Collider>();
     }
 
     public class HurtBoxGroup : MonoBehaviour
@@ -311,5 +297,4 @@ public class ChildLocator : MonoBehaviour
 
     public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
     public Transform FindChild(string childName) { int i = FindChildIndex(childName); return i >= 0 ? transformPairs[i].transform : null; }
-    public Transform FindChild(int index) => index >= 0 && index < transformPairs.Length ? transformPairs[index].transform : null;
 }

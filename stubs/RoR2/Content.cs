@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace RoR2.ContentManagement
 {
-    public enum AsyncReferenceHandleUnloadType { Preload, OnSceneUnload, AtWill }
+    public enum AsyncReferenceHandleUnloadType { OnSceneUnload }
 
     public interface IContentPackProvider
     {
@@ -26,13 +26,12 @@ namespace RoR2.ContentManagement
     public class LoadStaticContentAsyncArgs { public readonly ReadableProgress<float> progressReceiver = new ReadableProgress<float>(); }
     public class GetContentPackAsyncArgs { public ContentPack output = new ContentPack(); public readonly ReadableProgress<float> progressReceiver = new ReadableProgress<float>(); }
     public class FinalizeAsyncArgs { public readonly ReadableProgress<float> progressReceiver = new ReadableProgress<float>(); }
-    public class ReadableProgress<T> { public T value; public void Report(T v) => value = v; }
+    public class ReadableProgress<T> { public void Report(T v) { } }
 
     public class NamedAssetCollection<T> : IEnumerable<T>
     {
         readonly List<T> items = new List<T>();
         public void Add(T[] assets) => items.AddRange(assets);
-        public int Count => items.Count;
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
@@ -43,7 +42,6 @@ namespace RoR2.ContentManagement
         public readonly NamedAssetCollection<GameObject> bodyPrefabs = new NamedAssetCollection<GameObject>(), masterPrefabs = new NamedAssetCollection<GameObject>(),
             projectilePrefabs = new NamedAssetCollection<GameObject>();
         public readonly NamedAssetCollection<SurvivorDef> survivorDefs = new NamedAssetCollection<SurvivorDef>();
-        public readonly NamedAssetCollection<UnlockableDef> unlockableDefs = new NamedAssetCollection<UnlockableDef>();
         public readonly NamedAssetCollection<SkillDef> skillDefs = new NamedAssetCollection<SkillDef>();
         public readonly NamedAssetCollection<SkillFamily> skillFamilies = new NamedAssetCollection<SkillFamily>();
         public readonly NamedAssetCollection<Type> entityStateTypes = new NamedAssetCollection<Type>();
@@ -56,7 +54,7 @@ namespace RoR2.ContentManagement
         {
             dest.identifier = src.identifier;
             dest.bodyPrefabs.Add(src.bodyPrefabs.ToArray()); dest.masterPrefabs.Add(src.masterPrefabs.ToArray()); dest.projectilePrefabs.Add(src.projectilePrefabs.ToArray());
-            dest.survivorDefs.Add(src.survivorDefs.ToArray()); dest.unlockableDefs.Add(src.unlockableDefs.ToArray()); dest.skillDefs.Add(src.skillDefs.ToArray());
+            dest.survivorDefs.Add(src.survivorDefs.ToArray()); dest.skillDefs.Add(src.skillDefs.ToArray());
             dest.skillFamilies.Add(src.skillFamilies.ToArray()); dest.entityStateTypes.Add(src.entityStateTypes.ToArray()); dest.buffDefs.Add(src.buffDefs.ToArray());
             dest.effectDefs.Add(src.effectDefs.ToArray()); dest.networkSoundEventDefs.Add(src.networkSoundEventDefs.ToArray()); dest.itemDefs.Add(src.itemDefs.ToArray());
         }
@@ -99,24 +97,21 @@ namespace RoR2
     public enum BodyIndex { None = -1 }
     public enum BuffIndex { None = -1 }
     public enum ItemIndex { None = -1 }
-    public enum SurvivorIndex { None = -1 }
 
     public class BuffDef : ScriptableObject
     {
         public Sprite iconSprite;
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isCooldown, isHidden;
+        public bool canStack, isDebuff, isCooldown;
         public BuffIndex buffIndex { get; set; } = BuffIndex.None;
     }
 
     public class UnlockableDef : ScriptableObject
     {
-        public string cachedName, nameToken;
     }
 
     public class ItemDef : ScriptableObject
     {
-        public string nameToken;
         public ItemIndex itemIndex { get; set; } = ItemIndex.None;
     }
 
@@ -126,9 +121,7 @@ namespace RoR2
         public GameObject bodyPrefab, displayPrefab;
         public Color primaryColor;
         public float desiredSortPosition;
-        public bool hidden;
         public UnlockableDef unlockableDef;
-        public SurvivorIndex survivorIndex { get; set; } = SurvivorIndex.None;
     }
 
     internal static class Catalogs
@@ -136,14 +129,9 @@ namespace RoR2
         internal static void Fill(List<ContentPack> packs)
         {
             BodyCatalog.bodyPrefabs = packs.SelectMany(p => p.bodyPrefabs).ToList();
-            for (int i = 0; i < BodyCatalog.bodyPrefabs.Count; i++) BodyCatalog.bodyPrefabs[i].GetComponent<CharacterBody>().bodyIndex = (BodyIndex)i;
             MasterCatalog.masterPrefabs = packs.SelectMany(p => p.masterPrefabs).ToList();
             SurvivorCatalog.survivorDefs = packs.SelectMany(p => p.survivorDefs).ToList();
-            for (int i = 0; i < SurvivorCatalog.survivorDefs.Count; i++) SurvivorCatalog.survivorDefs[i].survivorIndex = (SurvivorIndex)i;
             SkillCatalog.skillDefs = packs.SelectMany(p => p.skillDefs).ToList();
-            for (int i = 0; i < SkillCatalog.skillDefs.Count; i++) SkillCatalog.skillDefs[i].skillIndex = i;
-            SkillCatalog.skillFamilies = packs.SelectMany(p => p.skillFamilies).ToList();
-            for (int i = 0; i < SkillCatalog.skillFamilies.Count; i++) SkillCatalog.skillFamilies[i].catalogIndex = i;
             EntityStateCatalog.stateTypes = packs.SelectMany(p => p.entityStateTypes).ToList();
             BuffCatalog.buffDefs = packs.SelectMany(p => p.buffDefs).ToList();
             for (int i = 0; i < BuffCatalog.buffDefs.Count; i++) BuffCatalog.buffDefs[i].buffIndex = (BuffIndex)i;
@@ -181,7 +169,6 @@ namespace RoR2
     public static class SkillCatalog
     {
         public static List<SkillDef> skillDefs = new List<SkillDef>();
-        public static List<SkillFamily> skillFamilies = new List<SkillFamily>();
     }
 
     public static class BuffCatalog
@@ -212,23 +199,19 @@ namespace RoR2
     {
         public static List<ItemDef> itemDefs = new List<ItemDef>();
         public static ItemIndex FindItemIndex(string itemName) => (ItemIndex)itemDefs.FindIndex(i => i.name == itemName);
-        public static ItemDef GetItemDef(ItemIndex index) => (int)index >= 0 && (int)index < itemDefs.Count ? itemDefs[(int)index] : null;
     }
 
     public static class RoR2Application
     {
         public static event Action onLoad;
-        public static event Action onFixedUpdate, onUpdate;
-        public static bool loaded { get; private set; }
+        public static event Action onFixedUpdate;
 
         internal static void Loaded()
         {
-            loaded = true;
             onLoad?.Invoke();
         }
 
         internal static void FixedUpdate() => onFixedUpdate?.Invoke();
-        internal static void Update() => onUpdate?.Invoke();
     }
 
     /// The language tables: English is the fallback for every token, other languages by name.

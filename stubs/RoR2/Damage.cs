@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 
 namespace RoR2
 {
-    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void, Count }
+    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster }
 
     public struct TeamMask
     {
@@ -24,25 +24,24 @@ namespace RoR2
     [Flags]
     public enum DamageType : uint
     {
-        Generic = 0, NonLethal = 1, BypassArmor = 2, ResetCooldownsOnKill = 4, SlowOnHit = 8, Stun1s = 0x20, BypassOneShotProtection = 0x40,
-        IgniteOnHit = 0x80, Freeze2s = 0x100, BlightOnHit = 0x800, DoT = 0x10000, AOE = 0x20000, Silent = 0x100000
+        Generic = 0, NonLethal = 1, BypassArmor = 2, Stun1s = 0x20,
+        IgniteOnHit = 0x80, Freeze2s = 0x100, BlightOnHit = 0x800, DoT = 0x10000, AOE = 0x20000
     }
 
     public enum DamageTypeExtended : uint { Generic = 0 }
-    public enum DamageSource : uint { NoneSpecified = 0, Primary = 1, Secondary = 2, Utility = 4, Special = 8 }
+    public enum DamageSource : uint { NoneSpecified = 0, Primary = 1, Secondary = 2 }
     public enum AttackIdentity : uint { None = 0 }
 
     [Serializable]
     public struct DamageTypeCombo
     {
         public DamageType damageType;
-        public DamageTypeExtended damageTypeExtended;
         public DamageSource damageSource;
         public AttackIdentity attackIdentityIndex;
 
         public DamageTypeCombo(DamageType damageType, DamageTypeExtended damageTypeExtended, DamageSource damageSource)
         {
-            this.damageType = damageType; this.damageTypeExtended = damageTypeExtended; this.damageSource = damageSource; attackIdentityIndex = AttackIdentity.None;
+            this.damageType = damageType; this.damageSource = damageSource; attackIdentityIndex = AttackIdentity.None;
         }
         public static DamageTypeCombo Generic => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
         public static DamageTypeCombo GenericPrimary => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Primary);
@@ -51,7 +50,7 @@ namespace RoR2
         public static DamageTypeCombo operator |(DamageTypeCombo combo, DamageType damageType) { combo.damageType |= damageType; return combo; }
     }
 
-    public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Fragile, Poison, Burn, Nearby, WeakPoint, DeathMark, CritHeal, SuperBleed, Void, Count }
+    public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Fragile, Poison, Burn, Nearby, WeakPoint, DeathMark, CritHeal, SuperBleed, Void }
 
     public struct ProcChainMask { public uint mask; }
 
@@ -73,8 +72,8 @@ namespace RoR2
         public readonly DamageInfo damageInfo;
         public readonly HealthComponent victim;
         public readonly CharacterBody victimBody, attackerBody;
-        public readonly CharacterMaster victimMaster, attackerMaster;
-        public readonly TeamIndex victimTeamIndex, attackerTeamIndex;
+        public readonly CharacterMaster attackerMaster;
+        public readonly TeamIndex attackerTeamIndex;
         public readonly GameObject attacker;
         public readonly float damageDealt, combinedHealthBeforeDamage;
         public readonly DotController.DotIndex dotType;
@@ -87,8 +86,6 @@ namespace RoR2
             this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
             attacker = damageInfo.attacker;
             victimBody = victim ? victim.body : null;
-            victimMaster = victimBody ? victimBody.master : null;
-            victimTeamIndex = victim ? TeamComponent.GetObjectTeam(victim.gameObject) : TeamIndex.None;
             attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
             attackerMaster = attackerBody ? attackerBody.master : null;
             attackerTeamIndex = TeamComponent.GetObjectTeam(attacker);
@@ -98,9 +95,9 @@ namespace RoR2
 
     public class HealthComponent : MonoBehaviour
     {
-        public struct ItemCounts { public int armorPlate, parentEgg, adaptiveArmor, bear, minHealthPercentage; }
+        public struct ItemCounts { public int armorPlate, bear, minHealthPercentage; }
 
-        public float health, shield, barrier;
+        public float health;
         public bool godMode;
         public float ospTimer;
         public float adaptiveArmorValue;
@@ -110,7 +107,7 @@ namespace RoR2
         public bool alive => health > 0f;
         public float fullHealth => body ? body.maxHealth : 100f;
         public float fullCombinedHealth => fullHealth;
-        public float combinedHealth => health + shield + barrier;
+        public float combinedHealth => health;
         public float combinedHealthFraction => combinedHealth / Mathf.Max(1f, fullCombinedHealth);
 
         void Awake()
@@ -245,7 +242,6 @@ namespace RoR2
         public static GlobalEventManager instance { get; private set; }
         public static event Action<DamageReport> onServerDamageDealt;
         public static event Action<DamageDealtMessage> onClientDamageNotified;
-        public static event Action<DamageReport> onCharacterDeathGlobal;
         public static event Action<CharacterBody> onCharacterLevelUp;
 
         void Awake() { instance = this; }
@@ -267,7 +263,6 @@ namespace RoR2
 
         internal void OnCharacterDeath(DamageReport report)
         {
-            onCharacterDeathGlobal?.Invoke(report);
             CharacterDeathBehavior death = report.victim.GetComponent<CharacterDeathBehavior>();
             if (death) death.OnDeath();
             if (report.victimBody) Destroy(report.victimBody.gameObject, 0.1f);
@@ -301,7 +296,6 @@ namespace RoR2
         public HurtBox hitHurtBox;
         public DotController.DotIndex dotIndex;
         public float duration, damageMultiplier, totalDamage;
-        public uint? maxStacksFromAttacker;
     }
 
     public static class StrengthenBurnUtils
@@ -313,13 +307,12 @@ namespace RoR2
     /// Damage over time on a victim: each stack ticks the attacker's damage × coefficient × multiplier.
     public class DotController : MonoBehaviour
     {
-        public enum DotIndex { None = -1, Bleed, Burn, Helfire, PercentBurn, Poison, Blight, SuperBleed, Count }
+        public enum DotIndex { None = -1, Bleed, Burn, Helfire, PercentBurn, Poison, Blight }
 
         public class DotDef
         {
             public float interval, damageCoefficient;
             public DamageColorIndex damageColorIndex;
-            public BuffDef associatedBuff;
         }
 
         static readonly Dictionary<DotIndex, DotDef> defs = new Dictionary<DotIndex, DotDef>
@@ -355,7 +348,6 @@ namespace RoR2
             if (info.totalDamage > 0f) duration = info.totalDamage / perTick * def.interval;
             DotController controller = info.victimObject.GetComponent<DotController>() ?? info.victimObject.AddComponent<DotController>();
             controller.stacks.Add(new DotStack { index = info.dotIndex, attacker = info.attackerObject, damagePerTick = perTick, timer = def.interval, remaining = duration });
-            if (def.associatedBuff && victim.body) victim.body.AddBuff(def.associatedBuff);
         }
 
         void FixedUpdate()
@@ -378,7 +370,6 @@ namespace RoR2
                 }
                 if (stack.remaining > 0f) continue;
                 stacks.RemoveAt(i);
-                if (def.associatedBuff && victim.body) victim.body.RemoveBuff(def.associatedBuff);
             }
         }
 
@@ -390,7 +381,7 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeStunned = true, canBeFrozen = true, canBeHitStunned;
+        public bool canBeStunned = true, canBeFrozen = true;
         public float stunTimer { get; private set; }
         public float frozenTimer { get; private set; }
         public bool isStunned => stunTimer > 0f;
@@ -438,15 +429,12 @@ namespace RoR2
             return AkSoundEngine.PostEvent(soundString, gameObject);
         }
 
-        public static uint PlaySound(string soundString, GameObject gameObject, string RTPCstring, float RTPCvalue) => PlaySound(soundString, gameObject);
-
         public static bool CheckRoll(float percentChance, CharacterMaster effectOriginMaster = null)
             => percentChance > 0f && (percentChance >= 100f || UnityEngine.Random.value * 100f < percentChance);
 
         public static bool CheckRoll(float percentChance, float luck, CharacterMaster effectOriginMaster) => CheckRoll(percentChance, effectOriginMaster);
 
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward.sqrMagnitude > 1e-12f ? Quaternion.LookRotation(forward) : Quaternion.identity;
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards) => forward.sqrMagnitude > 1e-12f ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
 
         public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage)
             => (1f - 100f / (100f + amplificationPercentage)) * 100f;
@@ -456,13 +444,13 @@ namespace RoR2
 /// Stand-in for the sound engine the game posts events to: nothing is heard, every post is recorded.
 public static class AkSoundEngine
 {
-    public static readonly List<(string name, GameObject source, float time)> posted = new List<(string, GameObject, float)>();
+    public static readonly List<string> posted = new List<string>();
     public static event Action<string, GameObject> onPosted;
     static uint nextId = 1;
 
     public static uint PostEvent(string eventName, GameObject gameObject)
     {
-        posted.Add((eventName, gameObject, Time.time));
+        posted.Add(eventName);
         onPosted?.Invoke(eventName, gameObject);
         return nextId++;
     }

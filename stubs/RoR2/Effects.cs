@@ -24,7 +24,6 @@ namespace RoR2
     public class EffectDef
     {
         public GameObject prefab;
-        public string prefabName => prefab ? prefab.name : null;
         public EffectDef(GameObject prefab) { this.prefab = prefab; }
     }
 
@@ -34,13 +33,10 @@ namespace RoR2
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f, genericFloat;
         public uint genericUInt;
-        public Color32 color = Color.white;
-        public GameObject rootObject;
         GameObject reference;
 
         public void SetNetworkedObjectReference(GameObject networkedObject) => reference = networkedObject;
         public void SetHurtBoxReference(HurtBox hurtBox) => reference = hurtBox ? hurtBox.gameObject : null;
-        public void SetHurtBoxReference(GameObject gameObject) => reference = gameObject;
         public GameObject ResolveHurtBoxReference() => reference;
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
@@ -71,7 +67,7 @@ namespace RoR2
             ChildLocator children = locator && locator.modelTransform ? locator.modelTransform.GetComponent<ChildLocator>() : null;
             Transform muzzle = children ? children.FindChild(muzzleName) : null;
             Transform at = muzzle ? muzzle : obj.transform;
-            SpawnEffect(effectPrefab, new EffectData { origin = at.position, rotation = at.rotation, rootObject = obj }, transmit);
+            SpawnEffect(effectPrefab, new EffectData { origin = at.position, rotation = at.rotation }, transmit);
         }
 
         public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 soundPosition, bool transmit)
@@ -101,7 +97,7 @@ namespace RoR2
     public class VFXAttributes : MonoBehaviour
     {
         public enum VFXPriority { Low, Medium, Always }
-        public enum VFXIntensity { Low, Medium, High }
+        public enum VFXIntensity { Low }
         public VFXPriority vfxPriority;
         public VFXIntensity vfxIntensity;
     }
@@ -123,7 +119,6 @@ namespace RoR2
 
     public class ShakeEmitter : MonoBehaviour
     {
-        public float duration, radius;
     }
 
     public static class SettingsConVars

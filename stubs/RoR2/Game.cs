@@ -111,7 +111,6 @@ namespace RoR2
         public string userName = "Player";
         public LocalUser localUser;
         public NetworkLoadout networkLoadout = new NetworkLoadout();
-        public CharacterMaster master => localUser?.cachedMaster;
         public static event Action<NetworkUser> onLoadoutChangedGlobal;
 
         /// The lobby's loadout change: the user's loadout takes the new one and everyone hears of it.
@@ -167,7 +166,6 @@ namespace RoR2
 
         void Awake() { instance = this; }
         void FixedUpdate() => RoR2Application.FixedUpdate();
-        void Update() => RoR2Application.Update();
 
         internal static float GroundHeight(Vector3 position) => groundHeight;
 
@@ -247,15 +245,15 @@ namespace RoR2.CharacterAI
 {
     public class AISkillDriver : MonoBehaviour
     {
-        public enum TargetType { CurrentEnemy, NearestFriendlyInSkillRange, CurrentLeader, Custom }
-        public enum AimType { None, AtMoveTarget, AtCurrentEnemy, AtCurrentLeader, MoveDirection }
-        public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
-        public enum ButtonPressType { Hold, Abstain, TapContinuous }
+        public enum TargetType { CurrentEnemy }
+        public enum AimType { None, AtMoveTarget }
+        public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget }
+        public enum ButtonPressType { Hold, Abstain }
 
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
         public bool requireSkillReady, activationRequiresAimConfirmation, activationRequiresTargetLoS, selectionRequiresTargetLoS;
-        public float minUserHealthFraction = float.NegativeInfinity, maxUserHealthFraction = float.PositiveInfinity;
+        public float maxUserHealthFraction = float.PositiveInfinity;
         public float minDistance, maxDistance = float.PositiveInfinity;
         public TargetType moveTargetType;
         public MovementType movementType;
@@ -309,7 +307,7 @@ namespace RoR2.CharacterAI
         static bool Accepts(AISkillDriver driver, CharacterBody body, CharacterBody enemy, float distance)
         {
             float health = body.healthComponent.combinedHealthFraction;
-            if (health < driver.minUserHealthFraction || health > driver.maxUserHealthFraction) return false;
+            if (health > driver.maxUserHealthFraction) return false;
             if (driver.moveTargetType == AISkillDriver.TargetType.CurrentEnemy && !enemy) return false;
             if (distance < driver.minDistance || distance > driver.maxDistance) return false;
             if (driver.selectionRequiresTargetLoS && enemy && Physics.Linecast(body.corePosition, enemy.corePosition, LayerIndex.world.mask)) return false;

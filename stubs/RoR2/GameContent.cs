@@ -208,7 +208,7 @@ namespace RoR2
         }
 
         static ItemDef[] itemDefs;
-        internal static ItemDef[] ItemDefs() => itemDefs ?? (itemDefs = items.Select(n => { ItemDef def = ScriptableObject.CreateInstance<ItemDef>(); def.name = n; def.nameToken = "ITEM_" + n.ToUpper() + "_NAME"; return def; }).ToArray());
+        internal static ItemDef[] ItemDefs() => itemDefs ?? (itemDefs = items.Select(n => { ItemDef def = ScriptableObject.CreateInstance<ItemDef>(); def.name = n; return def; }).ToArray());
 
         static GameObject Projectile(string name, float speed, string ghostName, bool trail)
         {
@@ -227,7 +227,6 @@ namespace RoR2
             {
                 ProjectileImpactExplosion explosion = projectile.AddComponent<ProjectileImpactExplosion>();
                 explosion.impactEffect = Effect("MageFireboltImpact");
-                explosion.blastRadius = 2f;
                 projectile.GetComponent<ProjectileDamage>().damageType = DamageType.IgniteOnHit;
             }
             else projectile.AddComponent<ProjectileSingleTargetImpact>().destroyOnWorld = true;

@@ -11,8 +11,8 @@ using UnityEngine.Rendering;
 
 namespace RoR2
 {
-    public enum VisibilityLevel { Invisible, Cloaked, Revealed, Visible }
-    public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
+    public enum VisibilityLevel { Visible }
+    public enum ItemDisplayRuleType { ParentedPrefab }
 
     [Serializable]
     public struct ItemDisplayRule
@@ -109,16 +109,13 @@ namespace RoR2
 
     public class SkinDef : ScriptableObject
     {
-        [Serializable] public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
-
         public string nameToken;
         public Sprite icon;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
         public UnlockableDef unlockableDef;
 
-        /// Applies the skin's renderer infos and activations to a model, by the renderers' paths under the root.
+        /// Applies the skin's renderer infos to a model, by the renderers' paths under the root.
         public void Apply(GameObject modelObject)
         {
             CharacterModel model = modelObject.GetComponent<CharacterModel>();
@@ -133,11 +130,6 @@ namespace RoR2
                 infos[i] = info;
             }
             model.baseRendererInfos = infos.ToArray();
-            foreach (GameObjectActivation activation in gameObjectActivations)
-            {
-                Transform same = activation.gameObject ? modelObject.transform.Find(PathOf(activation.gameObject.transform)) : null;
-                if (same) same.gameObject.SetActive(activation.shouldActivate);
-            }
         }
 
         string PathOf(Transform t)

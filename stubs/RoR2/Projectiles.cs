@@ -22,7 +22,7 @@ namespace RoR2.Projectile
     public struct ProjectileImpactInfo
     {
         public Collider collider;
-        public Vector3 estimatedPointOfImpact, estimatedImpactNormal;
+        public Vector3 estimatedPointOfImpact;
     }
 
     public interface IProjectileImpactBehavior
@@ -35,8 +35,8 @@ namespace RoR2.Projectile
         public GameObject projectilePrefab, owner, target;
         public Vector3 position;
         public Quaternion rotation;
-        public float damage, force, speedOverride;
-        public bool crit, useSpeedOverride;
+        public float damage, force;
+        public bool crit;
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo? damageTypeOverride;
         public ProcChainMask procChainMask;
@@ -71,7 +71,6 @@ namespace RoR2.Projectile
             ProjectileTargetComponent target = projectile.GetComponent<ProjectileTargetComponent>();
             if (target && info.target) target.target = info.target.transform;
             ProjectileSimple simple = projectile.GetComponent<ProjectileSimple>();
-            if (simple && info.useSpeedOverride) simple.desiredForwardSpeed = info.speedOverride;
         }
     }
 
@@ -114,7 +113,7 @@ namespace RoR2.Projectile
                 HurtBox hurtBox = hit.collider.GetComponent<HurtBox>();
                 if (hurtBox && (!hurtBox.healthComponent || hurtBox.healthComponent.gameObject == owner || hurtBox.teamIndex == team)) continue;
                 transform.position = hit.point;
-                var info = new ProjectileImpactInfo { collider = hit.collider, estimatedPointOfImpact = hit.point, estimatedImpactNormal = hit.normal };
+                var info = new ProjectileImpactInfo { collider = hit.collider, estimatedPointOfImpact = hit.point };
                 foreach (IProjectileImpactBehavior behaviour in GetComponents<IProjectileImpactBehavior>()) behaviour.OnProjectileImpact(info);
                 return;
             }
@@ -153,7 +152,7 @@ namespace RoR2.Projectile
     {
         public bool destroyOnWorld, destroyWhenNotAlive = true;
         public GameObject impactEffect;
-        public string hitSoundString, enemyHitSoundString;
+        public string hitSoundString;
         bool alive = true;
 
         public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
@@ -172,7 +171,6 @@ namespace RoR2.Projectile
                         procCoefficient = controller.procCoefficient, procChainMask = controller.procChainMask, damageType = damage.damageType,
                         damageColorIndex = damage.damageColorIndex, position = impactInfo.estimatedPointOfImpact, inflictedHurtbox = hurtBox
                     });
-                Util.PlaySound(enemyHitSoundString, gameObject);
             }
             else if (!destroyOnWorld) return;
             Util.PlaySound(hitSoundString, gameObject);
@@ -185,7 +183,6 @@ namespace RoR2.Projectile
     public class ProjectileImpactExplosion : MonoBehaviour
     {
         public GameObject impactEffect, explosionEffect;
-        public float blastRadius;
     }
 
     public class ProjectileTargetComponent : MonoBehaviour

@@ -22,12 +22,10 @@ namespace RoR2.Skills
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
         public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd,
             mustKeyPress, canceledFromSprinting, forceSprintDuringState, isCombatSkill = true, cancelSprintingOnActivation = true, hideStockCount;
-        public int skillIndex { get; set; } = -1;
 
         public class BaseSkillInstanceData { }
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
-        public virtual void OnUnassigned(GenericSkill skillSlot) { }
         public virtual void OnFixedUpdate(GenericSkill skillSlot, float deltaTime) => skillSlot.RunRecharge(deltaTime);
         public virtual bool IsReady(GenericSkill skillSlot) => skillSlot.stock >= requiredStock;
 
@@ -49,7 +47,6 @@ namespace RoR2.Skills
             skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
             skillSlot.stock -= stockToConsume;
             if (resetCooldownTimerOnUse) skillSlot.rechargeStopwatch = 0f;
-            if (skillSlot.characterBody) skillSlot.characterBody.OnSkillActivated(skillSlot);
         }
 
         public virtual int GetMaxStock(GenericSkill skillSlot) => baseMaxStock;
@@ -104,11 +101,10 @@ namespace RoR2.Skills
     public class SkillFamily : ScriptableObject
     {
         [Serializable]
-        public struct Variant { public SkillDef skillDef; public UnlockableDef unlockableDef; public ViewablesCatalog.Node viewableNode; }
+        public struct Variant { public SkillDef skillDef; public ViewablesCatalog.Node viewableNode; }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
         public SkillDef defaultSkillDef => variants.Length > 0 ? variants[defaultVariantIndex].skillDef : null;
-        public int catalogIndex { get; set; } = -1;
     }
 }
 
@@ -118,8 +114,7 @@ namespace RoR2
     {
         public class Node
         {
-            public string name;
-            public Node(string name, bool isFolder, Node parent = null) { this.name = name; }
+            public Node(string name, bool isFolder, Node parent = null) { }
         }
     }
 
@@ -127,7 +122,7 @@ namespace RoR2
 
     public class GenericSkill : MonoBehaviour
     {
-        public enum SkillOverridePriority { Default, Loadout, Upgrade, Contextual, Replacement, Network }
+        public enum SkillOverridePriority { Default, Loadout, Upgrade, Contextual }
 
         public string skillName;
         public SkillFamily _skillFamily;
@@ -141,12 +136,10 @@ namespace RoR2
         public int stock { get; set; }
         public float rechargeStopwatch { get; set; }
         public float cooldownScale { get; set; } = 1f;
-        public float flatCooldownReduction { get; set; }
         public int maxStock => skillDef ? skillDef.GetMaxStock(this) : 1;
         public float baseRechargeInterval => skillDef ? skillDef.GetRechargeInterval(this) : 0f;
-        public float finalRechargeInterval => Mathf.Max(0.5f * Mathf.Min(1f, baseRechargeInterval), baseRechargeInterval * cooldownScale - flatCooldownReduction);
+        public float finalRechargeInterval => Mathf.Max(0.5f * Mathf.Min(1f, baseRechargeInterval), baseRechargeInterval * cooldownScale);
         public bool mustKeyPress => skillDef && skillDef.mustKeyPress;
-        public bool isCombatSkill => skillDef && skillDef.isCombatSkill;
         public CharacterBody characterBody { get; private set; }
         public EntityStateMachine stateMachine { get; private set; }
 
@@ -186,7 +179,6 @@ namespace RoR2
             foreach (Override o in overrides)
                 if (o.priority >= best) { best = o.priority; next = o.def; }
             if (next == skillDef) return;
-            if (skillDef) skillDef.OnUnassigned(this);
             skillDef = next;
             skillInstanceData = null;
             stateMachine = null;
@@ -221,12 +213,6 @@ namespace RoR2
             if (!CanExecute()) return false;
             skillDef.OnExecute(this);
             return true;
-        }
-
-        public void Reset()
-        {
-            stock = maxStock;
-            rechargeStopwatch = 0f;
         }
 
         public Sprite icon => skillDef ? skillDef.GetCurrentIcon(this) : null;

@@ -9,7 +9,6 @@ using System.Linq;
 using RoR2.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace RoR2.UI
 {
@@ -83,7 +82,7 @@ namespace RoR2.UI
             CharacterBody body = targetBodyObject ? targetBodyObject.GetComponent<CharacterBody>() : null;
             foreach (BuffDef def in BuffCatalog.buffDefs)
             {
-                bool has = body && body.HasBuff(def) && !def.isHidden;
+                bool has = body && body.HasBuff(def);
                 if (has && !buffIcons.ContainsKey(def.buffIndex))
                 {
                     var iconObject = new GameObject("BuffIcon", typeof(RectTransform));
@@ -110,7 +109,6 @@ namespace RoR2.UI
         public GenericSkill targetSkill;
         public SkillSlot targetSkillSlot;
         public TextMeshProUGUI stockText, cooldownText;
-        public Image iconImage;
 
         void Update()
         {
@@ -125,18 +123,17 @@ namespace RoR2.UI
     public class BuffIcon : MonoBehaviour
     {
         public BuffDef buffDef;
-        public Image iconImage;
         public void UpdateIcon() => On.RoR2.UI.BuffIcon.CallUpdateIcon(this);
         internal void UpdateIconImpl() { }
     }
 
     public struct TooltipContent
     {
-        public string titleToken, bodyToken, overrideTitleText, overrideBodyText;
+        public string titleToken, bodyToken;
         public Color titleColor, bodyColor;
         public bool disableTitleRichText, disableBodyRichText;
-        public string GetTitleString() => overrideTitleText ?? Language.GetString(titleToken);
-        public string GetBodyString() => overrideBodyText ?? Language.GetString(bodyToken);
+        public string GetTitleString() => Language.GetString(titleToken);
+        public string GetBodyString() => Language.GetString(bodyToken);
     }
 
     public class TooltipProvider : MonoBehaviour
@@ -185,24 +182,16 @@ namespace RoR2
         static readonly List<string> log = new List<string>();
         public static IReadOnlyList<string> readOnlyLog => log;
 
-        public class SimpleChatMessage : ChatMessageBase
-        {
-            public string baseToken;
-            public string[] paramTokens;
-            public override string ConstructChatString() => paramTokens == null ? Language.GetString(baseToken) : string.Format(Language.GetString(baseToken), paramTokens);
-        }
-
         /// A message about a subject (a user or a body), formatted from a token with the subject's name.
         public class SubjectFormatChatMessage : ChatMessageBase
         {
             public string baseToken;
-            public string[] paramTokens;
             public NetworkUser subjectAsNetworkUser;
             public CharacterBody subjectAsCharacterBody;
             public override string ConstructChatString()
             {
                 string subject = subjectAsNetworkUser ? subjectAsNetworkUser.userName : subjectAsCharacterBody ? subjectAsCharacterBody.GetDisplayName() : "";
-                return string.Format(Language.GetString(baseToken), new object[] { subject }.Concat(paramTokens ?? new string[0]).ToArray());
+                return string.Format(Language.GetString(baseToken), subject);
             }
         }
 
