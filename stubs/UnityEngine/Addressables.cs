@@ -15,7 +15,6 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference
     {
         public string assetGuid;
-        public AssetReference(string guid) { assetGuid = guid; }
         public object RuntimeKey => assetGuid;
         public bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(assetGuid);
     }
@@ -23,13 +22,11 @@ namespace UnityEngine.AddressableAssets
     [Serializable]
     public class AssetReferenceT<TObject> : AssetReference where TObject : Object
     {
-        public AssetReferenceT(string guid) : base(guid) { }
     }
 
     [Serializable]
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
-        public AssetReferenceGameObject(string guid) : base(guid) { }
     }
 }
 

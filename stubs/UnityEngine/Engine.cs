@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop and its static services: Engine (the stand-in's own frame driver),
-// coroutines, Time, Input, Debug, Application, and the deep copy behind Object.Instantiate.
+// coroutines, Time, Input, Debug and the deep copy behind Object.Instantiate.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -177,8 +177,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
     }

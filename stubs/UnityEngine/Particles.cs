@@ -5,7 +5,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoConstants }
+    public enum ParticleSystemCurveMode { Constant, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
     public enum ParticleSystemScalingMode { Hierarchy, Local }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }

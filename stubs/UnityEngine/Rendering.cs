@@ -23,7 +23,6 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         Vector3[] verts = new Vector3[0], norms = new Vector3[0];
-        Vector2[] uvs = new Vector2[0];
         Color[] cols = new Color[0];
         List<int[]> subs = new List<int[]> { new int[0] };
         public Bounds bounds;
@@ -34,13 +33,11 @@ namespace UnityEngine
         static T[] Slice<T>(T[] a, int start, int length) => a.Skip(start).Take(length < 0 ? a.Length : length).ToArray();
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
-        public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
-        public Color[] colors { get => (Color[])cols.Clone(); set => cols = (Color[])value.Clone(); }
         public Color32[] colors32 { get => Array.ConvertAll(cols, c => (Color32)c); set => cols = Array.ConvertAll(value, c => (Color)c); }
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = new List<int[]> { new int[0] }; SetTriangles(value, 0); } }
         public void SetVertices(Vector3[] v, int start = 0, int length = -1) => verts = Slice(v, start, length);
         public void SetNormals(Vector3[] v, int start = 0, int length = -1) => norms = Slice(v, start, length);
-        public void SetUVs(int channel, Vector2[] v, int start = 0, int length = -1) { if (channel == 0) uvs = Slice(v, start, length); }
+        public void SetUVs(int channel, Vector2[] v, int start = 0, int length = -1) { }
         public void SetColors(Color[] c) => cols = (Color[])c.Clone();
         public void SetTriangles(int[] t, int submesh, bool calculateBounds = true)
         {
@@ -49,7 +46,7 @@ namespace UnityEngine
             subs[submesh] = (int[])t.Clone();
             if (calculateBounds) RecalculateBounds();
         }
-        public void Clear() { verts = norms = new Vector3[0]; uvs = new Vector2[0]; cols = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
+        public void Clear() { verts = norms = new Vector3[0]; cols = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
         public void MarkDynamic() { }
         public void RecalculateBounds()
         {
