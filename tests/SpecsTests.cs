@@ -1,5 +1,6 @@
-// Issue 7 [specs]: the Special Attack energy bar, the twelve specs, the style prayers and the scepter's
-// Quick Prayers, each driven through the plug-in, a spawned Adventurer and enemies.
+// Issue 7 [specs]: the Special Attack energy bar, the specs (the Venator Bow, the Dark Bow and the Toxic Staff of
+// the Dead are in OnHitTests), the style prayers and the scepter's Quick Prayers, each driven through the
+// plug-in, a spawned Adventurer and enemies.
 using System;
 using System.Collections.Generic;
 using System.Linq;
