@@ -169,15 +169,15 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
             Dictionary<string, ItemDisplayRule> commandoRules = CommandoRules();
             foreach (ItemDisplayRuleSet.KeyAssetRuleGroup group in rules.keyAssetRuleGroups) {
                 if (!group.keyAsset || group.displayRuleGroup.rules == null) continue;
+                int pi = 0;
                 for (int i = 0; i < group.displayRuleGroup.rules.Length; i++) {
                     ItemDisplayRule rule = group.displayRuleGroup.rules[i];
                     if (rule.ruleType != ItemDisplayRuleType.ParentedPrefab) continue;
 
                     ItemDisplayRule crule;
-                    // The key joins the item name and the index i from this ruleset, which counts
-                    // every rule type. CommandoRules counts only ParentedPrefab rules, so the
-                    // pairing matches only when both lists order their parented rules alike.
-                    bool hasCommandoRule = commandoRules.TryGetValue(group.keyAsset.name + "/" + i, out crule);
+                    // The key joins the item name and pi, which counts only ParentedPrefab rules
+                    // as CommandoRules does, so the nth parented rule pairs with Commando's nth.
+                    bool hasCommandoRule = commandoRules.TryGetValue(group.keyAsset.name + "/" + pi++, out crule);
                     GameObject prefab = null;
                     try {
                         if (rule.followerPrefabAddress != null && rule.followerPrefabAddress.RuntimeKeyIsValid()) {

@@ -279,7 +279,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 // 169 is 13 squared, so this is a 13 unit radius without a square root.
                 if (backupMags > 0 && (attackerBody.corePosition - position).sqrMagnitude <= 169f)
                 {
-                    color = DamageColorIndex.SuperBleed;
+                    color = DamageColorIndex.Nearby;
                     apply *= 1f + backupMags * 0.2f;
                 }
                 int discipline = inventory.GetItemCountEffective(DLC1Content.Items.FragileDamageBonus);
@@ -315,8 +315,9 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 apply = Mathf.Max(1f, apply - 5f * armorPlates);
             if (victimBody.HasBuff(DLC3Content.Buffs.DroneArmor))
                 apply -= apply * (victimBody.GetBuffCount(DLC3Content.Buffs.DroneArmor) * 0.05f);
+            // Lunar shell caps a hit at a tenth of full health.
             if (victimBody.HasBuff(RoR2Content.Buffs.LunarShell))
-                apply = 1f;
+                apply = Mathf.Min(apply, victim.fullHealth * 0.1f);
             int petrichor = victim.itemCounts.minHealthPercentage;
             // Damage is capped so combined health stays at the given percentage of full; never
             // negative.
