@@ -10,14 +10,3 @@ namespace OldSchoolRain.Survivors.Adventurer
         AdventurerWeaponDef weapon { get; }
     }
 }
-
-namespace OldSchoolRain.Survivors.Adventurer.Components
-{
-    public enum BarrageElement
-    {
-        Ice,
-        Blood,
-        Shadow,
-        Smoke
-    }
-}

@@ -1,0 +1,10 @@
+namespace OldSchoolRain.Survivors.Adventurer.Components
+{
+    public enum BarrageElement
+    {
+        Ice,
+        Blood,
+        Shadow,
+        Smoke
+    }
+}
