@@ -42,9 +42,9 @@ namespace OldSchoolRain.Modules
             }
             foreach (var system in root.GetComponentsInChildren<ParticleSystem>(true))
             {
-                var getRenderer = system.GetComponent<ParticleSystemRenderer>();
+                var particleRenderer = system.GetComponent<ParticleSystemRenderer>();
                 // A system with no renderer or material gets the glow brightness.
-                var value = getRenderer && IsSolid(getRenderer.sharedMaterial) ? tint.solidValue : tint.glowValue;
+                var value = particleRenderer && IsSolid(particleRenderer.sharedMaterial) ? tint.solidValue : tint.glowValue;
                 var main = system.main;
                 main.startColor = Apply(main.startColor, tint, value);
                 var colorOverLifetime = system.colorOverLifetime;
@@ -63,10 +63,10 @@ namespace OldSchoolRain.Modules
         private static bool IsSolid(Material material)
         {
             if (!material || !material.shader) return false;
-            var shader = material.shader.name;
+            var shaderName = material.shader.name;
             // Additive is tested before Deferred, so a shader name holding both counts as glow.
-            if (shader.Contains("Additive")) return false;
-            if (shader.Contains("Deferred")) return true;
+            if (shaderName.Contains("Additive")) return false;
+            if (shaderName.Contains("Deferred")) return true;
             // A zero destination blend factor overwrites what is behind, so the surface is treated
             // as opaque.
             return material.HasProperty("_DstBlend") && material.GetFloat("_DstBlend") == 0;

@@ -24,13 +24,13 @@ namespace OldSchoolRain.Modules
 
         public static GameObject CreateBodyPrefab(GameObject model, BodyInfo bodyInfo)
         {
-            GameObject clonedBody = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + bodyInfo.bodyNameToClone + "Body");
-            if (!clonedBody)
+            GameObject bodyToClone = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + bodyInfo.bodyNameToClone + "Body");
+            if (!bodyToClone)
             {
                 Log.Error(bodyInfo.bodyNameToClone + "Body nao encontrado: sem corpo para " + bodyInfo.bodyName);
                 return null;
             }
-            GameObject newBodyPrefab = PrefabAPI.InstantiateClone(clonedBody, bodyInfo.bodyName);
+            GameObject newBodyPrefab = PrefabAPI.InstantiateClone(bodyToClone, bodyInfo.bodyName);
 
             if (model) SetupModel(newBodyPrefab, model.transform);
 

@@ -32,7 +32,7 @@ namespace OldSchoolRain.Modules
 
         public bool fullRestockOnAssign = true;
 
-        public EntityStates.InterruptPriority interruptPriority;
+        public InterruptPriority interruptPriority;
 
         public float baseRechargeInterval;
 

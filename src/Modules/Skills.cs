@@ -10,9 +10,9 @@ namespace OldSchoolRain.Modules
         #region genericskills
         public static void ClearGenericSkills(GameObject targetPrefab)
         {
-            foreach (GenericSkill obj in targetPrefab.GetComponents<GenericSkill>())
+            foreach (GenericSkill skill in targetPrefab.GetComponents<GenericSkill>())
             {
-                UnityEngine.Object.DestroyImmediate(obj);
+                UnityEngine.Object.DestroyImmediate(skill);
             }
         }
 
@@ -83,7 +83,7 @@ namespace OldSchoolRain.Modules
             T skillDef = ScriptableObject.CreateInstance<T>();
 
             skillDef.skillName = skillDefInfo.skillName;
-            (skillDef as ScriptableObject).name = skillDefInfo.skillName;
+            skillDef.name = skillDefInfo.skillName;
             skillDef.skillNameToken = skillDefInfo.skillNameToken;
             skillDef.skillDescriptionToken = skillDefInfo.skillDescriptionToken;
             skillDef.icon = skillDefInfo.skillIcon;

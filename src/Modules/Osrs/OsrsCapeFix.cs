@@ -71,11 +71,11 @@ namespace OldSchoolRain.Modules.Osrs
             // which part owns each vertex; one shared by two parts is marked 99
             int[] kind = new int[n];
             for (int i = 0; i < n; i++) kind[i] = -1;
-            int count = 0;
+            int bodyCount = 0;
             foreach (var f in lo.faces)
             {
                 Mark(kind, f.a, f.part); Mark(kind, f.b, f.part); Mark(kind, f.c, f.part);
-                if (IsBody(f)) count++;
+                if (IsBody(f)) bodyCount++;
             }
 
             // the back of the cape is every cape vertex behind the body's average depth
@@ -93,7 +93,7 @@ namespace OldSchoolRain.Modules.Osrs
             for (int i = 0; i < n; i++)
                 if (kind[i] == capePart && lo.z[i] > core) back[m++] = i;
 
-            bodyFaces = new int[count * 3];
+            bodyFaces = new int[bodyCount * 3];
             m = 0;
             foreach (var f in lo.faces)
                 if (IsBody(f)) { bodyFaces[m++] = f.a; bodyFaces[m++] = f.b; bodyFaces[m++] = f.c; }
@@ -101,15 +101,15 @@ namespace OldSchoolRain.Modules.Osrs
 
             // A face straddling the dividing depth has a corner outside back and is left out of
             // capeFaces.
-            bool[] cut = new bool[n];
-            foreach (int i in back) cut[i] = true;
-            int cm = 0;
+            bool[] isBack = new bool[n];
+            foreach (int i in back) isBack[i] = true;
+            int capeCount = 0;
             foreach (var f in lo.faces)
-                if (IsBackCape(f, cut)) cm++;
-            capeFaces = new int[cm * 3];
+                if (IsBackCape(f, isBack)) capeCount++;
+            capeFaces = new int[capeCount * 3];
             m = 0;
             foreach (var f in lo.faces)
-                if (IsBackCape(f, cut)) { capeFaces[m++] = f.a; capeFaces[m++] = f.b; capeFaces[m++] = f.c; }
+                if (IsBackCape(f, isBack)) { capeFaces[m++] = f.a; capeFaces[m++] = f.b; capeFaces[m++] = f.c; }
         }
 
         // the solid cape faces whose corners all lie on the back of the cape
@@ -155,17 +155,17 @@ namespace OldSchoolRain.Modules.Osrs
             float want = Mathf.Max(0f, target);
 
             // ease towards the target
-            float on = want;
+            float eased = want;
             if (dt >= 0)
-                on = slope + (want - slope) * (1f - Mathf.Exp(-dt / (want > slope ? rise : fall)));
+                eased = slope + (want - slope) * (1f - Mathf.Exp(-dt / (want > slope ? rise : fall)));
 
             // the cap jumps up at once and eases back down
             float reach = airborne ? maxPushAir : maxPush;
             cap = dt < 0 || reach > cap ? reach : cap + (reach - cap) * (1f - Mathf.Exp(-dt / fall));
             // The cap bounds the tail's offset, so the slope is bounded by cap over the cape's
             // height; 45 over a cape 100 tall gives 0.45.
-            if (bottom > top) on = Mathf.Min(on, cap / (bottom - top));
-            slope = on;
+            if (bottom > top) eased = Mathf.Min(eased, cap / (bottom - top));
+            slope = eased;
 
             // without a swing the sheet is pushed by the slope alone; with one the swing's pitch is added
             float lift = slope;
@@ -192,9 +192,9 @@ namespace OldSchoolRain.Modules.Osrs
 
             foreach (int i in back)
             {
-                float depth = Mathf.Max(0f, Y[i] - top);
-                push[i] = lift * depth;
-                pushX[i] = roll * depth;
+                float below = Mathf.Max(0f, Y[i] - top);
+                push[i] = lift * below;
+                pushX[i] = roll * below;
             }
             return push;
         }
@@ -204,13 +204,13 @@ namespace OldSchoolRain.Modules.Osrs
         float Target(float[] X, float[] Y, float[] Z, float top, float roll)
         {
             // with no roll the shifted arrays would be a copy of the raw ones, so the raw arrays go in
-            float[] x = X;
+            float[] shiftedX = X;
             if (roll != 0f)
             {
                 foreach (int i in back) capeX[i] = X[i] + roll * Mathf.Max(0f, Y[i] - top);
                 // Only back entries of capeX are filled, and capeFaces uses only back vertices, so
                 // the rest is never read.
-                x = capeX;
+                shiftedX = capeX;
             }
 
             for (int i = 0; i < depth.Length; i++)
@@ -224,7 +224,7 @@ namespace OldSchoolRain.Modules.Osrs
             for (int f = 0; f < bodyFaces.Length; f += 3)
                 Raster(X, Y, Z, bodyFaces[f], bodyFaces[f + 1], bodyFaces[f + 2], depth, +1f);
             for (int f = 0; f < capeFaces.Length; f += 3)
-                Raster(x, Y, Z, capeFaces[f], capeFaces[f + 1], capeFaces[f + 2], capeDepth, -1f);
+                Raster(shiftedX, Y, Z, capeFaces[f], capeFaces[f + 1], capeFaces[f + 2], capeDepth, -1f);
 
             float target = float.NegativeInfinity;
 
@@ -238,12 +238,12 @@ namespace OldSchoolRain.Modules.Osrs
                 for (int gx = 0; gx < cols; gx++)
                 {
                     int c = gy * cols + gx;
-                    float cur = depth[c], hope = capeDepth[c];
-                    if (float.IsNegativeInfinity(cur) || float.IsPositiveInfinity(hope)) continue;
+                    float bodyZ = depth[c], capeZ = capeDepth[c];
+                    if (float.IsNegativeInfinity(bodyZ) || float.IsPositiveInfinity(capeZ)) continue;
 
-                    // a shift s puts the cape at hope - s * wy against the figure's cur.
-                    // Needing cur + margin <= hope gives the largest s that stays clear
-                    float s = (cur + margin - hope) / wy;
+                    // a shift s puts the cape at capeZ - s * wy against the figure's bodyZ.
+                    // Needing bodyZ + margin <= capeZ gives the largest s that stays clear
+                    float s = (bodyZ + margin - capeZ) / wy;
                     // Figure at 10, cape at 5 and 40 below the top give (10 + 1.5 - 5) / 40 =
                     // 0.1625; the largest over all cells is returned.
                     if (s > target) target = s;
@@ -277,11 +277,11 @@ namespace OldSchoolRain.Modules.Osrs
             {
                 for (int gx = x0; gx <= x1; gx++)
                 {
-                    float pxx = gx + 0.5f, pyy = gy + 0.5f;
+                    float px = gx + 0.5f, py = gy + 0.5f;
                     // Dividing by the signed area makes the weights positive inside for either
                     // winding.
-                    float w0 = ((xb - pxx) * (yc - pyy) - (xc - pxx) * (yb - pyy)) / area;
-                    float w1 = ((xc - pxx) * (ya - pyy) - (xa - pxx) * (yc - pyy)) / area;
+                    float w0 = ((xb - px) * (yc - py) - (xc - px) * (yb - py)) / area;
+                    float w1 = ((xc - px) * (ya - py) - (xa - px) * (yc - py)) / area;
                     float w2 = 1f - w0 - w1;
                     if (w0 < 0 || w1 < 0 || w2 < 0) continue;
 

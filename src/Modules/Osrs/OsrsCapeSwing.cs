@@ -45,12 +45,12 @@ namespace OldSchoolRain.Modules.Osrs
                 return;
             }
 
-            float d = 0f, tilt = 0f, rock = 0f, banking = 0f;
+            float lean = 0f, tilt = 0f, rock = 0f, banking = 0f;
             if (active)
             {
                 // Running at velocity.z 10 gives 0.28; falling at 20 adds 0.25 and the sum is
                 // clamped to maxBack, 0.45.
-                d = Mathf.Clamp(dragForward * velocity.z + dragFall * Mathf.Max(0f, -velocity.y), -maxForward, maxBack);
+                lean = Mathf.Clamp(dragForward * velocity.z + dragFall * Mathf.Max(0f, -velocity.y), -maxForward, maxBack);
                 tilt = Mathf.Clamp(dragSide * velocity.x - dragYaw * yawRate, -maxSide, maxSide);
 
                 // the input is read once, before the substeps
@@ -58,8 +58,8 @@ namespace OldSchoolRain.Modules.Osrs
                 banking = inertia * acceleration.x;
             }
 
-            // back is the spring's stiffness and side its damping, shared by both axes
-            float back = 36f, side = 4.2f;
+            // stiffness and friction of the spring, from its frequency and damping, shared by both axes
+            float stiffness = frequency * frequency, friction = 2f * damping * frequency;
             dt = Mathf.Min(dt, maxDt);
             int steps = Mathf.CeilToInt(dt / maxStep);
             float substep = dt / steps;
@@ -69,16 +69,16 @@ namespace OldSchoolRain.Modules.Osrs
             {
                 // Speed is updated before position (semi-implicit Euler), which keeps this spring
                 // stable at these substep sizes.
-                pitchSpeed += (back * (d - pitchNow) - side * pitchSpeed + rock) * substep;
+                pitchSpeed += (stiffness * (lean - pitchNow) - friction * pitchSpeed + rock) * substep;
                 pitchNow += pitchSpeed * substep;
 
-                rollSpeed += (back * (tilt - rollNow) - side * rollSpeed + banking) * substep;
+                rollSpeed += (stiffness * (tilt - rollNow) - friction * rollSpeed + banking) * substep;
                 rollNow += rollSpeed * substep;
             }
 
             // the rotation stays at a limit it reaches rather than bouncing off it
             pitch = Hold(pitchNow, ref pitchSpeed, -maxForward, maxBack);
-            roll = Hold(rollNow, ref rollSpeed, -maxForward, maxForward);
+            roll = Hold(rollNow, ref rollSpeed, -maxSide, maxSide);
         }
 
         // clamps the pitch to a range set from outside

@@ -13,14 +13,14 @@ public class OsrsMesh {
     /// Holds only the opaque faces; its vertex, normal and UV arrays are the first opaqueCount * 3
     /// entries of the shared buffers.
     /// </summary>
-    public readonly UnityEngine.Mesh mesh;
+    public readonly Mesh mesh;
 
     /**
      * Translucent triangles carry their tint as vertex alpha, so they are drawn separately
      * here, sorted far to near. The pair share one vertex buffer and one texture layout;
      * UVs are written for all of it.
      */
-    public readonly UnityEngine.Mesh translucentMesh;
+    public readonly Mesh translucentMesh;
 
     /** Faces with alpha >= 254 are never drawn. */
     public const int hiddenAlpha = 254;
@@ -94,10 +94,10 @@ public class OsrsMesh {
     }
 
     public OsrsMesh(string name) {
-        mesh = new UnityEngine.Mesh();
+        mesh = new Mesh();
         mesh.name = name;
         mesh.MarkDynamic();
-        translucentMesh = new UnityEngine.Mesh();
+        translucentMesh = new Mesh();
         translucentMesh.name = name + "Translucent";
         translucentMesh.MarkDynamic();
     }
@@ -235,12 +235,12 @@ public class OsrsMesh {
         for (int f = 0; f < faces.Length; f++) {
             var face = faces[f];
             /** the face normal, from the winding the file was written in */
-            int a = flip ? face.c : face.b, b = flip ? face.b : face.c;
-            faceNormals[f] = Vector3.Cross(points[a] - points[face.a], points[b] - points[face.a]).normalized;
+            int second = flip ? face.c : face.b, third = flip ? face.b : face.c;
+            faceNormals[f] = Vector3.Cross(points[second] - points[face.a], points[third] - points[face.a]).normalized;
         }
         for (int f = 0; f < faces.Length; f++) {
             var face = faces[f];
-            int a = flip ? face.c : face.b, b = flip ? face.b : face.c;
+            int second = flip ? face.c : face.b, third = flip ? face.b : face.c;
             int v = f * 3;
             // Both the vertex and normal passes need every face normal first, which is why normals
             // are computed in a separate loop.
@@ -248,19 +248,19 @@ public class OsrsMesh {
                 /** Held faces collapse to their first point */
                 var q = points[face.a];
                 vertices[v] = vertices[v + 1] = vertices[v + 2] = q;
-                normals[v] = normals[v + 1] = normals[v + 2] = q = faceNormals[f];
+                normals[v] = normals[v + 1] = normals[v + 2] = faceNormals[f];
                 continue;
             }
             // The lift pushes the decal off the surface under it along its normal, 0.5 units.
             var lift = face.decal ? faceNormals[f] * decalLift : Vector3.zero;
             vertices[v] = points[face.a] + lift;
-            vertices[v + 1] = points[a] + lift;
-            vertices[v + 2] = points[b] + lift;
+            vertices[v + 1] = points[second] + lift;
+            vertices[v + 2] = points[third] + lift;
             /** Smooth faces take the averaged vertex normals; the rest keep the face normal. */
             if (face.render == 0) {
                 normals[v] = SmoothNormal(face.a, f);
-                normals[v + 1] = SmoothNormal(a, f);
-                normals[v + 2] = SmoothNormal(b, f);
+                normals[v + 1] = SmoothNormal(second, f);
+                normals[v + 2] = SmoothNormal(third, f);
             } else normals[v] = normals[v + 1] = normals[v + 2] = faceNormals[f];
         }
 
@@ -336,7 +336,7 @@ public class OsrsMesh {
             order[n] = i;
             n++;
         }
-        System.Array.Sort(depths, order, 0, n);
+        Array.Sort(depths, order, 0, n);
         for (int i = 0; i < n; i++) {
             var v = order[i] * 3;
             translucentTriangles[i * 3] = v;
@@ -344,7 +344,7 @@ public class OsrsMesh {
             translucentTriangles[i * 3 + 2] = v + 2;
         }
         /** What is not drawn degenerates */
-        System.Array.Clear(translucentTriangles, n * 3, translucentTriangles.Length - n * 3);
+        Array.Clear(translucentTriangles, n * 3, translucentTriangles.Length - n * 3);
         translucentMesh.SetTriangles(translucentTriangles, 0, false);
         translucentMesh.bounds = bounds;
     }

@@ -167,8 +167,8 @@ public class OsrsModelData {
         var s = new OsrsSequence();
         s.name = ReadString(r);
         s.id = r.ReadInt32();
-        var left = new int[r.ReadInt32()];
-        for (int i = 0; i < left.Length; i++) left[i] = r.ReadInt32();
+        var leaveSlots = new int[r.ReadInt32()];
+        for (int i = 0; i < leaveSlots.Length; i++) leaveSlots[i] = r.ReadInt32();
         s.frames = new OsrsFrame[r.ReadInt32()];
         float t = 0;
         for (int i = 0; i < s.frames.Length; i++) {
@@ -187,11 +187,11 @@ public class OsrsModelData {
             t += f.seconds;
         }
         s.seconds = t;
-        if (left.Length > 0) {
+        if (leaveSlots.Length > 0) {
             // Assumes at least one frame when slots are listed, and each slot is below that
             // skeleton's slot count.
             s.leave = new bool[skeletons[s.frames[0].skeleton].types.Length];
-            foreach (var slot in left) s.leave[slot] = true;
+            foreach (var slot in leaveSlots) s.leave[slot] = true;
         }
         return s;
     }
@@ -211,10 +211,10 @@ public class OsrsModelData {
             for (int j = 0; j < t.pixels.Length; j++) t.pixels[j] = new Color32(raw[j * 3], raw[j * 3 + 1], raw[j * 3 + 2], 255);
             data.textures[i] = t;
         }
-        int loadouts = r.ReadInt32();
+        int loadoutCount = r.ReadInt32();
         // Texture faces are listed per loadout in the same order as the loadouts, so the counts
         // must agree.
-        if (loadouts != data.loadouts.Length) throw new InvalidDataException("secao de texturas com " + loadouts + " loadouts (esperado " + data.loadouts.Length + ")");
+        if (loadoutCount != data.loadouts.Length) throw new InvalidDataException("secao de texturas com " + loadoutCount + " loadouts (esperado " + data.loadouts.Length + ")");
         foreach (var lo in data.loadouts) {
             int count = r.ReadInt32();
             for (int i = 0; i < count; i++) {

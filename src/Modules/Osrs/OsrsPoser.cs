@@ -111,7 +111,7 @@ public class OsrsPoser
             // scale is in 128ths, so 128 leaves size unchanged.
             int identity = type == 3 ? 128 : 0; // escala de identidade e 128
             int ax = identity, ay = identity, az = identity;
-            int bx2 = identity, by2 = identity, bz2 = identity;
+            int bx = identity, by = identity, bz = identity;
             if (sa == slot)
             {
                 ax = A.dx[i];
@@ -121,9 +121,9 @@ public class OsrsPoser
             }
             if (sb == slot)
             {
-                bx2 = B.dx[j];
-                by2 = B.dy[j];
-                bz2 = B.dz[j];
+                bx = B.dx[j];
+                by = B.dy[j];
+                bz = B.dz[j];
                 j++;
             }
             // pivots are never filtered, so a later slot still gets the right origin when an
@@ -138,26 +138,26 @@ public class OsrsPoser
             // with B set to A the lerp returns A's values exactly.
             if (!mix)
             {
-                bx2 = ax;
-                by2 = ay;
-                bz2 = az;
+                bx = ax;
+                by = ay;
+                bz = az;
             }
             if (type == 2)
             {
                 // menor caminho: o mesmo giro Euler tem a forma equivalente
                 // (128-x, y+128, z+128); usa a mais proxima da frame A
-                if (mix && EulerCost(ax, ay, az, 128 - bx2, by2 + 128, bz2 + 128) <
-                    EulerCost(ax, ay, az, bx2, by2, bz2))
+                if (mix && EulerCost(ax, ay, az, 128 - bx, by + 128, bz + 128) <
+                    EulerCost(ax, ay, az, bx, by, bz))
                 {
-                    bx2 = 128 - bx2;
-                    by2 += 128;
-                    bz2 += 128;
+                    bx = 128 - bx;
+                    by += 128;
+                    bz += 128;
                 }
-                Transform(type, sk.labels[slot], LerpAngle(ax, bx2, t), LerpAngle(ay, by2, t), LerpAngle(az, bz2, t));
+                Transform(type, sk.labels[slot], LerpAngle(ax, bx, t), LerpAngle(ay, by, t), LerpAngle(az, bz, t));
             }
             else
             {
-                Transform(type, sk.labels[slot], ax + (bx2 - ax) * t, ay + (by2 - ay) * t, az + (bz2 - az) * t);
+                Transform(type, sk.labels[slot], ax + (bx - ax) * t, ay + (by - ay) * t, az + (bz - az) * t);
             }
         }
     }
@@ -196,7 +196,7 @@ public class OsrsPoser
         // with no group are skipped, and with no vertices the offset alone is the origin.
         if (type == 0) // pivot: origem no centro dos grupos mais o deslocamento
         {
-            int cnt = 0;
+            int count = 0;
             float sx = 0f, sy = 0f, sz = 0f;
             foreach (int label in labels)
             {
@@ -206,14 +206,14 @@ public class OsrsPoser
                     sx += X[v];
                     sy += Y[v];
                     sz += Z[v];
-                    cnt++;
+                    count++;
                 }
             }
-            if (cnt > 0)
+            if (count > 0)
             {
-                originX = dx + sx / cnt;
-                originY = dy + sy / cnt;
-                originZ = dz + sz / cnt;
+                originX = dx + sx / count;
+                originY = dy + sy / count;
+                originZ = dz + sz / count;
             }
             else
             {
@@ -226,18 +226,18 @@ public class OsrsPoser
         // other transform types do nothing.
         if (type != 1 && type != 2 && type != 3) return;
         // rotacao: Euler em ordem fixa z (roll), x (pitch), y (yaw)
-        float sinA = 0f, cosA = 1f;
-        float sinB = 0f, cosB = 1f;
-        float sinY = 0f, cosY = 1f;
+        float sinPitch = 0f, cosPitch = 1f;
+        float sinYaw = 0f, cosYaw = 1f;
+        float sinRoll = 0f, cosRoll = 1f;
         // sines and cosines are computed once per slot, not per vertex.
         if (type == 2)
         {
-            sinA = Mathf.Sin(dx);
-            cosA = Mathf.Cos(dx);
-            sinB = Mathf.Sin(dy);
-            cosB = Mathf.Cos(dy);
-            sinY = Mathf.Sin(dz);
-            cosY = Mathf.Cos(dz);
+            sinPitch = Mathf.Sin(dx);
+            cosPitch = Mathf.Cos(dx);
+            sinYaw = Mathf.Sin(dy);
+            cosYaw = Mathf.Cos(dy);
+            sinRoll = Mathf.Sin(dz);
+            cosRoll = Mathf.Cos(dz);
         }
         foreach (int label in labels)
         {
@@ -260,20 +260,20 @@ public class OsrsPoser
                     // zero angle skips its step.
                     if (dz != 0f) // roll
                     {
-                        float tmp = sinY * vy + cosY * vx;
-                        vy = cosY * vy - sinY * vx;
+                        float tmp = sinRoll * vy + cosRoll * vx;
+                        vy = cosRoll * vy - sinRoll * vx;
                         vx = tmp;
                     }
                     if (dx != 0f) // pitch
                     {
-                        float tmp = cosA * vy - sinA * vz;
-                        vz = sinA * vy + cosA * vz;
+                        float tmp = cosPitch * vy - sinPitch * vz;
+                        vz = sinPitch * vy + cosPitch * vz;
                         vy = tmp;
                     }
                     if (dy != 0f) // yaw
                     {
-                        float tmp = sinB * vz + cosB * vx;
-                        vz = cosB * vz - sinB * vx;
+                        float tmp = sinYaw * vz + cosYaw * vx;
+                        vz = cosYaw * vz - sinYaw * vx;
                         vx = tmp;
                     }
                     X[v] = vx + originX;
