@@ -40,7 +40,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             specialSkillDriver.skillSlot = SkillSlot.Secondary;
             specialSkillDriver.requireSkillReady = true;
             specialSkillDriver.minDistance = 0f;
-            specialSkillDriver.maxDistance = 8f;
+            specialSkillDriver.maxDistance = AdventurerStaticValues.aiMeleeAttackRange;
             specialSkillDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
             // Waits until aim is on target so the ready skill is not spent facing away.
             specialSkillDriver.activationRequiresAimConfirmation = true;
@@ -55,7 +55,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             // above do not.
             primarySkillDriver.requireSkillReady = false;
             primarySkillDriver.minDistance = 0f;
-            primarySkillDriver.maxDistance = 8f;
+            primarySkillDriver.maxDistance = AdventurerStaticValues.aiMeleeAttackRange;
             primarySkillDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
             primarySkillDriver.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
             primarySkillDriver.aimType = AISkillDriver.AimType.AtMoveTarget;

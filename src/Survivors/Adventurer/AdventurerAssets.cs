@@ -149,12 +149,12 @@ namespace OldSchoolRain.Survivors.Adventurer
                 "Prefabs/Effects/ImpactEffects/IceRingExplosion");
             // Area effects are built before the barrage projectiles. Slot order 0 to 3 must follow
             // `BarrageElement` and the name arrays.
-            barrageAreaEffects[0] = CreateIceBurst(icePrefab);
-            barrageAreaEffects[1] = CreateBarrageArea(BarrageElement.Blood,
+            barrageAreaEffects[(int)BarrageElement.Ice] = CreateIceBurst(icePrefab);
+            barrageAreaEffects[(int)BarrageElement.Blood] = CreateBarrageArea(BarrageElement.Blood,
                 "RoR2/Base/BleedOnHitAndExplode/BleedOnHitAndExplode_Explosion.prefab", 1f);
-            barrageAreaEffects[2] = CreateShadowPillarArea();
-            barrageAreaEffects[3] = CreateBarrageArea(BarrageElement.Smoke,
-                "RoR2/Base/Bandit2/Bandit2SmokeBomb.prefab", 1.25f);
+            barrageAreaEffects[(int)BarrageElement.Shadow] = CreateShadowPillarArea();
+            barrageAreaEffects[(int)BarrageElement.Smoke] = CreateBarrageArea(BarrageElement.Smoke,
+                "RoR2/Base/Bandit2/Bandit2SmokeBomb.prefab", AdventurerStaticValues.smokeBarrageAreaScale);
 
             // The arrow tracer is the default here. It is replaced in `CreateVenatorTracer` only
             // when the venator travel animation exists.
@@ -199,12 +199,12 @@ namespace OldSchoolRain.Survivors.Adventurer
             var simple = arrowProjectile.GetComponent<ProjectileSimple>();
             if (simple)
             {
-                simple.desiredForwardSpeed = 150f;
+                simple.desiredForwardSpeed = AdventurerStaticValues.arrowSpeed;
                 simple.lifetime = 3f;
                 simple.updateAfterFiring = true;
             }
 
-            AddHoming(arrowProjectile, 50f, 6f, 20f);
+            AddHoming(arrowProjectile, AdventurerStaticValues.arrowHomingRange, AdventurerStaticValues.arrowHomingCone, AdventurerStaticValues.arrowHomingTurnSpeed);
 
             var impact = arrowProjectile.GetComponent<ProjectileSingleTargetImpact>();
             if (!impact)
@@ -233,14 +233,14 @@ namespace OldSchoolRain.Survivors.Adventurer
             var simple = venatorProjectile.GetComponent<ProjectileSimple>();
             if (simple)
             {
-                simple.desiredForwardSpeed = 120f;
-                simple.lifetime = 2.5f;
+                simple.desiredForwardSpeed = AdventurerStaticValues.venatorSpeed;
+                simple.lifetime = AdventurerStaticValues.venatorLifetime;
                 simple.updateAfterFiring = true;
             }
 
             // The venator homing range is wider and its turn is much faster than the arrow's: 80
             // m, and 120 against 20.
-            AddHoming(venatorProjectile, 80f, 8f, 120f);
+            AddHoming(venatorProjectile, AdventurerStaticValues.venatorHomingRange, AdventurerStaticValues.venatorHomingCone, AdventurerStaticValues.venatorHomingTurnSpeed);
 
             var impact = venatorProjectile.GetComponent<ProjectileSingleTargetImpact>();
             if (!impact)
@@ -290,14 +290,14 @@ namespace OldSchoolRain.Survivors.Adventurer
         private static void CreateBlowpipe()
         {
             // At 150 m/s for 0.5333 s the dart travels about 80 m before it expires.
-            blowpipeProjectile = CreateDartProjectile("AdventurerBlowpipeProjectile", 150f, 0.53333336f);
+            blowpipeProjectile = CreateDartProjectile("AdventurerBlowpipeProjectile", AdventurerStaticValues.blowpipeDartSpeed, 0.53333336f);
             if (!blowpipeProjectile)
             {
                 return;
             }
 
             // Overrides the homing set in `CreateDartProjectile`, turning at 40 instead of 20.
-            AddHoming(blowpipeProjectile, 50f, 6f, 40f);
+            AddHoming(blowpipeProjectile, 50f, 6f, AdventurerStaticValues.blowpipeHomingTurnSpeed);
             blowpipeProjectile.AddComponent<AdventurerBlowpipeVenom>();
 
             Content.AddProjectilePrefab(blowpipeProjectile);
@@ -305,7 +305,7 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         private static void CreateCrossbow()
         {
-            crossbowProjectile = CreateDartProjectile("AdventurerCrossbowProjectile", 160f, 3f);
+            crossbowProjectile = CreateDartProjectile("AdventurerCrossbowProjectile", AdventurerStaticValues.crossbowBoltSpeed, 3f);
             if (!crossbowProjectile)
             {
                 return;
@@ -324,17 +324,17 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         private static GameObject CreateChinchompaProjectile(string prefabName)
         {
-            var dart = CreateDartProjectile(prefabName, 100f, 0.8f);
+            var dart = CreateDartProjectile(prefabName, AdventurerStaticValues.chinchompaSpeed, 0.8f);
             if (!dart)
             {
                 return null;
             }
 
             var splash = dart.AddComponent<AdventurerSplash>();
-            splash.radius = 5f;
+            splash.radius = AdventurerStaticValues.chinchompaSplashRadius;
             // The splash uses half the damage and half the proc coefficient within 5 m.
-            splash.fraction = 0.5f;
-            splash.procCoefficient = 0.5f;
+            splash.fraction = AdventurerStaticValues.chinchompaSplashFraction;
+            splash.procCoefficient = AdventurerStaticValues.chinchompaSplashProcCoefficient;
 
             Content.AddProjectilePrefab(dart);
             return dart;
@@ -354,12 +354,12 @@ namespace OldSchoolRain.Survivors.Adventurer
             var simple = ballistaProjectile.GetComponent<ProjectileSimple>();
             if (simple)
             {
-                simple.desiredForwardSpeed = 100f;
+                simple.desiredForwardSpeed = AdventurerStaticValues.ballistaBoltSpeed;
                 simple.lifetime = 1f;
                 simple.updateAfterFiring = true;
             }
 
-            AddHoming(ballistaProjectile, 100f, 4f, 40f);
+            AddHoming(ballistaProjectile, AdventurerStaticValues.ballistaRange, AdventurerStaticValues.ballistaHomingCone, AdventurerStaticValues.ballistaHomingTurnSpeed);
 
             // All single-target impacts and colliders are removed, so the ballista bolt never
             // collides by itself. The component added below is what is left to handle the bolt.
@@ -403,8 +403,8 @@ namespace OldSchoolRain.Survivors.Adventurer
                 }
             }
 
-            darkBowTracerEffect = CreateOsrsTracer("AdventurerDarkBowTracer", "dark_bow_head_travel", 8f, 3.7f,
-                AdventurerStaticValues.darkBowArcHeights, 10f, 0.6f);
+            darkBowTracerEffect = CreateOsrsTracer("AdventurerDarkBowTracer", "dark_bow_head_travel", AdventurerStaticValues.darkBowStartSpeed, 3.7f,
+                AdventurerStaticValues.darkBowArcHeights, AdventurerStaticValues.darkBowMinArcDistance, AdventurerStaticValues.darkBowSpeedUpTime);
             if (!darkBowTracerEffect)
             {
                 // Falls back to the arrow tracer when the dark bow animation is missing.
@@ -481,12 +481,12 @@ namespace OldSchoolRain.Survivors.Adventurer
             var simple = spell.GetComponent<ProjectileSimple>();
             if (simple)
             {
-                simple.desiredForwardSpeed = 70f;
-                simple.lifetime = 4f;
+                simple.desiredForwardSpeed = AdventurerStaticValues.boltSpeed;
+                simple.lifetime = AdventurerStaticValues.boltLifetime;
                 simple.updateAfterFiring = true;
             }
 
-            AddHoming(spell, 60f, 20f, 60f);
+            AddHoming(spell, AdventurerStaticValues.boltHomingRange, AdventurerStaticValues.boltHomingCone, AdventurerStaticValues.boltHomingTurnSpeed);
             return spell;
         }
 
@@ -517,9 +517,9 @@ namespace OldSchoolRain.Survivors.Adventurer
             if (waterSurgeProjectile)
             {
                 var splash = waterSurgeProjectile.AddComponent<AdventurerSplash>();
-                splash.radius = 5f;
-                splash.fraction = 0.5f;
-                splash.procCoefficient = 0.5f;
+                splash.radius = AdventurerStaticValues.waterSplashRadius;
+                splash.fraction = AdventurerStaticValues.waterSplashFraction;
+                splash.procCoefficient = AdventurerStaticValues.waterSplashProcCoefficient;
                 Content.AddProjectilePrefab(waterSurgeProjectile);
             }
 
@@ -620,7 +620,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             if (simple)
             {
                 // Unlike the other projectiles, `updateAfterFiring` is left as inherited.
-                simple.desiredForwardSpeed = 20f;
+                simple.desiredForwardSpeed = AdventurerStaticValues.barrageFallSpeed;
                 simple.lifetime = 5f;
             }
 
@@ -646,8 +646,8 @@ namespace OldSchoolRain.Survivors.Adventurer
             var barrageImpact = barrage.AddComponent<AdventurerBarrageImpact>();
             // Radius 10 matches the radius passed to `FitPillarToArea`, so the shadow pillar
             // covers the barrage area.
-            barrageImpact.radius = 10f;
-            barrageImpact.lifetime = 3f;
+            barrageImpact.radius = AdventurerStaticValues.magicSpecialRadius;
+            barrageImpact.lifetime = AdventurerStaticValues.barrageLifetime;
             barrageImpact.element = element;
 
             Content.AddProjectilePrefab(barrage);
@@ -789,8 +789,8 @@ namespace OldSchoolRain.Survivors.Adventurer
                     var lightComponent = ghost.AddComponent<Light>();
                     lightComponent.type = LightType.Point;
                     lightComponent.color = AdventurerStaticValues.surgeLightColor;
-                    lightComponent.range = 6f;
-                    lightComponent.intensity = 3f;
+                    lightComponent.range = AdventurerStaticValues.surgeLightRange;
+                    lightComponent.intensity = AdventurerStaticValues.surgeLightIntensity;
                     lightComponent.shadows = LightShadows.None;
                 }
 
@@ -850,7 +850,7 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         private static void CreateVenatorTracer()
         {
-            var tracer = CreateOsrsTracer("AdventurerVenatorTracer", "venator_arrow_travel", 200f);
+            var tracer = CreateOsrsTracer("AdventurerVenatorTracer", "venator_arrow_travel", AdventurerStaticValues.venatorArrowVisualSpeed);
             if (tracer)
             {
                 venatorTracerEffect = tracer;
@@ -1002,11 +1002,11 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         private static GameObject CreateEmptyPrefab(string name)
         {
-            var ghost = new GameObject(name);
+            var sceneObject = new GameObject(name);
             // The empty object goes through `PrefabAPI` so the result is a prefab outside the
             // scene. The temporary scene object is destroyed right after.
-            var prefab = PrefabAPI.InstantiateClone(ghost, name, false);
-            UnityEngine.Object.Destroy(ghost);
+            var prefab = PrefabAPI.InstantiateClone(sceneObject, name, false);
+            UnityEngine.Object.Destroy(sceneObject);
             Log.Info("prefab " + name + " criado (ativo na cena: " + prefab.activeInHierarchy + ")");
             return prefab;
         }
@@ -1116,8 +1116,7 @@ namespace OldSchoolRain.Survivors.Adventurer
         /// </summary>
         private static GameObject CreateShadowPillarArea()
         {
-            var handle = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Brother/BrotherFirePillarGhost.prefab");
-            var original = handle.WaitForCompletion();
+            var original = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Brother/BrotherFirePillarGhost.prefab").WaitForCompletion();
             if (!original)
             {
                 Log.Warning("Shadow Barrage: pilar do Mithrix nao encontrado (RoR2/Base/Brother/BrotherFirePillarGhost.prefab), area com a fumaca escura");
@@ -1125,8 +1124,6 @@ namespace OldSchoolRain.Survivors.Adventurer
             }
 
             var area = PrefabAPI.InstantiateClone(original, "AdventurerShadowBarrageArea", false);
-
-            const float pillarLifetime = 1.5f;
 
             // The pillar is cloned from a projectile ghost, but here it is used as a plain effect.
             // Its ghost controller is removed, and an `EffectComponent` is added further down. The
@@ -1143,12 +1140,12 @@ namespace OldSchoolRain.Survivors.Adventurer
             DisableLights(area);
             // Fitting happens before the particle durations are clamped and before recoloring. It
             // returns a text description that is only used in the log.
-            var body = FitPillarToArea(area, 10f);
+            var fitDescription = FitPillarToArea(area, AdventurerStaticValues.magicSpecialRadius);
 
             // Particle systems may emit for at most the pillar lifetime minus 0.5 s, which is 1.0
             // s here. This leaves time for the particles to fade before the timer destroys the
             // effect. The value never drops below 0.1 s.
-            float maxDuration = Mathf.Max(0.1f, pillarLifetime - 0.5f);
+            float maxDuration = Mathf.Max(0.1f, AdventurerStaticValues.shadowBarragePillarDuration - 0.5f);
             foreach (var system in area.GetComponentsInChildren<ParticleSystem>(true))
             {
                 // The system is stopped and cleared first, because Unity does not allow changing
@@ -1163,7 +1160,7 @@ namespace OldSchoolRain.Survivors.Adventurer
                 // until the fade-out set up below.
                 if (system.name == "Glow, Looping")
                 {
-                    main.startLifetime = pillarLifetime;
+                    main.startLifetime = AdventurerStaticValues.shadowBarragePillarDuration;
                 }
             }
 
@@ -1198,10 +1195,10 @@ namespace OldSchoolRain.Survivors.Adventurer
             var destroy = area.AddComponent<DestroyOnTimer>();
             // The timer runs 0.1 s past the pillar lifetime, so the last fade finishes before the
             // object is removed.
-            destroy.duration = pillarLifetime + 0.1f;
+            destroy.duration = AdventurerStaticValues.shadowBarragePillarDuration + 0.1f;
             destroy.resetAgeOnDisable = true;
 
-            Log.Info("Shadow Barrage: area " + original.name + ", " + pillarLifetime + " s, " + body);
+            Log.Info("Shadow Barrage: area " + original.name + ", " + AdventurerStaticValues.shadowBarragePillarDuration + " s, " + fitDescription);
             Content.CreateAndAddEffectDef(area);
             return area;
         }
@@ -1250,16 +1247,16 @@ namespace OldSchoolRain.Survivors.Adventurer
 
             Vector3 originalScale = scale.localScale;
             // The original size is recorded only for the log.
-            string original = string.Format("original {0:0.#} m de altura, {1:0.#} m de diametro", top * originalScale.y, 2f * side * originalScale.x);
+            string originalDescription = string.Format("original {0:0.#} m de altura, {1:0.#} m de diametro", top * originalScale.y, 2f * side * originalScale.x);
 
-            foreach (var children in scale.GetComponentsInChildren<ParticleSystem>(true))
+            foreach (var child in scale.GetComponentsInChildren<ParticleSystem>(true))
             {
-                var childMain = children.main;
+                var childMain = child.main;
                 // The body and the initial glow are skipped. The body is the particle system the
                 // pillar is measured from, and the initial glow gets its size from the body
                 // further down. Children not in Hierarchy mode are skipped because the parent
                 // scale never affected them.
-                if (children == system || children.name == "Glow, Initial"
+                if (child == system || child.name == "Glow, Initial"
                     || childMain.scalingMode != ParticleSystemScalingMode.Hierarchy)
                 {
                     continue;
@@ -1271,7 +1268,7 @@ namespace OldSchoolRain.Survivors.Adventurer
                 childMain.scalingMode = ParticleSystemScalingMode.Local;
                 childMain.startSize = Scale(childMain.startSize, originalScale.y);
                 childMain.startSpeed = Scale(childMain.startSpeed, originalScale.y);
-                var childShape = children.shape;
+                var childShape = child.shape;
                 childShape.radius *= originalScale.y;
             }
             // This stretches the pillar to the area radius: `radius` high and `2 * radius` wide.
@@ -1297,17 +1294,17 @@ namespace OldSchoolRain.Survivors.Adventurer
 
             // Only the Local-mode children that were just converted get spread and capped. The
             // body and initial glow keep their Hierarchy scaling.
-            foreach (var children in scale.GetComponentsInChildren<ParticleSystem>(true))
+            foreach (var child in scale.GetComponentsInChildren<ParticleSystem>(true))
             {
-                if (children.main.scalingMode == ParticleSystemScalingMode.Local)
+                if (child.main.scalingMode == ParticleSystemScalingMode.Local)
                 {
-                    SpreadPillarParticles(children, radius);
-                    CapPillarParticles(children, area.transform, radius);
+                    SpreadPillarParticles(child, radius);
+                    CapPillarParticles(child, area.transform, radius);
                 }
             }
 
             // The description reports the pillar at `radius` metres high and twice that across.
-            return string.Format("{0:0.#} m de altura, {1:0.#} m de diametro ({2})", radius, 2f * radius, original);
+            return string.Format("{0:0.#} m de altura, {1:0.#} m de diametro ({2})", radius, 2f * radius, originalDescription);
         }
 
         private static void CapPillarParticles(ParticleSystem system, Transform root, float height)

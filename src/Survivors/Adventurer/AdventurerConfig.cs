@@ -4,7 +4,7 @@ using UnityEngine;
 namespace OldSchoolRain.Survivors.Adventurer {
     public static class AdventurerConfig {
 
-        private const string section = "Visual";
+        private const string visualSection = "Visual";
         private const string debugSection = "Debug";
         private const string emoteSection = "Emotes";
 
@@ -43,23 +43,23 @@ namespace OldSchoolRain.Survivors.Adventurer {
         /// </summary>
         public static void Init() {
             // desligado: os itens da Commando puxam ossos de proporcao diferente e brigam com o modelo
-            itemDisplays = Modules.Config.BindAndOptions(section, "Item displays", false,
+            itemDisplays = Modules.Config.BindAndOptions(visualSection, "Item displays", false,
                 "Show the game's items on the Adventurer's body. Off by default. Applies to the next spawned Adventurer (next stage).");
-            prayerGlow = Modules.Config.BindAndOptionsStepSlider(section, "Prayer glow", 1f,
+            prayerGlow = Modules.Config.BindAndOptionsStepSlider(visualSection, "Prayer glow", 1f,
                 "Strength of the outline glow while a prayer is active, from 0 to 7. 1 = default, 0 = off. Above 1 the outline also gets wider.", 0f, prayerGlowMax, 1f, "{0:0.##}");
-            prayerLight = Modules.Config.BindAndOptionsStepSlider(section, "Prayer light", 1f,
+            prayerLight = Modules.Config.BindAndOptionsStepSlider(visualSection, "Prayer light", 1f,
                 "Strength of the small light while a prayer is active, from 0 to 250. 1 = default, 0 = off. Above 1 the light also reaches farther (4 m per point).", 0f, prayerLightMax, 1f, "{0:0.##}");
-            specBar = Modules.Config.BindAndOptions(section, "Special attack bar", true,
+            specBar = Modules.Config.BindAndOptions(visualSection, "Special attack bar", true,
                 "Show the OSRS special attack bar above the secondary skill icon.");
-            godCape = Modules.Config.BindAndOptions(section, "God cape", GodCape.Saradomin,
+            godCape = Modules.Config.BindAndOptions(visualSection, "God cape", GodCape.Saradomin,
                 "Magic cape of skins with god capes (1 Defence). Ancient shows the Ancient cloak where the plain cape would be.");
-            godCapeMode = Modules.Config.BindAndOptions(section, "God cape mode", GodCapeMode.ImbuedThenDeadman,
+            godCapeMode = Modules.Config.BindAndOptions(visualSection, "God cape mode", GodCapeMode.ImbuedThenDeadman,
                 "Which god capes the skin shows. ImbuedThenDeadman: imbued god cape, and the Deadman imbued god cape while Augury is active. GodThenImbued: god cape, and the imbued god cape while Augury is active.");
-            capeMotion = Modules.Config.BindAndOptions(section, "Cape motion", CapeMotion.SimpleSwing,
+            capeMotion = Modules.Config.BindAndOptions(visualSection, "Cape motion", CapeMotion.SimpleSwing,
                 "How the cape moves. SimpleSwing: the cape trails behind when running, swings when starting, stopping, strafing and turning, and lifts when falling. Vanilla: only the OSRS animation. In both modes the cape is pushed out of the body.");
-            hitsplats = Modules.Config.BindAndOptions(section, "Hitsplats", true,
+            hitsplats = Modules.Config.BindAndOptions(visualSection, "Hitsplats", true,
                 "Show OSRS hitsplats instead of the game's damage numbers when an Adventurer deals or takes damage. Needs the game's damage numbers turned on.");
-            damageTakenSound = Modules.Config.BindAndOptions(section, "Damage taken sound", true,
+            damageTakenSound = Modules.Config.BindAndOptions(visualSection, "Damage taken sound", true,
                 "Play the OSRS hit sound when your Adventurer takes damage.");
             headbang = Modules.Config.BindAndOptions(emoteSection, "Headbang", new KeyboardShortcut(KeyCode.Keypad1),
                 "Key for the Headbang emote. Moving, jumping or attacking stops the emote.");

@@ -48,6 +48,6 @@ namespace OldSchoolRain.Survivors.Adventurer {
         /// Returns 2 while the owner holds at least one scepter and 1 otherwise, including for a
         /// null owner or when the mod is absent.
         /// </summary>
-        public static float BarrageMultiplier(CharacterBody owner) => Has(owner) ? 2f : 1f;
+        public static float BarrageMultiplier(CharacterBody owner) => Has(owner) ? AdventurerStaticValues.scepterBarrageMultiplier : 1f;
     }
 }

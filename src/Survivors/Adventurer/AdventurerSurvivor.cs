@@ -189,7 +189,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             // The far edge is twice the sword's far edge in z. For example, sword z from 0.2 to
             // 1.5 gives front 0.2 and reach 3.0, so the whip spans 2.8 deep and is centred at z
             // 1.6.
-            float reach = max.z * 2f;
+            float reach = max.z * AdventurerStaticValues.whipHitboxReach;
             Vector3 scale = model.lossyScale;
             // If the sword box lies entirely at or behind the model's origin, reach is at or below
             // front and the strip would have zero or negative depth. In that case the sword hitbox
@@ -212,7 +212,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             whip.transform.localRotation = Quaternion.identity;
             // The width is 35% of the sword box's width, which makes the narrower strip. Height is
             // kept equal to the sword's. The depth equals the span from front to reach.
-            whip.transform.localScale = new Vector3((max.x - min.x) * 0.35f, max.y - min.y, reach - front);
+            whip.transform.localScale = new Vector3((max.x - min.x) * AdventurerStaticValues.whipHitboxWidth, max.y - min.y, reach - front);
             Prefabs.SetupHitBoxGroup(characterModelObject, "WhipGroup", new[] { whip.transform });
             // The hitbox is parented to the model, so its world size is localScale times the
             // model's lossyScale. Rotation of the model is ignored here.
@@ -233,9 +233,9 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         #region Skills
 
-        private static UnityEngine.Sprite Icon(string name) => OsrsSprites.Load(name);
+        private static Sprite Icon(string name) => OsrsSprites.Load(name);
 
-        private UnityEngine.Texture portrait;
+        private Texture portrait;
 
         private Texture Portrait()
         {
@@ -253,7 +253,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             AddPassiveSkill();
             AddPrimarySkills();
             AddSecondarySkills();
-            AddUtiitySkills();
+            AddUtilitySkills();
             AddSpecialSkills();
             AddLoadoutRows();
         }
@@ -271,10 +271,10 @@ namespace OldSchoolRain.Survivors.Adventurer
 
         private void AddPrimarySkills()
         {
-            GenericSkill def = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Primary);
+            GenericSkill primarySlot = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Primary);
             // The primary slot is hidden from loadout select. The weapon choice comes from the
             // per-style weapon rows added in AddLoadoutRows.
-            def.hideInLoadoutSelect = true;
+            primarySlot.hideInLoadoutSelect = true;
 
             SteppedPrimarySkillDef basicAttack = Skills.CreateSkillDef<SteppedPrimarySkillDef>(new SkillDefInfo("AdventurerBasicAttack", "GARMEVIO_ADVENTURER_PRIMARY_BASIC_NAME", "GARMEVIO_ADVENTURER_PRIMARY_BASIC_DESCRIPTION", Icon("icon_basic_attack"), new SerializableEntityStateType(typeof(SlashCombo)), "Weapon", true));
             // Two combo steps. A follow-up within 0.5 s continues the combo instead of restarting
@@ -339,7 +339,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             GenericSkill secondarySlot = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Secondary);
             secondarySlot.hideInLoadoutSelect = true;
 
-            SkillDef dragonClaws = Skills.CreateSkillDef<SpecialAttackSkillDef>(new SkillDefInfo
+            SkillDef specialAttack = Skills.CreateSkillDef<SpecialAttackSkillDef>(new SkillDefInfo
             {
                 skillName = "AdventurerSpecialAttack",
                 skillNameToken = "GARMEVIO_ADVENTURER_SECONDARY_SPEC_NAME",
@@ -350,7 +350,7 @@ namespace OldSchoolRain.Survivors.Adventurer
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.Skill,
 
-                baseRechargeInterval = 24f,
+                baseRechargeInterval = AdventurerStaticValues.specEnergyRegenTime,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 0,
@@ -369,22 +369,21 @@ namespace OldSchoolRain.Survivors.Adventurer
             });
 
             // The stock count is hidden, since charges are not what gates this skill.
-            dragonClaws.hideStockCount = true;
+            specialAttack.hideStockCount = true;
 
-            Skills.AddSecondarySkills(bodyPrefab, dragonClaws);
+            Skills.AddSecondarySkills(bodyPrefab, specialAttack);
         }
 
-        private void AddUtiitySkills()
+        private void AddUtilitySkills()
         {
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Utility);
 
-            UnityEngine.Sprite toRanged = Icon("icon_switch_to_ranged");
             SkillDef switchStyle = Skills.CreateSkillDef<SwitchStyleSkillDef>(new SkillDefInfo
             {
                 skillName = "AdventurerSwitchStyle",
                 skillNameToken = "GARMEVIO_ADVENTURER_UTILITY_SWITCH_NAME",
                 skillDescriptionToken = "GARMEVIO_ADVENTURER_UTILITY_SWITCH_DESCRIPTION",
-                skillIcon = toRanged,
+                skillIcon = Icon("icon_switch_to_ranged"),
 
                 activationState = new SerializableEntityStateType(typeof(SwitchStyle)),
                 activationStateMachineName = "Aux",
@@ -422,7 +421,7 @@ namespace OldSchoolRain.Survivors.Adventurer
                 activationStateMachineName = "Aux",
                 interruptPriority = InterruptPriority.Skill,
 
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = AdventurerStaticValues.prayerCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -453,7 +452,7 @@ namespace OldSchoolRain.Survivors.Adventurer
                 activationStateMachineName = "Aux",
                 interruptPriority = InterruptPriority.Skill,
 
-                baseRechargeInterval = 20f,
+                baseRechargeInterval = AdventurerStaticValues.quickPrayerCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -478,31 +477,31 @@ namespace OldSchoolRain.Survivors.Adventurer
         private void AddLoadoutRows()
         {
             // Default specs, one per style.
-            SkillDef dragonClaws = CreateSpecSkillDef("AdventurerSpecDragonClaws", "SPEC_DRAGON_CLAWS", "icon_dragon_claws", typeof(MeleeSpecial), 50f, AdventurerWeapons.dragonClawsSpec.sequence, AdventurerWeapons.dragonClawsSpec.model, AdventurerWeapons.dragonClawsSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.dragonClawsSpec));
-            SkillDef granite = CreateSpecSkillDef("AdventurerSpecArmadylGodsword", "SPEC_ARMADYL_GODSWORD", "icon_armadyl_godsword", typeof(ArmadylGodswordSpecial), 50f, AdventurerWeapons.armadylGodswordSpec.sequence, AdventurerWeapons.armadylGodswordSpec.model, AdventurerWeapons.armadylGodswordSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.armadylGodswordSpec));
-            SkillDef dragonDagger = CreateSpecSkillDef("AdventurerSpecDragonDagger", "SPEC_DRAGON_DAGGER", "icon_dragon_dagger", typeof(DragonDaggerSpecial), 25f, AdventurerWeapons.dragonDaggerSpec.sequence, AdventurerWeapons.dragonDaggerSpec.model, AdventurerWeapons.dragonDaggerSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.dragonDaggerSpec));
+            SkillDef dragonClaws = CreateSpecSkillDef("AdventurerSpecDragonClaws", "SPEC_DRAGON_CLAWS", "icon_dragon_claws", typeof(MeleeSpecial), AdventurerStaticValues.clawsSpecEnergy, AdventurerWeapons.dragonClawsSpec.sequence, AdventurerWeapons.dragonClawsSpec.model, AdventurerWeapons.dragonClawsSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.dragonClawsSpec));
+            SkillDef armadylGodsword = CreateSpecSkillDef("AdventurerSpecArmadylGodsword", "SPEC_ARMADYL_GODSWORD", "icon_armadyl_godsword", typeof(ArmadylGodswordSpecial), AdventurerStaticValues.agsSpecEnergy, AdventurerWeapons.armadylGodswordSpec.sequence, AdventurerWeapons.armadylGodswordSpec.model, AdventurerWeapons.armadylGodswordSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.armadylGodswordSpec));
+            SkillDef dragonDagger = CreateSpecSkillDef("AdventurerSpecDragonDagger", "SPEC_DRAGON_DAGGER", "icon_dragon_dagger", typeof(DragonDaggerSpecial), AdventurerStaticValues.ddsSpecEnergy, AdventurerWeapons.dragonDaggerSpec.sequence, AdventurerWeapons.dragonDaggerSpec.model, AdventurerWeapons.dragonDaggerSpec.endTime, AdventurerWeapons.Cues(AdventurerWeapons.dragonDaggerSpec));
             // Specs with no sequence-end time pass 0. Magic barrages pass a null model, meaning no
             // weapon model override.
-            SkillDef venator = CreateSpecSkillDef("AdventurerSpecVenatorBow", "SPEC_VENATOR_BOW", "icon_venator_bow", typeof(RangedSpecial), 50f, "bow", AdventurerOsrsModel.Weapon.VenatorBow, 0f, RangedSpecial.LobbyCues());
-            SkillDef darkBow = CreateSpecSkillDef("AdventurerSpecDarkBow", "SPEC_DARK_BOW", "icon_dark_bow", typeof(DarkBowSpecial), 55f, "bow", AdventurerOsrsModel.Weapon.DarkBow, 0f, DarkBowSpecial.LobbyCues());
-            SkillDef ballista = CreateSpecSkillDef("AdventurerSpecHeavyBallista", "SPEC_HEAVY_BALLISTA", "icon_heavy_ballista", typeof(BallistaSpecial), 65f, "ballista_spec", AdventurerOsrsModel.Weapon.HeavyBallista, 0f, BallistaSpecial.LobbyCues());
-            SkillDef iceBarrage = CreateSpecSkillDef("AdventurerSpecIceBarrage", "SPEC_ICE_BARRAGE", "icon_ice_barrage", typeof(MagicSpecial), 50f, "cast_barrage", null, 0f, MagicSpecial.LobbyCues());
+            SkillDef venator = CreateSpecSkillDef("AdventurerSpecVenatorBow", "SPEC_VENATOR_BOW", "icon_venator_bow", typeof(RangedSpecial), AdventurerStaticValues.venatorSpecEnergy, "bow", AdventurerOsrsModel.Weapon.VenatorBow, 0f, RangedSpecial.LobbyCues());
+            SkillDef darkBow = CreateSpecSkillDef("AdventurerSpecDarkBow", "SPEC_DARK_BOW", "icon_dark_bow", typeof(DarkBowSpecial), AdventurerStaticValues.darkBowSpecEnergy, "bow", AdventurerOsrsModel.Weapon.DarkBow, 0f, DarkBowSpecial.LobbyCues());
+            SkillDef ballista = CreateSpecSkillDef("AdventurerSpecHeavyBallista", "SPEC_HEAVY_BALLISTA", "icon_heavy_ballista", typeof(BallistaSpecial), AdventurerStaticValues.ballistaSpecEnergy, "ballista_spec", AdventurerOsrsModel.Weapon.HeavyBallista, 0f, BallistaSpecial.LobbyCues());
+            SkillDef iceBarrage = CreateSpecSkillDef("AdventurerSpecIceBarrage", "SPEC_ICE_BARRAGE", "icon_ice_barrage", typeof(MagicSpecial), AdventurerStaticValues.barrageSpecEnergy, "cast_barrage", null, 0f, MagicSpecial.LobbyCues());
             iceBarrage.keywordTokens = new[] { "KEYWORD_FREEZING" };
-            SkillDef bloodBarrage = CreateSpecSkillDef("AdventurerSpecBloodBarrage", "SPEC_BLOOD_BARRAGE", "icon_blood_barrage", typeof(BloodBarrageSpecial), 50f, "cast_barrage", null, 0f, BloodBarrageSpecial.LobbyCues());
-            SkillDef shadowBarrage = CreateSpecSkillDef("AdventurerSpecShadowBarrage", "SPEC_SHADOW_BARRAGE", "icon_shadow_barrage", typeof(ShadowBarrageSpecial), 50f, "cast_barrage", null, 0f, ShadowBarrageSpecial.LobbyCues());
-            SkillDef smokeBarrage = CreateSpecSkillDef("AdventurerSpecSmokeBarrage", "SPEC_SMOKE_BARRAGE", "icon_smoke_barrage", typeof(SmokeBarrageSpecial), 50f, "cast_barrage", null, 0f, SmokeBarrageSpecial.LobbyCues());
-            SkillDef volatileStaff = CreateSpecSkillDef("AdventurerSpecVolatileNightmareStaff", "SPEC_VOLATILE_NIGHTMARE_STAFF", "icon_volatile_nightmare_staff", typeof(VolatileNightmareStaffSpecial), 55f, "nightmare_spec", AdventurerOsrsModel.Weapon.VolatileNightmareStaff, 0f, VolatileNightmareStaffSpecial.LobbyCues());
-            SkillDef sotd = CreateSpecSkillDef("AdventurerSpecToxicStaffOfTheDead", "SPEC_TOXIC_STAFF_OF_THE_DEAD", "icon_toxic_staff_of_the_dead", typeof(ToxicStaffOfTheDeadSpecial), 100f, "sotd_spec", AdventurerOsrsModel.Weapon.ToxicStaffOfTheDead, 0f, ToxicStaffOfTheDeadSpecial.LobbyCues());
+            SkillDef bloodBarrage = CreateSpecSkillDef("AdventurerSpecBloodBarrage", "SPEC_BLOOD_BARRAGE", "icon_blood_barrage", typeof(BloodBarrageSpecial), AdventurerStaticValues.barrageSpecEnergy, "cast_barrage", null, 0f, BloodBarrageSpecial.LobbyCues());
+            SkillDef shadowBarrage = CreateSpecSkillDef("AdventurerSpecShadowBarrage", "SPEC_SHADOW_BARRAGE", "icon_shadow_barrage", typeof(ShadowBarrageSpecial), AdventurerStaticValues.barrageSpecEnergy, "cast_barrage", null, 0f, ShadowBarrageSpecial.LobbyCues());
+            SkillDef smokeBarrage = CreateSpecSkillDef("AdventurerSpecSmokeBarrage", "SPEC_SMOKE_BARRAGE", "icon_smoke_barrage", typeof(SmokeBarrageSpecial), AdventurerStaticValues.barrageSpecEnergy, "cast_barrage", null, 0f, SmokeBarrageSpecial.LobbyCues());
+            SkillDef volatileStaff = CreateSpecSkillDef("AdventurerSpecVolatileNightmareStaff", "SPEC_VOLATILE_NIGHTMARE_STAFF", "icon_volatile_nightmare_staff", typeof(VolatileNightmareStaffSpecial), AdventurerStaticValues.volatileSpecEnergy, "nightmare_spec", AdventurerOsrsModel.Weapon.VolatileNightmareStaff, 0f, VolatileNightmareStaffSpecial.LobbyCues());
+            SkillDef sotd = CreateSpecSkillDef("AdventurerSpecToxicStaffOfTheDead", "SPEC_TOXIC_STAFF_OF_THE_DEAD", "icon_toxic_staff_of_the_dead", typeof(ToxicStaffOfTheDeadSpecial), AdventurerStaticValues.sotdSpecEnergy, "sotd_spec", AdventurerOsrsModel.Weapon.ToxicStaffOfTheDead, 0f, ToxicStaffOfTheDeadSpecial.LobbyCues());
             // defaultSpecs is indexed the same way as the CombatStyle order used by the rows: 0
             // melee, 1 ranged, 2 magic.
-            AdventurerWeapons.defaultSpecs[0] = dragonClaws;
-            AdventurerWeapons.defaultSpecs[1] = venator;
-            AdventurerWeapons.defaultSpecs[2] = iceBarrage;
+            AdventurerWeapons.defaultSpecs[(int)CombatStyle.Melee] = dragonClaws;
+            AdventurerWeapons.defaultSpecs[(int)CombatStyle.Ranged] = venator;
+            AdventurerWeapons.defaultSpecs[(int)CombatStyle.Magic] = iceBarrage;
 
             // Weapon rows and Combat Spec rows per style.
             AddStyleRows(CombatStyle.Melee, "MELEE",
                 new[] { AdventurerWeapons.dragonScimitar.skillDef, AdventurerWeapons.abyssalWhip.skillDef, AdventurerWeapons.elderMaul.skillDef, AdventurerWeapons.colossalBlade.skillDef },
-                new[] { dragonClaws, granite, dragonDagger });
+                new[] { dragonClaws, armadylGodsword, dragonDagger });
             AddStyleRows(CombatStyle.Ranged, "RANGED",
                 new[] { AdventurerWeapons.magicShortbow.skillDef, AdventurerWeapons.toxicBlowpipe.skillDef, AdventurerWeapons.armadylCrossbow.skillDef, AdventurerWeapons.chinchompa.skillDef },
                 new[] { venator, darkBow, ballista });
@@ -533,7 +532,7 @@ namespace OldSchoolRain.Survivors.Adventurer
         /// Generic spec skill definition: energy cost, recharge, anim sequence, weapon model
         /// override, sequence end and cues.
         /// </summary>
-        private SkillDef CreateSpecSkillDef(string skillName, string token, string icon, System.Type state, float energyCost, string sequence, AdventurerOsrsModel.Weapon? model, float sequenceEnd, AdventurerActionCue[] cues)
+        private SkillDef CreateSpecSkillDef(string skillName, string token, string icon, Type state, float energyCost, string sequence, AdventurerOsrsModel.Weapon? model, float sequenceEnd, AdventurerActionCue[] cues)
         {
             SpecMarkerSkillDef def = Skills.CreateSkillDef<SpecMarkerSkillDef>(new SkillDefInfo
             {
@@ -563,16 +562,16 @@ namespace OldSchoolRain.Survivors.Adventurer
         public override void InitializeSkins()
         {
             ModelSkinController skinController = prefabCharacterModel.gameObject.AddComponent<ModelSkinController>();
-            CharacterModel.RendererInfo[] defaultRendererinfos = prefabCharacterModel.baseRendererInfos;
+            CharacterModel.RendererInfo[] defaultRendererInfos = prefabCharacterModel.baseRendererInfos;
 
 
 
             List<SkinDef> skins = new List<SkinDef>();
 
-            SkinDef defaultSkin = Skins.CreateSkinDef("DEFAULT_SKIN", Icon("skin_default"), defaultRendererinfos, prefabCharacterModel.gameObject);
+            SkinDef defaultSkin = Skins.CreateSkinDef("DEFAULT_SKIN", Icon("skin_default"), defaultRendererInfos, prefabCharacterModel.gameObject);
             skins.Add(defaultSkin);
 
-            skins.Add(Skins.CreateSkinDef("GARMEVIO_ADVENTURER_ONE_DEFENCE_SKIN_NAME", Icon("skin_one_defence"), defaultRendererinfos, prefabCharacterModel.gameObject));
+            skins.Add(Skins.CreateSkinDef("GARMEVIO_ADVENTURER_ONE_DEFENCE_SKIN_NAME", Icon("skin_one_defence"), defaultRendererInfos, prefabCharacterModel.gameObject));
 
 
 
@@ -580,15 +579,15 @@ namespace OldSchoolRain.Survivors.Adventurer
             // skin indices.
             skinController.skins = skins.ToArray();
 
-            ///The lobby display's CharacterModel gets a ModelSkinController with the same skins.
+            //The lobby display's CharacterModel gets a ModelSkinController with the same skins.
             CharacterModel displayModel = displayPrefab ? displayPrefab.GetComponentInChildren<CharacterModel>(true) : null;
             if (displayModel)
             {
-                ModelSkinController model = displayModel.GetComponent<ModelSkinController>();
+                ModelSkinController displaySkinController = displayModel.GetComponent<ModelSkinController>();
                 // The display prefab's CharacterModel may already carry a controller. If it does,
                 // that one is reused rather than adding a second.
-                if (!model) model = displayModel.gameObject.AddComponent<ModelSkinController>();
-                model.skins = skinController.skins;
+                if (!displaySkinController) displaySkinController = displayModel.gameObject.AddComponent<ModelSkinController>();
+                displaySkinController.skins = skinController.skins;
             }
             else
                 Log.Warning("display do lobby sem CharacterModel: fica sem ModelSkinController");
@@ -631,36 +630,36 @@ namespace OldSchoolRain.Survivors.Adventurer
         {
             // The style buffs are expected to be mutually exclusive, but nothing here enforces it.
             // Each is checked on its own.
-            if (sender.HasBuff(AdventurerBuffs.meleeStyleBuff)) { args.armorAdd += 25f; args.moveSpeedMultAdd += 0.1f; }
-            if (sender.HasBuff(AdventurerBuffs.rangedStyleBuff)) args.moveSpeedMultAdd += 0.25f;
+            if (sender.HasBuff(AdventurerBuffs.meleeStyleBuff)) { args.armorAdd += AdventurerStaticValues.meleeArmorBonus; args.moveSpeedMultAdd += AdventurerStaticValues.meleeMoveSpeedBonus; }
+            if (sender.HasBuff(AdventurerBuffs.rangedStyleBuff)) args.moveSpeedMultAdd += AdventurerStaticValues.rangedMoveSpeedBonus;
             // With both the magic style and Augury active, cooldowns are multiplied by 0.85 × 0.7
             // = 0.595, about 40% shorter.
-            if (sender.HasBuff(AdventurerBuffs.magicStyleBuff)) args.allSkills.cooldownMultiplier *= 0.85f; ///-15% across ALL cooldowns: utility and special included (multiplicative product).
-            ///Piety and Rigour: +25% damage and +50 armour/+25 crit.
+            if (sender.HasBuff(AdventurerBuffs.magicStyleBuff)) args.allSkills.cooldownMultiplier *= AdventurerStaticValues.magicCooldownMultiplier; //-15% across ALL cooldowns: utility and special included (multiplicative product).
+            //Piety and Rigour: +25% damage and +50 armour/+25 crit.
             if (sender.HasBuff(AdventurerBuffs.pietyBuff))
             {
-                args.damageMultAdd += 0.25f;
-                args.armorAdd += 50f;
+                args.damageMultAdd += AdventurerStaticValues.prayerDamageBonus;
+                args.armorAdd += AdventurerStaticValues.pietyArmorBonus;
             }
 
             if (sender.HasBuff(AdventurerBuffs.rigourBuff))
             {
-                args.damageMultAdd += 0.25f;
+                args.damageMultAdd += AdventurerStaticValues.prayerDamageBonus;
                 // Piety, Rigour and Augury each add 0.25 to damageMultAdd. Holding two of them
                 // stacks additively, to +50%.
-                args.critAdd += 25f; ///+25 percentage points.
+                args.critAdd += AdventurerStaticValues.rigourCritBonus; //+25 percentage points.
             }
             if (sender.HasBuff(AdventurerBuffs.auguryBuff))
             {
-                args.damageMultAdd += 0.25f;
-                args.allSkills.cooldownMultiplier *= 0.7f; ///30% less cooldown across all abilities (product with the magic style when both are active).
+                args.damageMultAdd += AdventurerStaticValues.prayerDamageBonus;
+                args.allSkills.cooldownMultiplier *= AdventurerStaticValues.auguryCooldownMultiplier; //30% less cooldown across all abilities (product with the magic style when both are active).
             }
             // Flat armour reductions can take armour below zero.
-            if (sender.HasBuff(AdventurerBuffs.earthSurgeDebuff)) args.armorAdd -= 20f; ///Earth Surge: armour down.
+            if (sender.HasBuff(AdventurerBuffs.earthSurgeDebuff)) args.armorAdd -= AdventurerStaticValues.earthSurgeArmorReduction; //Earth Surge: armour down.
 
-            ///Shadow Barrage: less outgoing damage and -50% movement; the scepter version doubles the damage cut.
-            if (sender.HasBuff(AdventurerBuffs.shadowBarrageScepterDebuff)) { args.damageMultAdd -= 0.4f; args.moveSpeedReductionMultAdd += 0.5f; }
-            else if (sender.HasBuff(AdventurerBuffs.shadowBarrageDebuff)) { args.damageMultAdd -= 0.2f; args.moveSpeedReductionMultAdd += 0.5f; }
+            //Shadow Barrage: less outgoing damage and -50% movement; the scepter version doubles the damage cut.
+            if (sender.HasBuff(AdventurerBuffs.shadowBarrageScepterDebuff)) { args.damageMultAdd -= 0.4f; args.moveSpeedReductionMultAdd += AdventurerStaticValues.shadowBarrageSlow; }
+            else if (sender.HasBuff(AdventurerBuffs.shadowBarrageDebuff)) { args.damageMultAdd -= AdventurerStaticValues.shadowBarrageDamageReduction; args.moveSpeedReductionMultAdd += AdventurerStaticValues.shadowBarrageSlow; }
         }
     }
 }

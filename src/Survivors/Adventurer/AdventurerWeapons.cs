@@ -124,7 +124,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             dragonScimitar = new AdventurerWeaponDef
             {
                 name = "Dragon Scimitar", style = CombatStyle.Melee, model = Weapon.DragonScimitar,
-                sequence = "slash", ticks = 4, damageCoefficient = 15f, hitTime = 0.5f, hitEndTime = 0.6f,
+                sequence = "slash", ticks = scimitarTicks, damageCoefficient = swordDamageCoefficient, hitTime = slashHitStart, hitEndTime = slashHitEnd,
                 hitboxGroup = "SwordGroup", force = 300f, recoil = 0.5f, attackSound = "OsrsScimitarSlash",
                 swingMuzzle = "SwingLeft", switchIcon = Load("icon_switch_to_melee"),
             };
@@ -132,7 +132,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             abyssalWhip = new AdventurerWeaponDef
             {
                 name = "Abyssal whip", style = CombatStyle.Melee, model = Weapon.AbyssalWhip,
-                sequence = "whip", ticks = 4, damageCoefficient = 15f, hitTime = 0.34f, hitEndTime = 0.42f,
+                sequence = "whip", ticks = whipTicks, damageCoefficient = whipDamageCoefficient, hitTime = whipHitStart, hitEndTime = whipHitEnd,
                 hitboxGroup = "WhipGroup", hitboxSwingEffect = whipSwingEffect, force = 300f, recoil = 0.5f,
                 attackSound = "OsrsWhipAttack", switchIcon = Load("icon_switch_to_abyssal_whip"),
             };
@@ -140,7 +140,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             elderMaul = new AdventurerWeaponDef
             {
                 name = "Elder maul", style = CombatStyle.Melee, model = Weapon.ElderMaul,
-                sequence = "maul", ticks = 6, damageCoefficient = 23f, hitTime = 0.8f, hitEndTime = 0.92f,
+                sequence = "maul", ticks = maulTicks, damageCoefficient = maulDamageCoefficient, hitTime = maulHitStart, hitEndTime = maulHitEnd,
                 hitboxGroup = "SwordGroup", damageType = DamageType.Stun1s, swingEffect = maulSwingEffect,
                 swingMuzzle = "SwingCenter",
                 force = 600f, recoil = 1f, attackSound = "OsrsMaulAttack",
@@ -151,18 +151,18 @@ namespace OldSchoolRain.Survivors.Adventurer
             colossalBlade = new AdventurerWeaponDef
             {
                 name = "Colossal Blade", style = CombatStyle.Melee, model = Weapon.ColossalBlade,
-                sequence = "colossal", ticks = 6, damageCoefficient = 23f, hitTime = 0.8f, hitEndTime = 0.92f,
+                sequence = "colossal", ticks = colossalTicks, damageCoefficient = colossalDamageCoefficient, hitTime = colossalHitStart, hitEndTime = colossalHitEnd,
                 hitboxGroup = "SwordGroup", sizeBonus = true, swingEffect = maulSwingEffect,
                 swingMuzzle = "SwingCenter",
                 force = 600f, recoil = 1f, attackSound = "OsrsColossalAttack",
-                windupSound = "OsrsColossalWindup", windupSoundTime = 0.14f,
+                windupSound = "OsrsColossalWindup", windupSoundTime = colossalWindupSoundTime,
                 switchIcon = Load("icon_switch_to_colossal_blade"),
             };
 
             magicShortbow = new AdventurerWeaponDef
             {
                 name = "Magic Shortbow", style = CombatStyle.Ranged, model = Weapon.MagicShortbow,
-                sequence = "bow", ticks = 3, damageCoefficient = 9.5f, hitTime = 0.32f,
+                sequence = "bow", ticks = shortbowTicks, damageCoefficient = arrowDamageCoefficient, hitTime = arrowReleaseTime,
                 projectile = arrowProjectile, force = 200f, recoil = 1f, bloom = 0.6f,
                 attackSound = "OsrsShortbowFire", switchIcon = Load("icon_switch_to_ranged"),
             };
@@ -170,7 +170,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             toxicBlowpipe = new AdventurerWeaponDef
             {
                 name = "Toxic blowpipe", style = CombatStyle.Ranged, model = Weapon.ToxicBlowpipe,
-                sequence = "blowpipe", ticks = 2, damageCoefficient = 4.8f, hitTime = 0.30f,
+                sequence = "blowpipe", ticks = blowpipeTicks, damageCoefficient = blowpipeDamageCoefficient, hitTime = blowpipeReleaseTime,
                 projectile = blowpipeProjectile, force = 100f, recoil = 0.5f, bloom = 0.4f,
                 attackSound = "OsrsBlowpipeFire", switchIcon = Load("icon_switch_to_toxic_blowpipe"),
             };
@@ -178,7 +178,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             armadylCrossbow = new AdventurerWeaponDef
             {
                 name = "Armadyl crossbow", style = CombatStyle.Ranged, model = Weapon.ArmadylCrossbow,
-                sequence = "crossbow", ticks = 5, damageCoefficient = 14f, hitTime = 0.68f,
+                sequence = "crossbow", ticks = crossbowTicks, damageCoefficient = crossbowDamageCoefficient, hitTime = crossbowReleaseTime,
                 projectile = crossbowProjectile, projectileFromWeaponCenter = true, force = 400f, recoil = 1.5f,
                 bloom = 0.6f, attackSound = "OsrsCrossbowFire",
                 switchIcon = Load("icon_switch_to_armadyl_crossbow"),
@@ -187,7 +187,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             chinchompa = new AdventurerWeaponDef
             {
                 name = "Chinchompa", style = CombatStyle.Ranged, model = Weapon.Chinchompa,
-                sequence = "chinchompa", ticks = 3, damageCoefficient = 8.55f, hitTime = 0.40f,
+                sequence = "chinchompa", ticks = chinchompaTicks, damageCoefficient = chinchompaDamageCoefficient, hitTime = chinchompaReleaseTime,
                 projectile = chinchompaProjectile, projectileFromWeaponCenter = true, force = 200f,
                 recoil = 0.5f, bloom = 0.4f, attackSound = "OsrsChinchompaThrow",
                 switchIcon = Load("icon_switch_to_chinchompa"),
@@ -198,47 +198,47 @@ namespace OldSchoolRain.Survivors.Adventurer
             fireSurge = new AdventurerWeaponDef
             {
                 name = "Fire Surge", style = CombatStyle.Magic, model = Weapon.KodaiWand,
-                sequence = "cast_surge", ticks = 5, damageCoefficient = 12f, hitTime = 0.56f,
+                sequence = "cast_surge", ticks = surgeTicks, damageCoefficient = boltDamageCoefficient, hitTime = surgeReleaseTime,
                 projectile = magicBoltProjectile, force = 100f, recoil = 0.1f, bloom = 1f,
-                castSound = "OsrsSurgeCast", castSpotanim = "firesurge_casting", castSpotanimHeight = 100f,
+                castSound = "OsrsSurgeCast", castSpotanim = "firesurge_casting", castSpotanimHeight = surgeCastSpotanimHeight,
                 switchIcon = Load("icon_switch_to_magic"),
             };
 
             earthSurge = new AdventurerWeaponDef
             {
                 name = "Earth Surge", style = CombatStyle.Magic, model = Weapon.KodaiWand,
-                sequence = "cast_surge", ticks = 5, damageCoefficient = 20f, hitTime = 0.56f,
+                sequence = "cast_surge", ticks = surgeTicks, damageCoefficient = earthSurgeDamageCoefficient, hitTime = surgeReleaseTime,
                 projectile = earthSurgeProjectile, force = 100f, recoil = 0.1f, bloom = 1f,
-                castSound = "OsrsEarthSurgeCast", castSpotanim = "earthsurge_casting", castSpotanimHeight = 100f,
+                castSound = "OsrsEarthSurgeCast", castSpotanim = "earthsurge_casting", castSpotanimHeight = surgeCastSpotanimHeight,
                 switchIcon = Load("icon_switch_to_magic"),
             };
 
             waterSurge = new AdventurerWeaponDef
             {
                 name = "Water Surge", style = CombatStyle.Magic, model = Weapon.KodaiWand,
-                sequence = "cast_surge", ticks = 5, damageCoefficient = 23f, hitTime = 0.56f,
+                sequence = "cast_surge", ticks = surgeTicks, damageCoefficient = waterSurgeDamageCoefficient, hitTime = surgeReleaseTime,
                 projectile = waterSurgeProjectile, force = 100f, recoil = 0.1f, bloom = 1f,
-                castSound = "OsrsWaterSurgeCast", castSpotanim = "watersurge_casting", castSpotanimHeight = 100f,
+                castSound = "OsrsWaterSurgeCast", castSpotanim = "watersurge_casting", castSpotanimHeight = surgeCastSpotanimHeight,
                 switchIcon = Load("icon_switch_to_magic"),
             };
 
             windSurge = new AdventurerWeaponDef
             {
                 name = "Wind Surge", style = CombatStyle.Magic, model = Weapon.KodaiWand,
-                sequence = "cast_surge", ticks = 5, damageCoefficient = 22.5f, hitTime = 0.56f,
+                sequence = "cast_surge", ticks = surgeTicks, damageCoefficient = windSurgeDamageCoefficient, hitTime = surgeReleaseTime,
                 projectile = windSurgeProjectile, recoil = 0.1f, bloom = 1f,
-                castSound = "OsrsWindSurgeCast", castSpotanim = "windsurge_casting", castSpotanimHeight = 100f,
+                castSound = "OsrsWindSurgeCast", castSpotanim = "windsurge_casting", castSpotanimHeight = surgeCastSpotanimHeight,
                 switchIcon = Load("icon_switch_to_magic"),
             };
 
             sanguinestiStaff = new AdventurerWeaponDef
             {
                 name = "Sanguinesti staff", style = CombatStyle.Magic, model = Weapon.SanguinestiStaff,
-                sequence = "sanguinesti", ticks = 4, damageCoefficient = 18.5f, hitTime = 0.68f,
+                sequence = "sanguinesti", ticks = sanguinestiTicks, damageCoefficient = sanguinestiDamageCoefficient, hitTime = sanguinestiReleaseTime,
                 projectile = sanguinestiProjectile, force = 100f, recoil = 0.1f, bloom = 1f,
                 castSound = "OsrsShadowCast", castSpotanim = "sanguinesti_casting",
-                castSpotanimTipAnchor = sanguinestiOrbCenter - new Vector3(0f, 13f, 0f),
-                projectileTipOffset = new Vector3(0f, 13f, 0f),
+                castSpotanimTipAnchor = sanguinestiOrbCenter - new Vector3(0f, sanguinestiStarLift, 0f),
+                projectileTipOffset = new Vector3(0f, sanguinestiStarLift, 0f),
                 switchIcon = Load("icon_switch_to_sanguinesti_staff"),
             };
 
@@ -247,10 +247,10 @@ namespace OldSchoolRain.Survivors.Adventurer
             tumekensShadow = new AdventurerWeaponDef
             {
                 name = "Tumeken's shadow", style = CombatStyle.Magic, model = Weapon.TumekensShadow,
-                sequence = "tumekens_cast", ticks = 5, damageCoefficient = 24f, critBonus = 0.5f,
-                hitTime = 1.0f, projectile = tumekensShadowProjectile,
+                sequence = "tumekens_cast", ticks = tumekensShadowTicks, damageCoefficient = tumekensShadowDamageCoefficient, critBonus = tumekensShadowCritBonus,
+                hitTime = tumekensShadowReleaseTime, projectile = tumekensShadowProjectile,
                 force = 100f, recoil = 0.1f, bloom = 1f, castSound = "OsrsTumekensCast",
-                attackSound = "OsrsTumekensOrb", castSpotanim = "tumekens_casting", castSpotanimHeight = 0f,
+                attackSound = "OsrsTumekensOrb", castSpotanim = "tumekens_casting", castSpotanimHeight = tumekensCastSpotanimHeight,
                 switchIcon = Load("icon_switch_to_tumekens_shadow"),
             };
 
@@ -258,26 +258,26 @@ namespace OldSchoolRain.Survivors.Adventurer
             // its hit, clamped to 0.
             dragonClawsSpec = new AdventurerMeleeSpecDef
             {
-                name = "Dragon Claws", model = Weapon.DragonClaws, sequence = "claws_spec", ticks = 4,
+                name = "Dragon Claws", model = Weapon.DragonClaws, sequence = "claws_spec", ticks = clawsTicks,
                 hitCoefficients = meleeSpecialHits, hitTimes = clawsHitTimes,
                 hitSounds = new[] { "OsrsClawsSpec1", "OsrsClawsSpec2", "OsrsClawsSpec3", "OsrsClawsSpec2" },
-                hitSoundLead = 0.1f,    // o som toca um pouco antes do golpe
+                hitSoundLead = clawsSoundLead,    // o som toca um pouco antes do golpe
             };
             armadylGodswordSpec = new AdventurerMeleeSpecDef
             {
-                name = "Armadyl godsword", model = Weapon.ArmadylGodsword, sequence = "ags_spec", ticks = 6,
-                hitCoefficients = new[] { 16f },
-                hitTimes = new[] { 0.72f },
-                startSound = "OsrsAgsSpec", startSoundTime = 0.6f,
-                startSpotanim = "ags_special", startSpotanimHeight = 0f,
-                swingEffect = false, endTime = 1.56f,
-                critBonus = 0.5f,
+                name = "Armadyl godsword", model = Weapon.ArmadylGodsword, sequence = "ags_spec", ticks = agsSpecTicks,
+                hitCoefficients = new[] { agsSpecDamageCoefficient },
+                hitTimes = new[] { agsSpecHitTime },
+                startSound = "OsrsAgsSpec", startSoundTime = agsSpecSoundTime,
+                startSpotanim = "ags_special", startSpotanimHeight = agsSpecSpotanimHeight,
+                swingEffect = false, endTime = agsSpecEndTime,
+                critBonus = agsSpecCritBonus,
             };
             dragonDaggerSpec = new AdventurerMeleeSpecDef
             {
-                name = "Dragon dagger", model = Weapon.DragonDagger, sequence = "dds_spec", ticks = 4,
+                name = "Dragon dagger", model = Weapon.DragonDagger, sequence = "dds_spec", ticks = ddsSpecTicks,
                 hitCoefficients = ddsSpecHits, hitTimes = ddsSpecHitTimes,
-                startSound = "OsrsDdsSpec", startSpotanim = "dds_special", startSpotanimHeight = 100f,
+                startSound = "OsrsDdsSpec", startSpotanim = "dds_special", startSpotanimHeight = ddsSpecSpotanimHeight,
             };
         }
 
