@@ -32,11 +32,11 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             {
                 // Drivers are matched by their custom names, so renaming them in the master prefab
                 // leaves these fields null.
-                if (driver.customName == "Use Primary Attack")
+                if (driver.customName == AdventurerAI.primaryDriverName)
                 {
                     primaryDriver = driver;
                 }
-                else if (driver.customName == "Use Secondary Special Attack")
+                else if (driver.customName == AdventurerAI.specDriverName)
                 {
                     specDriver = driver;
                 }
@@ -63,8 +63,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 SetDrivers(style);
             }
             UpdateSpecPrayer(body, controller);
-            float distance;
-            if (!TryGetEnemyDistance(body, out distance))
+            if (!TryGetEnemyDistance(body, out float distance))
             {
                 return;
             }
@@ -82,7 +81,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             // Styles advance one step per press, so one that lands on the wanted style waits 2 s,
             // while an intermediate press waits only 0.3 s before the next.
             bool reachesTarget = AdventurerStyleController.Next(style) == wanted;
-            nextPressTime = Time.fixedTime + (reachesTarget ? 2f : 0.3f);
+            nextPressTime = Time.fixedTime + (reachesTarget ? AdventurerStaticValues.aiStyleHoldTime : AdventurerStaticValues.aiStyleSwitchStep);
         }
 
         private void UpdateSpecPrayer(CharacterBody body, AdventurerStyleController controller)
@@ -100,7 +99,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             if (lastSpecEnergy >= 0f && energy < lastSpecEnergy - specEnergyDrop && SpecDealsDamage(controller))
             {
                 // Keeps trying to pray for half a second after a damaging special.
-                prayUntil = Time.fixedTime + 0.5f;
+                prayUntil = Time.fixedTime + AdventurerStaticValues.aiSpecPrayerWindow;
             }
             lastSpecEnergy = energy;
             if (Time.fixedTime >= prayUntil)
@@ -149,16 +148,14 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         /// </summary>
         private static CombatStyle WantedStyle(float distance, CombatStyle current)
         {
-            const float pullBuffer = 2f;
-            float pull = current == CombatStyle.Melee ? pullBuffer : -pullBuffer;
-            // This reuses specEnergyDrop, so its value of 10 is also the base melee range.
-            float editRange = specEnergyDrop + pull;
-            float pushRange = 40f + (current == CombatStyle.Ranged ? -pullBuffer : pullBuffer);
-            if (distance < editRange)
+            float pull = current == CombatStyle.Melee ? AdventurerStaticValues.aiStyleBand : -AdventurerStaticValues.aiStyleBand;
+            float meleeLimit = AdventurerStaticValues.aiMeleeRange + pull;
+            float rangedLimit = AdventurerStaticValues.aiRangedRange + (current == CombatStyle.Ranged ? -AdventurerStaticValues.aiStyleBand : AdventurerStaticValues.aiStyleBand);
+            if (distance < meleeLimit)
             {
                 return CombatStyle.Melee;
             }
-            if (distance > pushRange)
+            if (distance > rangedLimit)
             {
                 return CombatStyle.Ranged;
             }
@@ -172,7 +169,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             bool melee = style == CombatStyle.Melee;
             // Melee chases to 8 units; ranged and magic strafe at 80 and 60 and need line of
             // sight.
-            float range = melee ? 8f : (style == CombatStyle.Ranged ? 80f : 60f);
+            float range = melee ? AdventurerStaticValues.aiMeleeAttackRange : (style == CombatStyle.Ranged ? AdventurerStaticValues.aiRangedAttackRange : AdventurerStaticValues.aiMagicAttackRange);
             AISkillDriver.MovementType movement = melee ? AISkillDriver.MovementType.ChaseMoveTarget : AISkillDriver.MovementType.StrafeMovetarget;
             SetDriver(primaryDriver, range, movement, !melee);
             SetDriver(specDriver, range, movement, !melee);

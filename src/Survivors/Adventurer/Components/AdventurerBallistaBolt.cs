@@ -13,7 +13,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
     /// </summary>
     public class AdventurerBallistaBolt : MonoBehaviour
     {
-        public float radius = 0.5f;
+        public float radius = AdventurerStaticValues.ballistaRadius;
         private readonly HashSet<HealthComponent> alreadyHit = new HashSet<HealthComponent>();
         private ProjectileController controller;
         private ProjectileDamage projectileDamage;
@@ -43,9 +43,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             float distance = delta.magnitude;
             bool worldHit = false;
             Vector3 hitNormal = -transform.forward;
-            RaycastHit hit;
             // The world cast trims the sweep so enemies behind a wall are not hit.
-            if (distance > 0.001f && Physics.Raycast(from, delta / distance, out hit, distance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (distance > 0.001f && Physics.Raycast(from, delta / distance, out RaycastHit hit, distance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 to = hit.point;
                 hitNormal = hit.normal;

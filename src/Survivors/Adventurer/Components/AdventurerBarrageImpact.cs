@@ -12,8 +12,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
     [RequireComponent(typeof(ProjectileController))]
     public class AdventurerBarrageImpact : MonoBehaviour, IProjectileImpactBehavior
     {
-        public float radius = 10f;
-        public float lifetime = 3f;
+        public float radius = AdventurerStaticValues.magicSpecialRadius;
+        public float lifetime = AdventurerStaticValues.barrageLifetime;
         public BarrageElement element;
         /// <summary>
         /// Static so the global damage hook can sum the Blood blast's dealt damage synchronously
@@ -162,7 +162,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                         SetStateOnHurt freeze = body.GetComponent<SetStateOnHurt>();
                         if (freeze && freeze.canBeFrozen && blastAttack.procCoefficient > Mathf.Epsilon)
                         {
-                            freeze.SetFrozen(2f * scepter * blastAttack.procCoefficient);
+                            freeze.SetFrozen(AdventurerStaticValues.iceBarrageFreezeTime * scepter * blastAttack.procCoefficient);
                         }
                     }
                     else if (element == BarrageElement.Shadow)
@@ -176,12 +176,12 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                             {
                                 body.ClearTimedBuffs(AdventurerBuffs.shadowBarrageDebuff);
                             }
-                            body.AddTimedBuff(shadowDebuff, 6f);
+                            body.AddTimedBuff(shadowDebuff, AdventurerStaticValues.shadowBarrageDebuffDuration);
                         }
                     }
                     else if (element == BarrageElement.Smoke)
                     {
-                        AdventurerBlowpipeVenom.InflictBlight(controller.owner, ownerBody, body.gameObject, hurtBox, blastAttack.baseDamage * 0.5f * scepter, 4f);
+                        AdventurerBlowpipeVenom.InflictBlight(controller.owner, ownerBody, body.gameObject, hurtBox, blastAttack.baseDamage * AdventurerStaticValues.smokeBarragePoisonFraction * scepter, AdventurerStaticValues.smokeBarragePoisonDuration);
                     }
                 }
             }
@@ -195,7 +195,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 return;
             }
             HealthComponent health = owner.healthComponent;
-            float heal = Mathf.Min(totalDamage * 0.25f, health.fullHealth * 0.2f * scepter);
+            float heal = Mathf.Min(totalDamage * AdventurerStaticValues.bloodBarrageHealFraction, health.fullHealth * AdventurerStaticValues.bloodBarrageHealMaxFraction * scepter);
             health.Heal(heal, default(ProcChainMask), true);
         }
 
@@ -204,7 +204,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             EffectData data = new EffectData
             {
                 origin = body.footPosition,
-                scale = Mathf.Clamp(body.radius / 0.6f, 1f, 5f)
+                scale = Mathf.Clamp(body.radius / AdventurerStaticValues.barrageTargetBaseRadius, 1f, 5f)
             };
             data.SetNetworkedObjectReference(body.gameObject);
             EffectManager.SpawnEffect(effect, data, true);

@@ -23,7 +23,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             {
                 return;
             }
-            AdventurerVenom.Inflict(info.attacker, report.victim.gameObject, info.inflictedHurtbox, info.damage * 0.3f, 3f);
+            AdventurerVenom.Inflict(info.attacker, report.victim.gameObject, info.inflictedHurtbox, info.damage * AdventurerStaticValues.blowpipeVenomFraction, AdventurerStaticValues.blowpipeVenomDuration);
         }
 
         /// <summary>
@@ -37,13 +37,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 return;
             }
             float multiplier = 1f;
-            DotController.DotDef venom = DotController.GetDotDef(DotController.DotIndex.Blight);
-            if (venom != null && attackerBody && attackerBody.damage > 0f && venom.damageCoefficient > 0f)
+            DotController.DotDef blightDef = DotController.GetDotDef(DotController.DotIndex.Blight);
+            if (blightDef != null && attackerBody && attackerBody.damage > 0f && blightDef.damageCoefficient > 0f)
             {
-                float natural = attackerBody.damage * venom.damageCoefficient / venom.interval;
+                float blightDamageRate = attackerBody.damage * blightDef.damageCoefficient / blightDef.interval;
                 // For example, 10 base damage with coefficient 0.2 and interval 0.5 gives 4 per
                 // second; 40 total over 4 s gives a multiplier of 2.5.
-                multiplier = totalDamage / (natural * duration);
+                multiplier = totalDamage / (blightDamageRate * duration);
             }
             InflictDotInfo info = new InflictDotInfo
             {

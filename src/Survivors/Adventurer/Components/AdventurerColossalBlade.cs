@@ -50,10 +50,10 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
             // Champions and BeetleQueen hulls are checked first, so a champion with a Golem hull
             // still gets 1.4 and not 1.2.
             if (body.isChampion || body.hullClassification == largeHull) {
-                return 1.4f;
+                return AdventurerStaticValues.colossalLargeMultiplier;
             }
             if (body.hullClassification == golemHull) {
-                return 1.2f;
+                return AdventurerStaticValues.colossalGolemMultiplier;
             }
             return 1f;
         }

@@ -98,14 +98,14 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
         }
 
         // Atraso dos tiros depois do primeiro.
-        private const float LineDelay = 0.2f;
+        private const float LineDelay = AdventurerStaticValues.darkBowSecondFlightExtra;
 
         // Tempo de voo a partir da distancia, entre 0,5 s e 3,5 s.
         private static float BaseFlightTime(float distance) {
-            const float orbSpeed = 0.6f;
+            const float speedUpTime = AdventurerStaticValues.darkBowSpeedUpTime;
             // Logarithmic growth: at 20 m the time is 0.6·ln(1+20/4.8) ≈ 0.99 s, and the clamp
             // keeps it between 0.5 and 3.5 s.
-            return Mathf.Clamp(orbSpeed * Mathf.Log(1f + Mathf.Max(distance, 0f) / (8f * orbSpeed)), 0.5f, 3.5f);
+            return Mathf.Clamp(speedUpTime * Mathf.Log(1f + Mathf.Max(distance, 0f) / (AdventurerStaticValues.darkBowStartSpeed * speedUpTime)), AdventurerStaticValues.darkBowMinFlightTime, AdventurerStaticValues.darkBowMaxFlightTime);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
             }
             // AddTimedBuff is a server call; this runs from onServerDamageDealt, which fires only
             // on the server.
-            report.victimBody.AddTimedBuff(AdventurerBuffs.earthSurgeDebuff, 4f);
+            report.victimBody.AddTimedBuff(AdventurerBuffs.earthSurgeDebuff, AdventurerStaticValues.earthSurgeDebuffDuration);
         }
     }
 }

@@ -213,7 +213,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         {
             kind = Kind.DamageOther;
             // Only hits flagged as DoT can use a poison, burn, bleed or venom box.
-            if (((int)msg.damageType.damageType & (int)DamageType.DoT) == 0) return false;
+            if ((msg.damageType.damageType & DamageType.DoT) == 0) return false;
             switch (msg.damageColorIndex)
             {
                 case DamageColorIndex.Poison: kind = AdventurerVenom.IsVenom(msg.damageType) ? Kind.Venom : Kind.Poison; return true;
@@ -483,12 +483,12 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             if (msg == null || !msg.victim || !AdventurerConfig.DamageTakenSound) return;
             // A delayed hit makes a sound only on its first part.
             if (msg.delayedHit && !msg.firstDelayedHit) return;
-            if (((int)msg.damageType.damageType & (int)DamageType.DoT) != 0) return; // DoTs nao tocam
+            if ((msg.damageType.damageType & DamageType.DoT) != 0) return; // DoTs nao tocam
             CharacterBody body = msg.victim.GetComponent<CharacterBody>();
             if (!body || !body.isPlayerControlled || !body.hasEffectiveAuthority
                 || !body.GetComponent<AdventurerStyleController>()) return;
             // The throttle is shared by all local players, not kept per body.
-            if (Time.time - lastTime < 0.25f) return; // no maximo um som a cada 0.25s
+            if (Time.time - lastTime < AdventurerStaticValues.hurtSoundMinInterval) return; // no maximo um som a cada 0.25s
             lastTime = Time.time;
             // Zero damage plays the block sound; any positive damage plays the hit sound.
             Util.PlaySound(msg.damage > 0 ? "OsrsHumanHit" : "OsrsHumanBlock", body.gameObject);

@@ -9,13 +9,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
     {
         void Awake()
         {
-            CharacterModel cm = GetComponent<CharacterModel>();
-            if (!cm) return;
+            CharacterModel characterModel = GetComponent<CharacterModel>();
+            if (!characterModel) return;
             // The probe gets the rule set before it might be removed, so measuring works even with
             // displays off.
-            if (AdventurerConfig.MeasureItems && cm.itemDisplayRuleSet) gameObject.AddComponent<AdventurerItemFitProbe>().rules = cm.itemDisplayRuleSet;
+            if (AdventurerConfig.MeasureItems && characterModel.itemDisplayRuleSet) gameObject.AddComponent<AdventurerItemFitProbe>().rules = characterModel.itemDisplayRuleSet;
             // With no rule set the model shows no item displays.
-            if (!AdventurerConfig.ItemDisplays) cm.itemDisplayRuleSet = null;
+            if (!AdventurerConfig.ItemDisplays) characterModel.itemDisplayRuleSet = null;
         }
     }
 }

@@ -30,17 +30,15 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
             }
             bool skeleton = AdventurerOsrsModel.HasData;
             int adjusted = 0;
-            foreach (KeyAssetRuleGroup original in commando.keyAssetRuleGroups) {
-                // The copy lets the rules be rebuilt without touching the Commando asset. Groups
-                // with no key asset or a null rules array are skipped.
-                KeyAssetRuleGroup group = original;
+            foreach (KeyAssetRuleGroup group in commando.keyAssetRuleGroups) {
+                // Groups with no key asset or a null rules array are skipped.
                 if (!group.keyAsset || group.displayRuleGroup.rules == null) continue;
                 List<ItemDisplayRule> rules = new List<ItemDisplayRule>();
-                foreach (ItemDisplayRule original2 in group.displayRuleGroup.rules) {
-                    if (original2.ruleType != ItemDisplayRuleType.ParentedPrefab) continue;
+                foreach (ItemDisplayRule sourceRule in group.displayRuleGroup.rules) {
+                    if (sourceRule.ruleType != ItemDisplayRuleType.ParentedPrefab) continue;
                     // ItemDisplayRule is a struct, so editing rule changes only this copy and
                     // never the Commando's own rules.
-                    ItemDisplayRule rule = original2;
+                    ItemDisplayRule rule = sourceRule;
                     // os ossos do Commando (Stomach, GunR...) nao existem no modelo do template e o item vira
                     // pontinho na origem. Nesse caso, osso mais proximo que o modelo tem
                     if (!skeleton && rule.childName != null && templateFallback.TryGetValue(rule.childName, out string alt)) rule.childName = alt;

@@ -174,14 +174,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
                     ItemDisplayRule rule = group.displayRuleGroup.rules[i];
                     if (rule.ruleType != ItemDisplayRuleType.ParentedPrefab) continue;
 
-                    ItemDisplayRule crule;
                     // The key joins the item name and pi, which counts only ParentedPrefab rules
                     // as CommandoRules does, so the nth parented rule pairs with Commando's nth.
-                    bool hasCommandoRule = commandoRules.TryGetValue(group.keyAsset.name + "/" + pi++, out crule);
+                    bool hasCommandoRule = commandoRules.TryGetValue(group.keyAsset.name + "/" + pi++, out ItemDisplayRule commandoRule);
                     GameObject prefab = null;
                     try {
                         if (rule.followerPrefabAddress != null && rule.followerPrefabAddress.RuntimeKeyIsValid()) {
-                            prefab = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(rule.followerPrefabAddress.RuntimeKey).WaitForCompletion();
+                            prefab = Addressables.LoadAssetAsync<GameObject>(rule.followerPrefabAddress.RuntimeKey).WaitForCompletion();
                         }
                     } catch (Exception e) {
                         Log.Warning("ItemFitProbe: prefab de " + group.keyAsset.name + " nao carregou: " + e.Message);
@@ -189,7 +188,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
                     if (!prefab) prefab = rule.followerPrefab;
 
                     ruleList.Add(new RuleInfo { key = group.keyAsset.name, index = i, rule = rule,
-                        prefab = prefab, hasCommandoRule = hasCommandoRule, commandoRule = crule });
+                        prefab = prefab, hasCommandoRule = hasCommandoRule, commandoRule = commandoRule });
                 }
             }
         }
@@ -399,8 +398,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
         private void WriteCommandoBody(Matrix4x4 space) {
             foreach (Renderer renderer in commandoRenderers) {
                 if (!renderer) continue;
-                Matrix4x4 toWorld;
-                MeshData data = RendererMesh(renderer, true, out toWorld);
+                MeshData data = RendererMesh(renderer, true, out Matrix4x4 toWorld);
                 // Renderers that cannot be read still get a BODY line with zero triangles, so
                 // every Commando renderer shows up in the file.
                 if (data == null || data.triangles == null) {
@@ -440,9 +438,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
                 foreach (Renderer renderer in p.instance.GetComponentsInChildren<Renderer>()) {
                     // Only mesh-based renderers count; particles, lines and trails are skipped.
                     if (!(renderer is MeshRenderer) && !(renderer is SkinnedMeshRenderer)) continue;
-                    Matrix4x4 toWorld;
                     // Sem malha que se leia, fica a caixa dos bounds do renderer.
-                    MeshData data = RendererMesh(renderer, false, out toWorld);
+                    MeshData data = RendererMesh(renderer, false, out Matrix4x4 toWorld);
                     // Falls back to a sampled bounds box when no mesh can be read.
                     data = data ?? BoundsBox(renderer, out toWorld);
                     if (data == null) continue;
@@ -514,12 +511,12 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
                 skinned.BakeMesh(baked, true);
                 if (baked.vertexCount == 0) { Log.Warning("ItemFitProbe: BakeMesh de " + skinned.name + " sem vertices"); return null; }
                 MeshData data = new MeshData { vertices = baked.vertices, normals = baked.normals, triangles = baked.triangles, method = "bake" };
-                Matrix4x4 onWorld = Matrix4x4.TRS(t.position, t.rotation, Vector3.one);
+                Matrix4x4 unscaledToWorld = Matrix4x4.TRS(t.position, t.rotation, Vector3.one);
                 // The bake is kept in whichever space lands its bounds nearer the renderer's own:
                 // full localToWorld, or position and rotation without scale ("bake1"). Ties stay
                 // on the full matrix.
-                if (BoundsError(data.vertices, onWorld, skinned.bounds) < BoundsError(data.vertices, toWorld, skinned.bounds)) {
-                    toWorld = onWorld;
+                if (BoundsError(data.vertices, unscaledToWorld, skinned.bounds) < BoundsError(data.vertices, toWorld, skinned.bounds)) {
+                    toWorld = unscaledToWorld;
                     data.method = "bake1";
                 }
                 return data;

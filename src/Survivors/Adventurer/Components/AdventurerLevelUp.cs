@@ -18,9 +18,9 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             AdventurerStyleController style = body.GetComponent<AdventurerStyleController>();
             // The 1.8 second gap keeps several level-ups that arrive close together from stacking
             // fireworks and sounds.
-            if (!style || Time.time - style.lastFireworksTime < 1.8f) return;
+            if (!style || Time.time - style.lastFireworksTime < AdventurerStaticValues.levelUpFireworksSeconds) return;
             style.lastFireworksTime = Time.time;
-            AdventurerSpotanim.PlayOnModel(body.modelLocator ? body.modelLocator.modelTransform : null, "levelup_fireworks", 100f, 1f);
+            AdventurerSpotanim.PlayOnModel(body.modelLocator ? body.modelLocator.modelTransform : null, "levelup_fireworks", AdventurerStaticValues.levelUpFireworksHeight, 1f);
             Util.PlaySound("OsrsLevelUpFirework", body.gameObject);
         }
     }

@@ -170,8 +170,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         {
             // Falls back to the style's default when the weapon row was not found or its skill
             // carries no weapon.
-            return Chosen(2 * (int)style) is IAdventurerWeaponSkill weapon && weapon.weapon != null
-                ? weapon.weapon
+            return Chosen(2 * (int)style) is IAdventurerWeaponSkill weaponSkill && weaponSkill.weapon != null
+                ? weaponSkill.weapon
                 : AdventurerWeapons.Default(style);
         }
 

@@ -257,17 +257,17 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         {
             Transform parent = osrsModel.parent;
             if (!parent) return null;
-            List<Bone> items = new List<Bone>();
+            List<Bone> drivenBones = new List<Bone>();
             foreach (BoneDef definition in bones)
             {
                 if (definition.parent != null) continue;
                 Transform bone = parent.Find(objectPrefix + definition.name);
                 if (!bone) continue;
-                items.Add(new Bone { def = definition, transform = bone, restRotation = bone.localRotation });
+                drivenBones.Add(new Bone { def = definition, transform = bone, restRotation = bone.localRotation });
             }
             // The order of driven matches bones minus children, which GetGroups relies on when it
             // pairs index i with def.
-            return items.Count > 0 ? new AdventurerOsrsBones(osrsModel, items.ToArray()) : null;
+            return drivenBones.Count > 0 ? new AdventurerOsrsBones(osrsModel, drivenBones.ToArray()) : null;
         }
 
         /// Faz os ossos seguirem a pose dos vértices.

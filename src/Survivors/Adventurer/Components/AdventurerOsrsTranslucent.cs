@@ -117,29 +117,28 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 ambient = RenderSettings.ambientProbe;
             }
 
-            Light sun = FindSun();
+            Light sunLight = FindSun();
             // With no sun, the direction stays up and the color black, so only ambient light
             // remains.
             Vector3 direction = Vector3.up;
             Color sunColor = Color.black;
-            if (sun)
+            if (sunLight)
             {
-                direction = -sun.transform.forward;
+                direction = -sunLight.transform.forward;
                 // The sun only counts while no world geometry stands between it and the model.
-                bool rayHits = Physics.Raycast(
+                bool lit = !Physics.Raycast(
                     point,
                     direction,
-                    AdventurerOsrsTranslucent.sunRayLength,
-                    (int)LayerIndex.world.mask,
+                    sunRayLength,
+                    LayerIndex.world.mask,
                     QueryTriggerInteraction.Ignore);
-                bool lit = !rayHits;
                 // Example: at 60 fps the step is about 0.083, so a full switch between lit and
                 // hidden takes 12 frames, and a brief shadow does not flicker.
                 sunVisible = Mathf.MoveTowards(
                     sunVisible,
                     lit ? 1f : 0f,
-                    Time.deltaTime / AdventurerOsrsTranslucent.sunFadeTime);
-                sunColor = LightColor(sun) * sunVisible;
+                    Time.deltaTime / sunFadeTime);
+                sunColor = LightColor(sunLight) * sunVisible;
             }
             osrsMesh.UpdateTranslucentLight(transform.rotation, ambient, direction, sunColor, opacity);
         }

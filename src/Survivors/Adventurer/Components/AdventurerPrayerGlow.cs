@@ -28,8 +28,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         /// <summary>
         /// Parsed by name at load time, not referenced as a constant.
         /// </summary>
-        private static readonly global::RoR2.VisibilityLevel visibleLevel =
-            (global::RoR2.VisibilityLevel)Enum.Parse(typeof(global::RoR2.VisibilityLevel), "Visible");
+        private static readonly VisibilityLevel visibleLevel =
+            (VisibilityLevel)Enum.Parse(typeof(VisibilityLevel), "Visible");
 
         private CharacterModel characterModel;
 
@@ -81,7 +81,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             Texture cloud = src.GetTexture("_MainTex");
             material.EnableKeyword("FRESNEL");
             material.SetFloat("_FresnelOn", 1f);
-            material.SetFloat("_FresnelPower", 2f);
+            material.SetFloat("_FresnelPower", AdventurerStaticValues.prayerGlowFresnelPower);
             material.EnableKeyword("USE_CLOUDS");
             material.SetFloat("_CloudsOn", 1f);
             material.SetTexture("_Cloud1Tex", cloud);
@@ -133,7 +133,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             wasPraying = prayer;
 
             float target = prayer ? 1f : 0f;
-            float fadeTime = 0.25f;
+            float fadeTime = AdventurerStaticValues.prayerGlowFadeTime;
             // Takes 0.25 s for a full fade in or out.
             strength = Mathf.MoveTowards(strength, target, fadeTime > 0f ? Time.deltaTime / fadeTime : 1f);
 
@@ -151,7 +151,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             bool visible = strength > 0f && fade > 0.01f && baseRenderer.enabled && ModelVisible();
 
             // Pulses between 0.8 and 1.2 at 5.236 rad/s, a period of 1.2 s.
-            float pulse = 1f + 0.2f * Mathf.Sin(Time.time * 5.2359877f);
+            float pulse = 1f + AdventurerStaticValues.prayerGlowPulse * Mathf.Sin(Time.time * 5.2359877f);
             float amount = strength * pulse * fade;
 
             // Negative settings count as 0, which hides that part.
@@ -171,11 +171,11 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                         glowFilter.sharedMesh = meshFilter.sharedMesh;
                     }
                     // Alpha is forced to 1; brightness goes only through the rgb values.
-                    Color tint = color * (0.4f * glowScale * amount);
+                    Color tint = color * (AdventurerStaticValues.prayerGlowIntensity * glowScale * amount);
                     tint.a = 1f;
                     block.SetColor(tintColorId, tint);
                     // a stronger glow setting widens the rim
-                    block.SetFloat(fresnelPowerId, 2f / Mathf.Max(1f, glowScale));
+                    block.SetFloat(fresnelPowerId, AdventurerStaticValues.prayerGlowFresnelPower / Mathf.Max(1f, glowScale));
                     glowRenderer.SetPropertyBlock(block);
                 }
             }
@@ -187,9 +187,9 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 if (lightVisible)
                 {
                     glowLight.color = color;
-                    glowLight.intensity = 0.3f * lightScale * amount;
+                    glowLight.intensity = AdventurerStaticValues.prayerLightIntensity * lightScale * amount;
                     // Range grows with settings above 1 and never drops below 4 m.
-                    glowLight.range = 4f * Mathf.Max(1f, lightScale);
+                    glowLight.range = AdventurerStaticValues.prayerLightRange * Mathf.Max(1f, lightScale);
                     if (body)
                     {
                         glowLight.transform.position = body.corePosition;
@@ -206,7 +206,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                     + ", renderer " + (baseRenderer.enabled ? "ligado" : "desligado")
                     + "; contorno " + (glowRenderer
                         ? (glowRenderer.enabled ? "ligado" : "desligado") + ", visto pela camera " + glowRenderer.isVisible
-                            + ", fresnel " + (2f / Mathf.Max(1f, glowScale)).ToString("0.00")
+                            + ", fresnel " + (AdventurerStaticValues.prayerGlowFresnelPower / Mathf.Max(1f, glowScale)).ToString("0.00")
                         : "sem material")
                     + "; luz " + (glowLight ? (glowLight.enabled ? "ligada" : "desligada") + ", intensidade " + glowLight.intensity.ToString("0.00") + ", alcance " + glowLight.range.ToString("0.0") + " m" : "nenhuma"));
             }
@@ -254,7 +254,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             lightObject.transform.SetParent(transform, false);
             glowLight = lightObject.AddComponent<Light>();
             glowLight.type = LightType.Point;
-            glowLight.range = 4f;
+            glowLight.range = AdventurerStaticValues.prayerLightRange;
             glowLight.shadows = LightShadows.None;
             glowLight.enabled = false;
         }

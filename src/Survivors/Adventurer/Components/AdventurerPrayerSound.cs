@@ -10,7 +10,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         /// <summary>
         /// Prayer seen last frame; the sound plays on the frame it turns into none.
         /// </summary>
-        private BuffDef activePrayer;
+        private BuffDef lastPrayer;
 
         private void Awake()
         {
@@ -21,13 +21,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         {
             BuffDef prayer = AdventurerBuffs.GetActivePrayer(characterBody);
 
-            if (!prayer && activePrayer)
+            if (!prayer && lastPrayer)
             {
                 // Switching directly from one prayer to another does not play it.
                 Util.PlaySound("OsrsPrayerOff", gameObject);
             }
 
-            activePrayer = prayer;
+            lastPrayer = prayer;
         }
     }
 }

@@ -67,8 +67,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         public static float RedemptionHealFraction(float level)
         {
             return Mathf.Min(
-                0.25f + 0.005f * Mathf.Max(0f, level - 1f),
-                0.5f);
+                AdventurerStaticValues.redemptionHealBase + AdventurerStaticValues.redemptionHealPerLevel * Mathf.Max(0f, level - 1f),
+                AdventurerStaticValues.redemptionHealMax);
         }
 
         private static bool OverlapAttack_Fire(On.RoR2.OverlapAttack.orig_Fire orig, OverlapAttack self, List<HurtBox> hitResults)
@@ -119,8 +119,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             {
                 // Protect cuts 60% of the hits of its own style.
                 float reduction = damageStyle == protectStyle
-                    ? 0.6f
-                    : 0f;
+                    ? AdventurerStaticValues.quickPrayerProtectReduction
+                    : AdventurerStaticValues.quickPrayerOffTypeReduction;
                 damageInfo.damage *= 1f - reduction;
             }
 
@@ -132,11 +132,11 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             if (body.HasBuff(AdventurerBuffs.redemptionBuff)
                 && self.alive
                 && !damageInfo.rejected
-                && self.combinedHealthFraction < 0.1f)
+                && self.combinedHealthFraction < AdventurerStaticValues.redemptionThreshold)
             {
                 // Cleared before the heal, so damage during the heal cannot trigger it again.
                 body.ClearTimedBuffs(AdventurerBuffs.redemptionBuff);
-                body.AddTimedBuff(AdventurerBuffs.redemptionCooldownBuff, 60f);
+                body.AddTimedBuff(AdventurerBuffs.redemptionCooldownBuff, AdventurerStaticValues.redemptionCooldown);
                 // Heals by full health, not combined health, so shields are not counted.
                 self.Heal(self.fullHealth * RedemptionHealFraction(body.level), default(ProcChainMask), true);
                 if (AdventurerAssets.redemptionEffect)
@@ -201,12 +201,12 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 style = CombatStyle.Melee;
                 return true;
             }
-            CharacterBody body = attacker.GetComponent<CharacterBody>();
+            CharacterBody attackerBody = attacker.GetComponent<CharacterBody>();
             CharacterBody victimBody = victim.body;
             // Gap between body surfaces, not centers: within 6 m counts as melee, otherwise magic.
-            if (body && victimBody
-                && Vector3.Distance(body.corePosition, victimBody.corePosition)
-                    - body.radius - victimBody.radius <= 6f)
+            if (attackerBody && victimBody
+                && Vector3.Distance(attackerBody.corePosition, victimBody.corePosition)
+                    - attackerBody.radius - victimBody.radius <= AdventurerStaticValues.quickPrayerMeleeRange)
             {
                 style = CombatStyle.Melee;
             }

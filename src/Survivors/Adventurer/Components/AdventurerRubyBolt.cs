@@ -120,14 +120,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             }
             // A fifth of current health, capped at 12 times the attacker's damage: 500 health at
             // damage 20 gives min(100, 240) = 100.
-            float damage = Mathf.Min(state.health * 0.2f, 12f * report.attackerBody.damage);
+            float damage = Mathf.Min(state.health * AdventurerStaticValues.rubyBoltHealthFraction, AdventurerStaticValues.rubyBoltMaxCoefficient * report.attackerBody.damage);
             if (damage <= 0f)
                 return;
             Vector3 position = victim.body ? victim.body.corePosition : damageInfo.position;
-            DamageColorIndex color;
             // Predicted now, while the victim still exists, so a number can be shown even if it
             // dies before the hit is applied.
-            float predicted = PredictDamage(victim, report.attackerBody, damage, position, state, true, out color);
+            float predicted = PredictDamage(victim, report.attackerBody, damage, position, state, true, out DamageColorIndex color);
             pending.Add(new PendingHit
             {
                 victim = victim,
@@ -233,7 +232,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 || victimBody.HasBuff(DLC2Content.Buffs.SojournVehicle)
                 || (victimBody.HasBuff(RoR2Content.Buffs.Immune) && !attackerBody.HasBuff(JunkContent.Buffs.GoldEmpowered))
                 || victimBody.HasBuff(JunkContent.Buffs.BodyArmor)
-                || ((int)brotherThroneShieldBuff != -1 && victimBody.HasBuff(brotherThroneShieldBuff))
+                || (brotherThroneShieldBuff != BuffIndex.None && victimBody.HasBuff(brotherThroneShieldBuff))
                 || victimBody.HasBuff(DLC1Content.Buffs.BearVoidReady))
                 return 0f;
             int bearCount = victim.itemCounts.bear;
@@ -275,22 +274,22 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                     if (crowbars > 0)
                         apply *= 1f + 0.75f * crowbars;
                 }
-                int backupMags = inventory.GetItemCountEffective(RoR2Content.Items.NearbyDamageBonus);
+                int focusCrystals = inventory.GetItemCountEffective(RoR2Content.Items.NearbyDamageBonus);
                 // 169 is 13 squared, so this is a 13 unit radius without a square root.
-                if (backupMags > 0 && (attackerBody.corePosition - position).sqrMagnitude <= 169f)
+                if (focusCrystals > 0 && (attackerBody.corePosition - position).sqrMagnitude <= 169f)
                 {
                     color = DamageColorIndex.Nearby;
-                    apply *= 1f + backupMags * 0.2f;
+                    apply *= 1f + focusCrystals * 0.2f;
                 }
-                int discipline = inventory.GetItemCountEffective(DLC1Content.Items.FragileDamageBonus);
-                if (discipline > 0)
-                    apply *= 1f + discipline * 0.2f;
+                int delicateWatches = inventory.GetItemCountEffective(DLC1Content.Items.FragileDamageBonus);
+                if (delicateWatches > 0)
+                    apply *= 1f + delicateWatches * 0.2f;
                 if (victimBody.isBoss)
                 {
-                    int armorReduction = inventory.GetItemCountEffective(RoR2Content.Items.BossDamageBonus);
-                    if (armorReduction > 0)
+                    int armorPiercingRounds = inventory.GetItemCountEffective(RoR2Content.Items.BossDamageBonus);
+                    if (armorPiercingRounds > 0)
                     {
-                        apply *= 1f + 0.2f * armorReduction;
+                        apply *= 1f + 0.2f * armorPiercingRounds;
                         color = DamageColorIndex.WeakPoint;
                     }
                 }
@@ -300,7 +299,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 apply *= 1.5f;
                 color = DamageColorIndex.DeathMark;
             }
-            if ((int)damageReductionBuff != -1 && victimBody.HasBuff(damageReductionBuff))
+            if (damageReductionBuff != BuffIndex.None && victimBody.HasBuff(damageReductionBuff))
                 apply *= 0.1f;
             //armor
             float totalArmor = victimBody.armor + state.adaptiveArmor;
@@ -318,11 +317,11 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             // Lunar shell caps a hit at a tenth of full health.
             if (victimBody.HasBuff(RoR2Content.Buffs.LunarShell))
                 apply = Mathf.Min(apply, victim.fullHealth * 0.1f);
-            int petrichor = victim.itemCounts.minHealthPercentage;
+            int minHealthPercentage = victim.itemCounts.minHealthPercentage;
             // Damage is capped so combined health stays at the given percentage of full; never
             // negative.
-            if (petrichor > 0)
-                apply = Mathf.Max(0f, Mathf.Min(apply, state.combinedHealth - victim.fullCombinedHealth * (petrichor / 100f)));
+            if (minHealthPercentage > 0)
+                apply = Mathf.Max(0f, Mathf.Min(apply, state.combinedHealth - victim.fullCombinedHealth * (minHealthPercentage / 100f)));
             if (HasLivingSpirits(victimBody))
                 apply -= apply * 0.5f;
             return apply;
@@ -347,7 +346,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         private static bool HasLivingSpirits(CharacterBody body)
         {
             // Index -1 or no controller method means the spirit reduction is simply skipped.
-            if ((int)vengefulSpiritItem == -1 || findSpiritController == null || !body.inventory
+            if (vengefulSpiritItem == ItemIndex.None || findSpiritController == null || !body.inventory
                 || body.inventory.GetItemCountEffective(vengefulSpiritItem) <= 0)
                 return false;
             Component controller = findSpiritController.Invoke(null, new object[] { body }) as Component;

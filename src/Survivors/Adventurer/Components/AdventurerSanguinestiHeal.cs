@@ -23,12 +23,12 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 || report.damageDealt <= 0f)
                 return;
             // About a one-in-six chance, luck-adjusted.
-            if (!RoR2.Util.CheckRoll(16.67f, report.attackerMaster))
+            if (!RoR2.Util.CheckRoll(AdventurerStaticValues.sanguinestiHealChance, report.attackerMaster))
                 return;
             RoR2.HealthComponent attackerHealth = attackerBody.healthComponent;
             // Half the damage dealt, capped at 10% of max health: 300 dealt with 1000 max heals
             // min(150, 100) = 100.
-            float healAmount = Mathf.Min(report.damageDealt * 0.5f, attackerHealth.fullHealth * 0.1f);
+            float healAmount = Mathf.Min(report.damageDealt * AdventurerStaticValues.sanguinestiHealFraction, attackerHealth.fullHealth * AdventurerStaticValues.sanguinestiHealMaxFraction);
             attackerHealth.Heal(healAmount, default(RoR2.ProcChainMask), true);
             if (AdventurerAssets.sanguinestiHealEffect)
             {

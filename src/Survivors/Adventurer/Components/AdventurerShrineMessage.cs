@@ -26,7 +26,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             }
             if (replace)
             {
-                Chat.AddMessage("Nothing interesting happens.");
+                Chat.AddMessage(AdventurerStaticValues.shrineFailChatMessage);
                 return;
             }
             orig(message);

@@ -130,7 +130,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             if (maxStock <= 1)
                 return;
             // Skips dividers when a segment inside the borders would be under 6 units wide.
-            if (AdventurerStaticValues.specBarSize.x * (1f - 2f * border / spriteWidth) / maxStock < 6f)
+            if (AdventurerStaticValues.specBarSize.x * (1f - 2f * border / spriteWidth) / maxStock < AdventurerStaticValues.specBarDividerMinSpacing)
                 return;
             for (int i = 1; i < maxStock; i++)
             {
@@ -142,7 +142,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 rect.anchorMin = new Vector2(x, 0f);
                 rect.anchorMax = new Vector2(x, 1f);
                 rect.pivot = new Vector2(0.5f, 0.5f);
-                rect.sizeDelta = new Vector2(2f, 0f);
+                rect.sizeDelta = new Vector2(AdventurerStaticValues.specBarDividerWidth, 0f);
                 rect.anchoredPosition = Vector2.zero;
                 Image img = go.AddComponent<Image>();
                 img.color = AdventurerStaticValues.specBarDividerColor;
@@ -184,7 +184,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             rect.pivot = new Vector2(0.5f, 0f);
             rect.sizeDelta = size;
             // Pivot at the bottom edge places the bar 8 units above the icon's top.
-            rect.anchoredPosition = new Vector2(0f, 8f);
+            rect.anchoredPosition = new Vector2(0f, AdventurerStaticValues.specBarGap);
             //frame sprite, or a plain empty-color plate without it
             Image frame = root.AddComponent<Image>();
             Sprite sprite = GetFrameSprite();
@@ -204,9 +204,9 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             fill.anchorMax = new Vector2(1f - border / spriteWidth, 1f - border / spriteHeight);
             fill.offsetMin = Vector2.zero;
             fill.offsetMax = Vector2.zero;
-            Image fillRect = fillGo.AddComponent<Image>();
-            fillRect.color = AdventurerStaticValues.specBarFillColor;
-            fillRect.raycastTarget = false;
+            Image fillImage = fillGo.AddComponent<Image>();
+            fillImage.color = AdventurerStaticValues.specBarFillColor;
+            fillImage.raycastTarget = false;
             GameObject dividersGo = new GameObject("Dividers", typeof(RectTransform));
             dividers = (RectTransform)dividersGo.transform;
             dividers.SetParent(rect, false);
@@ -214,7 +214,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             dividers.anchorMax = fill.anchorMax;
             dividers.offsetMin = Vector2.zero;
             dividers.offsetMax = Vector2.zero;
-            float shadowInset = 1.5f;
+            float shadowInset = AdventurerStaticValues.specBarTextShadowOffset;
             shadow = CreateText("TextShadow", rect, size, new Vector2(shadowInset, -shadowInset));
             shadow.color = Color.black;
             shadow.enabled = false;

@@ -44,7 +44,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             try
             {
                 data = OsrsSpotanimData.Read(path);
-                Log.Info("spotanims do OSRS carregados: " + string.Join(", ", new List<string>(data.Keys).ToArray()));
+                Log.Info("spotanims do OSRS carregados: " + string.Join(", ", data.Keys));
             }
             catch (System.Exception e)
             {
@@ -56,9 +56,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
 
         public static OsrsSpotanim Get(string name)
         {
-            OsrsSpotanim s;
             // Returns null when the data failed to load, the name is null or it is unknown.
-            return LoadData() && name != null && data.TryGetValue(name, out s) ? s : null;
+            return LoadData() && name != null && data.TryGetValue(name, out OsrsSpotanim s) ? s : null;
         }
 
         public static GameObject AddTo(GameObject root, string spotanimName, bool loop, bool upright = true)
@@ -72,10 +71,10 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
             meshRenderer.receiveShadows = false;
 
-            AdventurerSpotanim spot = go.AddComponent<AdventurerSpotanim>();
-            spot.spotanimName = spotanimName;
-            spot.loop = loop;
-            spot.upright = upright;
+            AdventurerSpotanim component = go.AddComponent<AdventurerSpotanim>();
+            component.spotanimName = spotanimName;
+            component.loop = loop;
+            component.upright = upright;
             return go;
         }
 
@@ -133,10 +132,9 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
         //Cached per spotanim; converted once for the render ColorSpace
         private static Color32[] GetColors(OsrsSpotanim spot)
         {
-            Color32[] cached;
             // Keyed by name and filled once, so a later change of color space does not reconvert
             // the cached colors.
-            if (colorsByName.TryGetValue(spot.name, out cached))
+            if (colorsByName.TryGetValue(spot.name, out Color32[] cached))
                 return cached;
 
             bool linear = QualitySettings.activeColorSpace == ColorSpace.Linear;
@@ -174,15 +172,15 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 return false;
 
             meshRenderer = GetComponent<MeshRenderer>();
-            int indices = spot.FaceCount * 3;
+            int indexCount = spot.FaceCount * 3;
             // Each face has its own three vertices, so every face can carry its own alpha and
             // faces can be reordered freely.
-            vertices = new Vector3[indices];
+            vertices = new Vector3[indexCount];
             posed = new Vector3[spot.frames[0].vertices.Length];
             opacity = new byte[spot.FaceCount];
             // Cloned because the alpha writes below would otherwise change the shared cache.
             colors = (Color32[])GetColors(spot).Clone(); //alpha rewritten every frame
-            triangles = new int[indices];
+            triangles = new int[indexCount];
             depths = new float[spot.FaceCount];
             order = new int[spot.FaceCount];
 
@@ -241,9 +239,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             if (upright)
                 transform.rotation = Quaternion.identity;
 
-            int a, b;
-            float t;
-            spot.Sample(age, loop, out a, out b, out t);
+            spot.Sample(age, loop, out int a, out int b, out float t);
             // The mesh is rewritten only when the sampled frames or blend change.
             if (a != shownA || b != shownB || t != shownT)
                 ApplyFrame(a, b, t);

@@ -32,7 +32,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 // Four seconds of burn at the base rate. For example, base damage 12 with
                 // coefficient 0.5 and interval 0.25 gives 24 per second, and a 192 hit gives a
                 // multiplier of 2.
-                mult = Mathf.Max(1f, amount / (burnDamageRate * 4f));
+                mult = Mathf.Max(1f, amount / (burnDamageRate * AdventurerStaticValues.surgeBurnDuration));
             }
 
             InflictDotInfo info = new InflictDotInfo

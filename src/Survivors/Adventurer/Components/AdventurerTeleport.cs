@@ -73,10 +73,10 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 // The action starts late enough to end at the two second mark. For example, a 1.5
                 // second sequence starts after 0.5 seconds; a sequence longer than two seconds
                 // starts at once.
-                cast.animDelay = Mathf.Max(0f, 2f - AdventurerOsrsModel.SequenceSeconds(sequence));
+                cast.animDelay = Mathf.Max(0f, AdventurerStaticValues.teleportVanishTime - AdventurerOsrsModel.SequenceSeconds(sequence));
 
                 //The graphic is placed on the model, then unparented and moved along with it
-                GameObject blocks = AdventurerSpotanim.PlayOnModel(model, "ancient_teleport", 0f);
+                GameObject blocks = AdventurerSpotanim.PlayOnModel(model, "ancient_teleport", AdventurerStaticValues.teleportBlocksHeight);
                 if (blocks)
                 {
                     cast.blocksLocal = blocks.transform.localPosition;
@@ -89,7 +89,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 Util.PlaySound("OsrsTeleport", cast.gameObject);
                 // Removes the companion after three seconds, past the two seconds in which the
                 // action finishes.
-                Object.Destroy(cast.gameObject, 3f);
+                Object.Destroy(cast.gameObject, AdventurerStaticValues.teleportCastLifetime);
             }
             catch (System.Exception e)
             {

@@ -13,8 +13,8 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
     /// </summary>
     public class AdventurerVenatorBounce : MonoBehaviour, IProjectileImpactBehavior
     {
-        public int bounceCount = 2;
-        public float bounceRange = 40f;
+        public int bounceCount = AdventurerStaticValues.venatorBounceCount;
+        public float bounceRange = AdventurerStaticValues.venatorBounceRange;
         /// <summary>
         /// Each bounce deals this share of the projectile's damage, e.g. 30 damage gives 20 per
         /// bounce; it does not shrink further along the chain.

@@ -36,7 +36,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
 
             // Each neighbour takes half of the original hit, e.g. a 120 hit splashes 60 to every
             // other enemy in range; zero or negative damage queues nothing.
-            float damage = damageInfo.damage * 0.5f;
+            float damage = damageInfo.damage * AdventurerStaticValues.waterSplashFraction;
             if (damage <= 0f)
             {
                 return;
@@ -85,7 +85,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             HurtBox[] hurtBoxes = new SphereSearch
             {
                 origin = splash.position,
-                radius = 5f,
+                radius = AdventurerStaticValues.waterSplashRadius,
                 mask = LayerIndex.entityPrecise.mask
             }.RefreshCandidates()
              .FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(splash.team))
@@ -109,7 +109,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                     inflictor = null,
                     force = Vector3.zero,
                     crit = splash.crit,
-                    procCoefficient = 0.5f,
+                    procCoefficient = AdventurerStaticValues.waterSplashProcCoefficient,
                     position = hurtBoxes[i].transform.position,
                     damageColorIndex = DamageColorIndex.Default,
                     damageType = DamageTypeCombo.GenericPrimary,
@@ -121,7 +121,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 // here by hand; its proc coefficient of 0.5 scales those procs.
                 GlobalEventManager.instance.OnHitEnemy(damageInfo, healthComponent.gameObject);
                 GlobalEventManager.instance.OnHitAll(damageInfo, healthComponent.gameObject);
-                if ((bool)AdventurerAssets.waterSplashEffect)
+                if (AdventurerAssets.waterSplashEffect)
                 {
                     EffectManager.SpawnEffect(AdventurerAssets.waterSplashEffect, new EffectData
                     {

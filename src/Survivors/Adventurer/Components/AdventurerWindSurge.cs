@@ -32,7 +32,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 bool victimDied = !report.victim.alive;
                 // A killed victim is pushed slightly less, 10 speed and 9 lift against 12 and 10.
                 Knock(report.victim, report.victimBody, attackerPosition, fallbackDirection,
-                    victimDied ? 10f : 12f, victimDied ? 9f : 10f);
+                    victimDied ? AdventurerStaticValues.windSurgeCorpseSpeed : AdventurerStaticValues.windSurgeKnockSpeed, victimDied ? AdventurerStaticValues.windSurgeCorpseLift : AdventurerStaticValues.windSurgeKnockLift);
             }
         }
 
@@ -42,13 +42,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
             HurtBox[] hurtBoxes = new SphereSearch
             {
                 origin = origin,
-                radius = 5f,
+                radius = AdventurerStaticValues.windSurgeStunRadius,
                 mask = LayerIndex.entityPrecise.mask
             }.RefreshCandidates().FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(report.attackerTeamIndex)).FilterCandidatesByDistinctHurtBoxEntities()
                 .GetHurtBoxes();
 
             // Bystanders get half the main victim's push, 6 speed and 5 lift.
-            float knockbackMultiplier = 0.5f;
+            float knockbackMultiplier = AdventurerStaticValues.windSurgeAreaKnockScale;
 
             for (int i = 0; i < hurtBoxes.Length; i++)
             {
@@ -62,13 +62,13 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 if (stateOnHurt)
                 {
                     // A 0.1 second stun only interrupts the current state.
-                    stateOnHurt.SetStun(0.1f);
+                    stateOnHurt.SetStun(AdventurerStaticValues.windSurgeStunDuration);
                 }
 
                 // The main victim is skipped here since it is knocked separately.
                 if (health != report.victim && health.body)
                 {
-                    Knock(health, health.body, attackerPosition, fallbackDirection, 12f * knockbackMultiplier, 10f * knockbackMultiplier);
+                    Knock(health, health.body, attackerPosition, fallbackDirection, AdventurerStaticValues.windSurgeKnockSpeed * knockbackMultiplier, AdventurerStaticValues.windSurgeKnockLift * knockbackMultiplier);
                 }
             }
         }
