@@ -27,10 +27,10 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         public static AdventurerActionCue[] LobbyCues()
         {
             var list = new System.Collections.Generic.List<AdventurerActionCue>();
-            AdventurerWeapons.AddCue(list, 0f, chargeSound, "ballista_spec_cast", 100f);
+            AdventurerWeapons.AddCue(list, 0f, chargeSound, "ballista_spec_cast", AdventurerStaticValues.ballistaCastHeight);
             // 0.96 is the same fraction OnEnter passes to ActionTime, so preview and game fire at
             // the same point.
-            AdventurerWeapons.AddCue(list, 0.96f, shotSound, null, 0f);
+            AdventurerWeapons.AddCue(list, AdventurerStaticValues.ballistaReleaseTime, shotSound, null, 0f);
             return AdventurerWeapons.Sorted(list);
         }
 
@@ -38,14 +38,14 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         {
             base.OnEnter();
             duration = baseDuration / attackSpeedStat;
-            fireTime = ActionTime("ballista_spec", 0.96f, duration);
+            fireTime = ActionTime("ballista_spec", AdventurerStaticValues.ballistaReleaseTime, duration);
             // Exit is never before the shot, so the state cannot leave without firing.
             exitTime = UnityEngine.Mathf.Max(ActionEnd("ballista_spec", duration), fireTime);
             // Aim stays locked half a second past the exit so the body keeps facing the shot.
             characterBody.SetAimTimer(exitTime + 0.5f);
             RoR2.Util.PlaySound(chargeSound, gameObject);
             var modelTransform = GetModelTransform();
-            AdventurerSpotanim.PlayOnModel(modelTransform, "ballista_spec_cast", 100f, ActionSpeed("ballista_spec", duration));
+            AdventurerSpotanim.PlayOnModel(modelTransform, "ballista_spec_cast", AdventurerStaticValues.ballistaCastHeight, ActionSpeed("ballista_spec", duration));
             PlayAction(modelTransform, "ballista_spec", duration, Weapon.HeavyBallista);
         }
 
@@ -86,11 +86,11 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 if (origin != aimRay.origin)
                 {
                     // Saindo da arma, a bolt vai até o ponto da mira, desde que ele esteja à frente.
-                    Vector3 toTarget = PrimaryProjectileAttack.AimPoint(aimRay, 100f, healthComponent) - origin;
+                    Vector3 toTarget = PrimaryProjectileAttack.AimPoint(aimRay, AdventurerStaticValues.ballistaRange, healthComponent) - origin;
                     // Only a point more than 1 m ahead along the aim is followed; otherwise the
                     // plain aim direction is kept, so a target behind the muzzle cannot turn the
                     // bolt back.
-                    if (Vector3.Dot(toTarget, aimRay.direction) > 1f)
+                    if (Vector3.Dot(toTarget, aimRay.direction) > minAimDistance)
                     {
                         direction = toTarget;
                     }
@@ -101,7 +101,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                     position = origin,
                     rotation = RoR2.Util.QuaternionSafeLookRotation(direction),
                     owner = gameObject,
-                    damage = 11.2f * damageStat,
+                    damage = AdventurerStaticValues.ballistaSpecDamageCoefficient * damageStat,
                     force = force,
                     crit = RollCrit(),
                     damageColorIndex = DamageColorIndex.Default,

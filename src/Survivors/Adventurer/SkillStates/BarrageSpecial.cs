@@ -8,8 +8,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
     // Base da barrage: a magia cai de cima sobre o ponto da mira, limitada pelo teto acima dele.
     public abstract class BarrageSpecial : EntityStates.BaseSkillState
     {
-        public static float damageCoefficient = 4f;
-        public static float maxDistance = 80f;
+        public static float damageCoefficient = AdventurerStaticValues.magicSpecialDamageCoefficient;
+        public static float maxDistance = AdventurerStaticValues.magicSpecialMaxDistance;
         public static float baseDuration = 3f;
 
         protected abstract BarrageElement Element { get; }
@@ -35,7 +35,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             // Aim lasts half a second past the base duration, which covers exitTime only when the
             // animation end fits inside duration.
             StartAimMode(duration + 0.5f, false);
-            castTime = AdventurerOsrsModel.ActionTime("cast_barrage", 0.66f, duration);
+            castTime = AdventurerOsrsModel.ActionTime("cast_barrage", AdventurerStaticValues.barrageCastTime, duration);
             exitTime = Mathf.Max(AdventurerOsrsModel.ActionEnd("cast_barrage", duration), castTime);
             PlayAnimation("Gesture, Override", "ThrowBomb", "ThrowBomb.playbackRate", duration, 0f);
             RoR2.Util.PlaySound(CastSound, gameObject);
@@ -50,7 +50,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             if (!barrageProjectile) return;
 
             Vector3 target = FindTargetPoint();
-            float height = 10f;
+            float height = AdventurerStaticValues.barrageFallHeight;
             // Starts 0.1 above the target so a ray from the floor surface does not hit the floor
             // itself.
             if (Physics.Raycast(target + Vector3.up * 0.1f, Vector3.up, out RaycastHit ceiling, height, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))

@@ -26,7 +26,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         public static AdventurerActionCue[] LobbyCues()
         {
             var cues = new System.Collections.Generic.List<AdventurerActionCue>();
-            AdventurerWeapons.AddCue(cues, 0f, null, "dark_bow_cast", 100f);
+            AdventurerWeapons.AddCue(cues, 0f, null, "dark_bow_cast", AdventurerStaticValues.darkBowCastHeight);
             for (int i = 0; i < shotCount; i++)
                 AdventurerWeapons.AddCue(cues, ShotAnimTime(i), fireSounds[i % fireSounds.Length], null, 0f);
             return AdventurerWeapons.Sorted(cues);
@@ -36,7 +36,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         /// Animation time of shot index, before scaling to the cast duration. Shot 0 is at 0.32 and
         /// shot 1 at 0.42.
         /// </summary>
-        private static float ShotAnimTime(int index) => 0.32f + index * 0.1f;
+        private static float ShotAnimTime(int index) => AdventurerStaticValues.arrowReleaseTime + index * AdventurerStaticValues.darkBowSecondShotDelay;
 
         private float duration;
         private float exitTime;
@@ -69,7 +69,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             // The aim timer covers the whole cast plus half a second.
             base.characterBody.SetAimTimer(exitTime + 0.5f);
             var model = base.GetModelTransform();
-            AdventurerSpotanim.PlayOnModel(model, "dark_bow_cast", 100f, AdventurerOsrsModel.ActionSpeed("bow", duration));
+            AdventurerSpotanim.PlayOnModel(model, "dark_bow_cast", AdventurerStaticValues.darkBowCastHeight, AdventurerOsrsModel.ActionSpeed("bow", duration));
             AdventurerOsrsModel.PlayAction(model, "bow", duration, AdventurerOsrsModel.Weapon.DarkBow);
         }
 
@@ -151,7 +151,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             orb.attacker = base.gameObject;
             // Damage is 4.75 times base damage, scaled by AttackSpeedMultiplier. That multiplier
             // lies between 1 and 1.5.
-            orb.damageValue = this.damageStat * 4.75f * DarkBowSpecial.AttackSpeedMultiplier(base.characterBody);
+            orb.damageValue = this.damageStat * AdventurerStaticValues.darkBowHitCoefficient * DarkBowSpecial.AttackSpeedMultiplier(base.characterBody);
             orb.isCrit = base.RollCrit();
             orb.force = DarkBowSpecial.force;
             // The shot index travels with the orb and the tracer, so each shot can differ in
@@ -169,12 +169,12 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 if (!loggedOrigin && base.characterBody)
                 {
                     loggedOrigin = true;
-                    var aim = base.characterDirection ? base.characterDirection.forward : aimRay.direction;
+                    var facing = base.characterDirection ? base.characterDirection.forward : aimRay.direction;
                     // The offsets are logged in the body's yaw frame, relative to the feet. A
                     // near-zero horizontal aim falls back to the identity rotation.
-                    aim.y = 0f;
-                    var yawInv = aim.sqrMagnitude > 1e-6f
-                        ? Quaternion.Inverse(Quaternion.LookRotation(aim))
+                    facing.y = 0f;
+                    var yawInv = facing.sqrMagnitude > 1e-6f
+                        ? Quaternion.Inverse(Quaternion.LookRotation(facing))
                         : Quaternion.identity;
                     Log.Info("Dark bow: flecha sai do arco em "
                              + (yawInv * (center - base.characterBody.footPosition)).ToString("F2")
@@ -196,7 +196,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             if (!body)
                 return 1f;
             float excess = Mathf.Clamp01(body.attackSpeed / Mathf.Max(body.baseAttackSpeed, 0.01f) - 1f);
-            return 1f + 0.5f * excess;
+            return 1f + AdventurerStaticValues.darkBowAttackSpeedBonus * excess;
         }
 
         private static void SpawnMissTracer(Ray aimRay, Vector3 from, int index)
@@ -204,7 +204,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             if (!AdventurerAssets.darkBowTracerEffect)
                 return;
             // The tracer ends on the world surface under the aim ray, else far out.
-            Vector3 end = aimRay.GetPoint(90f);
+            Vector3 end = aimRay.GetPoint(AdventurerStaticValues.darkBowMissDistance);
             if (Physics.Raycast(aimRay, out RaycastHit hit, 1000f, LayerIndex.world.mask))
                 end = hit.point;
             EffectManager.SpawnEffect(AdventurerAssets.darkBowTracerEffect,
@@ -228,8 +228,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             {
                 searchOrigin = aimRay.origin,
                 searchDirection = aimRay.direction,
-                maxAngleFilter = 10f,
-                maxDistanceFilter = 1000f,
+                maxAngleFilter = AdventurerStaticValues.darkBowSearchCone,
+                maxDistanceFilter = AdventurerStaticValues.darkBowRange,
                 teamMaskFilter = TeamMask.GetEnemyTeams(TeamComponent.GetObjectTeam(base.gameObject)),
                 filterByLoS = true,
                 filterByDistinctEntity = true,

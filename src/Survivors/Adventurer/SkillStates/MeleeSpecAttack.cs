@@ -30,7 +30,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             spec = Spec;
             // Duration counts 0.6 s per tick, divided by attack speed. For example, 4 ticks at
             // attack speed 1 gives 2.4 s.
-            duration = spec.ticks * 0.6f / attackSpeedStat;
+            duration = spec.ticks * AdventurerStaticValues.tickSeconds / attackSpeedStat;
             // One hit per hit coefficient. hitTimes may be shorter than that, and its entries are
             // then reused cyclically. An empty hitCoefficients array would fail when reading the
             // last hit time.
@@ -39,8 +39,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             soundTimes = new float[hits];
             for (int i = 0; i < hits; i++)
             {
-                float tick = spec.hitTimes[i % spec.hitTimes.Length];
-                hitTimes[i] = AdventurerOsrsModel.ActionTime(spec.sequence, tick, duration);
+                float animTime = spec.hitTimes[i % spec.hitTimes.Length];
+                hitTimes[i] = AdventurerOsrsModel.ActionTime(spec.sequence, animTime, duration);
                 // The swing sound plays hitSoundLead seconds ahead of its hit.
                 soundTimes[i] = Mathf.Max(0f, hitTimes[i] - spec.hitSoundLead);
             }
@@ -91,27 +91,27 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
         private void DoHit(int index)
         {
-            string swingSpotanim = index % 2 == 0 ? "SwingLeft" : "SwingRight";
+            string swingMuzzle = index % 2 == 0 ? "SwingLeft" : "SwingRight";
             base.PlayCrossfade("Gesture, Override", "Slash" + (1 + (index % 2)),
                 "Slash.playbackRate", 0.4f, 0.05f);
             if (spec.swingEffect && AdventurerAssets.swordSwingEffect)
-                EffectManager.SimpleMuzzleFlash(AdventurerAssets.swordSwingEffect, base.gameObject, swingSpotanim, false);
+                EffectManager.SimpleMuzzleFlash(AdventurerAssets.swordSwingEffect, base.gameObject, swingMuzzle, false);
 
             // Visuals play on every copy, but only the authority rolls crit and fires the overlap.
             if (!base.isAuthority)
                 return;
 
             bool isCrit = base.RollCrit();
-            float damageCoefficient = spec.hitCoefficients[index] * this.damageStat;
+            float hitDamage = spec.hitCoefficients[index] * this.damageStat;
             if (isCrit && spec.critBonus > 0f)
-                damageCoefficient *= 1f + spec.critBonus * Mathf.Clamp01(base.characterBody.crit / 100f);
+                hitDamage *= 1f + spec.critBonus * Mathf.Clamp01(base.characterBody.crit / 100f);
             new OverlapAttack
             {
                 damageType = DamageTypeCombo.GenericSecondary,
                 attacker = base.gameObject,
                 inflictor = base.gameObject,
                 teamIndex = base.GetTeam(),
-                damage = damageCoefficient,
+                damage = hitDamage,
                 procCoefficient = 1f,
                 hitEffectPrefab = AdventurerAssets.swordHitImpactEffect,
                 forceVector = Vector3.zero,

@@ -38,8 +38,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         protected static AdventurerActionCue[] CastCues(string sound, string spotanim, string hitSound)
         {
             var cues = new List<AdventurerActionCue>();
-            AdventurerWeapons.AddCue(cues, 0f, sound, spotanim, 0f);
-            AdventurerWeapons.AddCue(cues, 1.14f, hitSound, null, 0f);
+            AdventurerWeapons.AddCue(cues, 0f, sound, spotanim, AdventurerStaticValues.nightmareCastSpotanimHeight);
+            AdventurerWeapons.AddCue(cues, AdventurerStaticValues.nightmareSpecHitTime, hitSound, null, 0f);
             return AdventurerWeapons.Sorted(cues);
         }
 
@@ -52,7 +52,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             base.OnEnter();
             duration = NightmareStaffSpecial.baseDuration / this.attackSpeedStat;
             // The hit lands at animation time 1.14, scaled to the cast duration.
-            hitTime = AdventurerOsrsModel.ActionTime("nightmare_spec", 1.14f, duration);
+            hitTime = AdventurerOsrsModel.ActionTime("nightmare_spec", AdventurerStaticValues.nightmareSpecHitTime, duration);
             exitTime = Mathf.Max(
                 AdventurerOsrsModel.ActionEnd("nightmare_spec", duration), hitTime);
 
@@ -61,7 +61,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             if (!string.IsNullOrEmpty(CastSound))
                 Util.PlaySound(CastSound, base.gameObject);
             var model = base.GetModelTransform();
-            AdventurerSpotanim.PlayOnModel(model, CastSpotanim, 0f,
+            AdventurerSpotanim.PlayOnModel(model, CastSpotanim, AdventurerStaticValues.nightmareCastSpotanimHeight,
                 AdventurerOsrsModel.ActionSpeed("nightmare_spec", duration));
             AdventurerOsrsModel.PlayAction(model, "nightmare_spec", duration, Model);
         }
@@ -119,10 +119,10 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             if (isCrit && CritBonus > 0f)
                 damage *= 1f + CritBonus * Mathf.Clamp01(base.characterBody.crit / 100f);
 
-            HealthComponent hit = target ? target.healthComponent : null;
+            HealthComponent targetHealth = target ? target.healthComponent : null;
             // Friendly-fire rules can reject a direct hit, and a rejected hit falls through to the
             // straight bullet.
-            if (hit && hit.alive && FriendlyFireManager.ShouldDirectHitProceed(hit, TeamComponent.GetObjectTeam(base.gameObject)))
+            if (targetHealth && targetHealth.alive && FriendlyFireManager.ShouldDirectHitProceed(targetHealth, TeamComponent.GetObjectTeam(base.gameObject)))
             {
                 HitTarget(target, damage, isCrit, aimRay.origin);
                 return;
@@ -134,8 +134,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
         private void HitTarget(HurtBox hurtBox, float damage, bool crit, Vector3 from)
         {
-            HealthComponent healthComponent = hurtBox.healthComponent;
-            CharacterBody targetBody = healthComponent.body;
+            HealthComponent targetHealth = hurtBox.healthComponent;
+            CharacterBody targetBody = targetHealth.body;
             Vector3 impactPoint = targetBody ? targetBody.corePosition : hurtBox.transform.position;
             DamageInfo damageInfo = new DamageInfo
             {
@@ -151,10 +151,10 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 procChainMask = default,
                 inflictedHurtbox = hurtBox
             };
-            healthComponent.TakeDamage(damageInfo);
+            targetHealth.TakeDamage(damageInfo);
             // These global hit events are raised by hand, because TakeDamage is called directly.
-            GlobalEventManager.instance.OnHitEnemy(damageInfo, healthComponent.gameObject);
-            GlobalEventManager.instance.OnHitAll(damageInfo, healthComponent.gameObject);
+            GlobalEventManager.instance.OnHitEnemy(damageInfo, targetHealth.gameObject);
+            GlobalEventManager.instance.OnHitAll(damageInfo, targetHealth.gameObject);
             // Skipped when the locked impact already plays on this body, so the effect is not
             // spawned twice.
             if (!targetBody || targetBody != impactBody)
@@ -180,8 +180,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 damageType = DamageTypeCombo.GenericSecondary,
                 damageColorIndex = DamageColorIndex.Default,
                 falloffModel = BulletAttack.FalloffModel.None,
-                maxDistance = 1000f,
-                radius = 0.5f,
+                maxDistance = AdventurerStaticValues.nightmareStaffRange,
+                radius = AdventurerStaticValues.nightmareStaffRadius,
                 hitMask = LayerIndex.CommonMasks.bullet,
                 stopperMask = LayerIndex.CommonMasks.bullet,
                 smartCollision = true,
@@ -197,8 +197,8 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             {
                 searchOrigin = aimRay.origin,
                 searchDirection = aimRay.direction,
-                maxAngleFilter = 10f,
-                maxDistanceFilter = 1000f,
+                maxAngleFilter = AdventurerStaticValues.nightmareStaffSearchCone,
+                maxDistanceFilter = AdventurerStaticValues.nightmareStaffRange,
                 teamMaskFilter = TeamMask.GetEnemyTeams(TeamComponent.GetObjectTeam(base.gameObject)),
                 filterByLoS = true,
                 filterByDistinctEntity = true,
@@ -221,7 +221,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             // Counts as an enemy hit only for a live health component that is not this body and
             // not on this body's team.
             bool enemyHit = hitHealth && hitHealth.alive && hitHealth != base.healthComponent &&
-                !(hurtBox.teamIndex == TeamComponent.GetObjectTeam(base.gameObject));
+                hurtBox.teamIndex != TeamComponent.GetObjectTeam(base.gameObject);
             bool result = BulletAttack.defaultHitCallback(attack, ref hit);
             SpawnImpact(hit.point, enemyHit ? hitHealth.body : null, ImpactBurstTime);
             if (enemyHit)

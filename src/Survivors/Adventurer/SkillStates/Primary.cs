@@ -37,7 +37,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             bonusForce = Vector3.zero;
             // One game tick is 0.6 s, so a 4-tick weapon swings for 2.4 s before attack speed
             // scaling.
-            baseDuration = weapon.ticks * 0.6f;
+            baseDuration = weapon.ticks * AdventurerStaticValues.tickSeconds;
 			// Set to 1 so the swing can't be cut short and the next attack stays on the tick
 			// cadence.
 			earlyExitPercentTime = 1f;
@@ -143,7 +143,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             AdventurerWeaponDef weapon = Weapon;
             projectilePrefab = weapon.projectile;
             attackSoundString = weapon.attackSound;
-            baseDuration = weapon.ticks * 0.6f;
+            baseDuration = weapon.ticks * AdventurerStaticValues.tickSeconds;
 			baseDelayBeforeFiringProjectile = 0f;
 			damageCoefficient = weapon.damageCoefficient;
 			force = weapon.force;
@@ -228,10 +228,10 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 				Ray aimRay = GetAimRay();
 				Vector3 facing = characterDirection ? characterDirection.forward : aimRay.direction;
 				facing.y = 0f;
-				Quaternion body = facing.sqrMagnitude > 1e-6f ? Quaternion.Inverse(Quaternion.LookRotation(facing)) : Quaternion.identity;
+				Quaternion toBody = facing.sqrMagnitude > 1e-6f ? Quaternion.Inverse(Quaternion.LookRotation(facing)) : Quaternion.identity;
 				Log.Info(weapon.name + ": projetil sai da arma em "
-					+ (body * (start - characterBody.footPosition)).ToString("F2") + " (m, pes do corpo); mira em "
-					+ (body * (aimRay.origin - characterBody.footPosition)).ToString("F2"));
+					+ (toBody * (start - characterBody.footPosition)).ToString("F2") + " (m, pes do corpo); mira em "
+					+ (toBody * (aimRay.origin - characterBody.footPosition)).ToString("F2"));
 			}
 			return true;
 		}
@@ -316,7 +316,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
 	internal static class SpecQueue
 	{
-		public static bool Update(bool isAuthority, InputBankTest inputBank, SkillLocator skillLocator, bool queued, bool animationDone)
+		public static bool Update(bool isAuthority, InputBankTest inputBank, SkillLocator skillLocator, bool queued, bool windowOpen)
 		{
 			if (!isAuthority || !inputBank || !skillLocator || !skillLocator.secondary)
 			{
@@ -326,7 +326,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 			{
 				queued = true;
 			}
-			if (queued && animationDone)
+			if (queued && windowOpen)
 			{
 				skillLocator.secondary.ExecuteIfReady();
 				return false;
@@ -365,7 +365,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
 	public class QuickPrayers : StylePrayer
 	{
-		protected override float PrayerDuration => 10f;
+		protected override float PrayerDuration => AdventurerStaticValues.quickPrayerDuration;
 
 		protected override string ActivationSound(CombatStyle style)
 		{

@@ -9,7 +9,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 {
     public class RangedSpecial : EntityStates.BaseSkillState
 	{
-		public static float damageCoefficient = 3f;
+		public static float damageCoefficient = AdventurerStaticValues.rangedSpecialDamageCoefficient;
 		public static float baseDuration = 2.4f;
 		public static int shotCount = 2;
 		public static float recoil = 1f;
@@ -34,7 +34,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 		private static float ShotAnimTime(int index)
 		{
 			// Shots sit at 0.32 and 0.47 of the bow sequence.
-			return 0.32f + index * 0.15f;
+			return AdventurerStaticValues.arrowReleaseTime + index * AdventurerStaticValues.venatorSecondShotDelay;
 		}
 
 		public override void OnEnter()
@@ -88,7 +88,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 				damage = damageCoefficient * damageStat,
 				force = force,
 				crit = RollCrit(),
-				damageColorIndex = default,
+				damageColorIndex = DamageColorIndex.Default,
 				damageTypeOverride = DamageTypeCombo.GenericSecondary
 			});
 		}

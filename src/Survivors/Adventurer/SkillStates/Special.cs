@@ -164,7 +164,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         public float energyCost;
         public string sequence;
         public float sequenceEnd;
-        public System.Nullable<AdventurerOsrsModel.Weapon> model;
+        public AdventurerOsrsModel.Weapon? model;
         public AdventurerActionCue[] cues = new AdventurerActionCue[0];
     }
 }

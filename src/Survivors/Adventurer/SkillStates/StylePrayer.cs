@@ -35,7 +35,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 			}
 		}
 
-		protected virtual float PrayerDuration => 6f;
+		protected virtual float PrayerDuration => AdventurerStaticValues.prayerDuration;
 
 		// the OSRS click sound: the style's own prayer unless a prayer overrides it
 		protected virtual string ActivationSound(CombatStyle style)

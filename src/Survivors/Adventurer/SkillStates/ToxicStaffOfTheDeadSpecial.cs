@@ -24,7 +24,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         public static AdventurerActionCue[] LobbyCues()
         {
             var cues = new System.Collections.Generic.List<AdventurerActionCue>();
-            AdventurerWeapons.AddCue(cues, 0f, castSound, castSpotanim, 320f);
+            AdventurerWeapons.AddCue(cues, 0f, castSound, castSpotanim, AdventurerStaticValues.powerOfDeathSpotanimHeight);
             return AdventurerWeapons.Sorted(cues);
         }
 
@@ -32,16 +32,16 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         {
             base.OnEnter();
             // Higher attack speed shrinks this value, so the action finishes sooner.
-            float relativeAnimationSpeed = baseDuration / attackSpeedStat;
-            exitTime = AdventurerOsrsModel.ActionEnd("sotd_spec", relativeAnimationSpeed);
+            float duration = baseDuration / attackSpeedStat;
+            exitTime = AdventurerOsrsModel.ActionEnd("sotd_spec", duration);
             Util.PlaySound(castSound, base.gameObject);
             Transform model = GetModelTransform();
-            AdventurerSpotanim.PlayOnModel(model, castSpotanim, 320f, AdventurerOsrsModel.ActionSpeed("sotd_spec", relativeAnimationSpeed));
-            AdventurerOsrsModel.PlayAction(model, "sotd_spec", relativeAnimationSpeed, AdventurerOsrsModel.Weapon.ToxicStaffOfTheDead);
+            AdventurerSpotanim.PlayOnModel(model, castSpotanim, AdventurerStaticValues.powerOfDeathSpotanimHeight, AdventurerOsrsModel.ActionSpeed("sotd_spec", duration));
+            AdventurerOsrsModel.PlayAction(model, "sotd_spec", duration, AdventurerOsrsModel.Weapon.ToxicStaffOfTheDead);
             // Buffs are granted on the server only; clients see them through normal buff sync.
             if (NetworkServer.active)
             {
-                base.characterBody.AddTimedBuff(AdventurerBuffs.powerOfDeathBuff, 8f);
+                base.characterBody.AddTimedBuff(AdventurerBuffs.powerOfDeathBuff, AdventurerStaticValues.powerOfDeathDuration);
             }
         }
 

@@ -23,7 +23,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         protected override float DamageCoefficient
         {
             // Scales with level, for example 12.5 at level 1 and 25 at level 30.
-            get { return 12.5f * LevelMultiplier(characterBody); }
+            get { return AdventurerStaticValues.volatileSpecDamageCoefficient * LevelMultiplier(characterBody); }
         }
 
         protected override string CastSpotanim
@@ -38,17 +38,17 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 
         protected override float CritBonus
         {
-            get { return 0.5f; }
+            get { return AdventurerStaticValues.volatileSpecCritBonus; }
         }
 
         protected override float ImpactBurstTime
         {
-            get { return 0.96f; }
+            get { return AdventurerStaticValues.volatileImpactBurstTime; }
         }
 
         protected override float ImpactLead
         {
-            get { return 0.06f; }
+            get { return AdventurerStaticValues.volatileImpactLead; }
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             }
             // Levels below 1 are clamped so the multiplier never drops under 1.
             float levels = Mathf.Max(body.level - 1f, 0f);
-            return 1f + (2f - 1f) * levels / Mathf.Max(29f, 1f);
+            return 1f + AdventurerStaticValues.volatileLevelBonus * levels / Mathf.Max(AdventurerStaticValues.volatileLevelBonusLevel - 1f, 1f);
         }
     }
 }
