@@ -21,7 +21,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components {
             if (!body || !body.hasEffectiveAuthority || !body.isPlayerControlled) {
                 return;
             }
-            if (!OldSchoolRain.Modules.Config.GetKeyPressed(AdventurerConfig.HeadbangKey)) {
+            if (!Modules.Config.GetKeyPressed(AdventurerConfig.HeadbangKey)) {
                 return;
             }
             TryEmote(0);

@@ -8,7 +8,7 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
     {
         public static void Hook()
         {
-            RoR2.GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
+            GlobalEventManager.onServerDamageDealt += OnServerDamageDealt;
         }
 
         private static void OnServerDamageDealt(RoR2.DamageReport report)
@@ -23,19 +23,19 @@ namespace OldSchoolRain.Survivors.Adventurer.Components
                 || report.damageDealt <= 0f)
                 return;
             // About a one-in-six chance, luck-adjusted.
-            if (!RoR2.Util.CheckRoll(AdventurerStaticValues.sanguinestiHealChance, report.attackerMaster))
+            if (!Util.CheckRoll(AdventurerStaticValues.sanguinestiHealChance, report.attackerMaster))
                 return;
             RoR2.HealthComponent attackerHealth = attackerBody.healthComponent;
             // Half the damage dealt, capped at 10% of max health: 300 dealt with 1000 max heals
             // min(150, 100) = 100.
             float healAmount = Mathf.Min(report.damageDealt * AdventurerStaticValues.sanguinestiHealFraction, attackerHealth.fullHealth * AdventurerStaticValues.sanguinestiHealMaxFraction);
-            attackerHealth.Heal(healAmount, default(RoR2.ProcChainMask), true);
+            attackerHealth.Heal(healAmount, default(ProcChainMask), true);
             if (AdventurerAssets.sanguinestiHealEffect)
             {
-                RoR2.EffectData effectData = new RoR2.EffectData();
+                EffectData effectData = new EffectData();
                 effectData.origin = attackerBody.footPosition;
                 effectData.scale = 1f;
-                RoR2.EffectManager.SpawnEffect(AdventurerAssets.sanguinestiHealEffect, effectData, true);
+                EffectManager.SpawnEffect(AdventurerAssets.sanguinestiHealEffect, effectData, true);
             }
         }
     }

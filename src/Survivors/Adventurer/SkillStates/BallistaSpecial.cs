@@ -40,10 +40,10 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             duration = baseDuration / attackSpeedStat;
             fireTime = ActionTime("ballista_spec", AdventurerStaticValues.ballistaReleaseTime, duration);
             // Exit is never before the shot, so the state cannot leave without firing.
-            exitTime = UnityEngine.Mathf.Max(ActionEnd("ballista_spec", duration), fireTime);
+            exitTime = Mathf.Max(ActionEnd("ballista_spec", duration), fireTime);
             // Aim stays locked half a second past the exit so the body keeps facing the shot.
             characterBody.SetAimTimer(exitTime + 0.5f);
-            RoR2.Util.PlaySound(chargeSound, gameObject);
+            Util.PlaySound(chargeSound, gameObject);
             var modelTransform = GetModelTransform();
             AdventurerSpotanim.PlayOnModel(modelTransform, "ballista_spec_cast", AdventurerStaticValues.ballistaCastHeight, ActionSpeed("ballista_spec", duration));
             PlayAction(modelTransform, "ballista_spec", duration, Weapon.HeavyBallista);
@@ -68,7 +68,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
         void Fire()
         {
             PlayAnimation("LeftArm, Override", "ShootGun", "ShootGun.playbackRate", 0.3f, 0f);
-            RoR2.Util.PlaySound(shotSound, gameObject);
+            Util.PlaySound(shotSound, gameObject);
 
             // Sound and animation play on every client; only the authority fires, so the bolt
             // exists once.
@@ -99,7 +99,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 {
                     projectilePrefab = AdventurerAssets.ballistaProjectile,
                     position = origin,
-                    rotation = RoR2.Util.QuaternionSafeLookRotation(direction),
+                    rotation = Util.QuaternionSafeLookRotation(direction),
                     owner = gameObject,
                     damage = AdventurerStaticValues.ballistaSpecDamageCoefficient * damageStat,
                     force = force,

@@ -38,7 +38,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             castTime = AdventurerOsrsModel.ActionTime("cast_barrage", AdventurerStaticValues.barrageCastTime, duration);
             exitTime = Mathf.Max(AdventurerOsrsModel.ActionEnd("cast_barrage", duration), castTime);
             PlayAnimation("Gesture, Override", "ThrowBomb", "ThrowBomb.playbackRate", duration, 0f);
-            RoR2.Util.PlaySound(CastSound, gameObject);
+            Util.PlaySound(CastSound, gameObject);
             AdventurerOsrsModel.PlayAction(GetModelTransform(), "cast_barrage", duration);
         }
 
@@ -59,11 +59,11 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
                 // within 10 it drops from 10.
                 height = Mathf.Max(1f, ceiling.distance - 0.5f);
             }
-            RoR2.Projectile.ProjectileManager.instance.FireProjectile(new FireProjectileInfo
+            ProjectileManager.instance.FireProjectile(new FireProjectileInfo
             {
                 projectilePrefab = barrageProjectile,
                 position = target + Vector3.up * height,
-                rotation = RoR2.Util.QuaternionSafeLookRotation(Vector3.down),
+                rotation = Util.QuaternionSafeLookRotation(Vector3.down),
                 owner = gameObject,
                 damage = damageCoefficient * damageStat,
                 force = 0f,

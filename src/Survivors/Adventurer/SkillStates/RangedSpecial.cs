@@ -7,7 +7,7 @@ using RoR2.Projectile;
 
 namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 {
-    public class RangedSpecial : EntityStates.BaseSkillState
+    public class RangedSpecial : BaseSkillState
 	{
 		public static float damageCoefficient = AdventurerStaticValues.rangedSpecialDamageCoefficient;
 		public static float baseDuration = 2.4f;

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace OldSchoolRain.Survivors.Adventurer.SkillStates
 {
-    public class SpecialAttack : EntityStates.BaseSkillState
+    public class SpecialAttack : BaseSkillState
     {
         public override void OnEnter()
         {
@@ -15,7 +15,7 @@ namespace OldSchoolRain.Survivors.Adventurer.SkillStates
             // the body's spec def decides the move
             if (!isAuthority) return;
             var spec = AdventurerStyleController.SpecFor(characterBody);
-            EntityStates.EntityState next = spec ? EntityStateCatalog.InstantiateState(spec.activationState.stateType) : null;
+            EntityState next = spec ? EntityStateCatalog.InstantiateState(spec.activationState.stateType) : null;
             if (next == null)
             {
                 // the catalog has no state for this def: the dragon claws are always a safe outcome
