@@ -658,7 +658,7 @@ namespace OldSchoolRain.Survivors.Adventurer
             if (sender.HasBuff(AdventurerBuffs.earthSurgeDebuff)) args.armorAdd -= AdventurerStaticValues.earthSurgeArmorReduction; //Earth Surge: armour down.
 
             //Shadow Barrage: less outgoing damage and -50% movement; the scepter version doubles the damage cut.
-            if (sender.HasBuff(AdventurerBuffs.shadowBarrageScepterDebuff)) { args.damageMultAdd -= 0.4f; args.moveSpeedReductionMultAdd += AdventurerStaticValues.shadowBarrageSlow; }
+            if (sender.HasBuff(AdventurerBuffs.shadowBarrageScepterDebuff)) { args.damageMultAdd -= AdventurerStaticValues.shadowBarrageDamageReduction * AdventurerStaticValues.scepterBarrageMultiplier; args.moveSpeedReductionMultAdd += AdventurerStaticValues.shadowBarrageSlow; }
             else if (sender.HasBuff(AdventurerBuffs.shadowBarrageDebuff)) { args.damageMultAdd -= AdventurerStaticValues.shadowBarrageDamageReduction; args.moveSpeedReductionMultAdd += AdventurerStaticValues.shadowBarrageSlow; }
         }
     }
